@@ -1,0 +1,13 @@
+namespace MirrorOp.Managed
+{
+	public enum VideoCodec
+	{
+		Unknown = -1,
+		/// <summary>
+		/// Auto is 0 implicitly, sitting between Unknown at -1 and the explicit codec values.
+		/// </summary>
+		Auto,
+		Jpeg = 4,
+		H264 = 7
+	}
+}

@@ -1,0 +1,22 @@
+namespace Crestron.Zalbera.Common.Impl.Logger
+{
+	/// <summary>
+	/// Constants for Analytics
+	/// </summary>
+	public sealed class AnalyticConsts
+	{
+		public const string StartButtonEnabledUser = "##StartButtonEnabledUser##";
+		public const string StopButtonEnabledUser = "##StopButtonEnabledUser##";
+		public const string StartButtonPressedWC = "##StartButtonPressedWC##";
+		/// <summary>
+		/// StopButtonPressedWC has the same value as StartButtonPressedWC, and StartButtonEnabled
+		/// holds the text of a stop marker, so log searches on these values cannot tell them apart.
+		/// </summary>
+		public const string StopButtonPressedWC = "##StartButtonPressedWC##";
+		public const string StartButtonEnabled = "##StopButtonEnabled##";
+		/// <summary>
+		/// Written as both key and value on highlighted events.
+		/// </summary>
+		public const string HighlightMarker = "##HLTK1##";
+	}
+}

@@ -1,0 +1,6 @@
+namespace Crestron.Zalbera.Canvas
+{
+    public class ClientManager
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Crestron.Zalbera.Canvas.messaging.validation;
+using Newtonsoft.Json;
+
+namespace Crestron.Zalbera.Canvas.messaging.data
+{
+    public class VideoDisplay
+    {
+        [JsonProperty("Dpi")]
+        public Int64 Dpi { get; set; }
+
+        [JsonProperty("IsPrimary")]
+        public bool IsPrimary { get; set; }
+
+        [JsonProperty("Resolution")]
+        public string Resolution { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace zalbera.Views.tools
+{
+	using System.Windows.Controls;
+
+	public partial class PresenterToolView : UserControl
+	{
+		public PresenterToolView()
+		{
+		}
+	}
+}

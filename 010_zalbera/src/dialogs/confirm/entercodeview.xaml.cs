@@ -1,0 +1,8 @@
+namespace zalbera.dialogs.confirm
+{
+    using System.Windows.Controls;
+
+    public partial class EnterCodeView : UserControl
+    {
+    }
+}

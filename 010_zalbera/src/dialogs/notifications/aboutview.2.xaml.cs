@@ -1,0 +1,8 @@
+namespace zalbera.dialogs.notifications
+{
+    using System.Windows.Controls;
+
+    public partial class AboutView : UserControl
+    {
+    }
+}

@@ -1,0 +1,48 @@
+using zalbera.services.state;
+using System;
+
+namespace zalbera.services
+{
+    /// <summary>
+    /// A receiver as seen by the sender. Only LastConnected can be set here; every other member is
+    /// read-only.
+    /// </summary>
+    public interface IZalbeRaReceiverEndpoint
+    {
+        IZalbeRaSender Service { get; }
+
+        string Vendor { get; }
+        string Product { get; }
+        string Version { get; }
+
+        string Hostname { get; }
+        string Address { get; }
+
+        string Code { get; }
+        bool IsLoginRequired { get; }
+        bool IsDiscovered { get; }
+        bool IsAudioVolumeSupported { get; }
+        bool IsRemoteAudioMuteSupported { get; }
+        bool IsQuadLayoutSupported { get; }
+        bool IsRemoteViewSupported { get; }
+        bool IsProjectionLocked { get; }
+
+        bool IsCanvasSupported { get; }
+
+        bool IsPersisted { get; }
+
+        DateTime LastConnected { get; set; }
+    }
+
+    /// <summary>
+    /// Adds the list grouping and the recent and favorite flags on top of the base endpoint.
+    /// </summary>
+    public interface IZalbeRaReceiverEndpoint_AM22 : IZalbeRaReceiverEndpoint
+    {
+        ConnectionState.CSRBStates ListType { get; }
+
+        bool IsRecent { get; }
+
+        bool IsFavorite { get; }
+    }
+}

@@ -1,0 +1,21 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace zalbera.services.canvas.messaging.data.Enums
+{
+    /// <summary>
+    /// Serialized by name. Uninitialized is 0, so an unset field reads as Uninitialized.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum FeatureType
+    {
+        Uninitialized,
+        Connection,
+        Streaming,
+        Rename,
+        Moderation,
+        Move,
+        Mute,
+        Supplemental
+    }
+}

@@ -1,0 +1,24 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace zalbera.services.canvas.messaging.data.Enums
+{
+    /// <summary>
+    /// Serialized by name. There is no unset member, so an unset field reads as StartPresentation,
+    /// value 0.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum RequestType
+    {
+        StartPresentation,
+        StopPresentation,
+        PausePresentation,
+        DockPresentation,
+        MutePresentation,
+        UnMutePresentation,
+        FullScreen,
+        NotFullScreen,
+        SessionDelegation,
+        Disconnect
+    }
+}

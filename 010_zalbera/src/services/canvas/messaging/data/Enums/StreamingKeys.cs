@@ -1,0 +1,22 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace zalbera.services.canvas.messaging.data.Enums
+{
+    /// <summary>
+    /// Serialized by name. Uninitialized is 0, so an unset field reads as Uninitialized.
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum StreamingKeys
+    {
+        Uninitialized,
+        Starting,
+        Playing,
+        Pausing,
+        Paused,
+        Stopping,
+        Stopped,
+        Docked,
+        Error
+    }
+}

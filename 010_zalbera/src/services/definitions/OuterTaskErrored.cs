@@ -1,0 +1,8 @@
+namespace zalbera.services.definitions
+{
+    /// <summary>
+    /// Common outer callback methods (only returns result)
+    /// </summary>
+    public delegate void OuterTaskErrored<in T>(T result);
+
+}

@@ -1,0 +1,14 @@
+namespace zalbera.services.definitions
+{
+    /// <summary>
+    /// Unknown is 0, so an unset value reads as Unknown rather than Unregistered.
+    /// </summary>
+    public enum RegistrationStatus
+    {
+        Unknown,
+        Unregistered,
+        Registering,
+        Registered,
+        Deregistering    
+    }
+}

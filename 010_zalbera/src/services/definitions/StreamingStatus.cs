@@ -1,0 +1,15 @@
+namespace zalbera.services.definitions
+{
+    /// <summary>
+    /// Stopped is 0, so an unset value reads as Stopped.
+    /// </summary>
+    public enum StreamingStatus
+    {
+        Stopped,
+        Starting,
+        Playing,
+        Pausing,
+        Paused,
+        Stopping,
+    }
+}

@@ -1,0 +1,16 @@
+namespace zalbera.services.definitions
+{
+    /// <summary>
+    /// Unknown is 0 and Auto is 1, so an unset value reads as Unknown.
+    /// </summary>
+    public enum VideoCodec
+    {
+        Unknown,
+        Auto,
+        JPEG,
+        H264,
+        H265,
+        VP8,
+        VP9,
+    }
+}

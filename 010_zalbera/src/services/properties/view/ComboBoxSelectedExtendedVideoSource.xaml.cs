@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace zalbera.services.properties.view
+{
+    /// <summary>
+    /// Interaction logic for ComboBoxSelectedExtendedVideoSource.xaml
+    /// </summary>
+    public partial class ComboBoxSelectedExtendedVideoSource : UserControl
+    {
+        public ComboBoxSelectedExtendedVideoSource()
+        {
+            InitializeComponent();
+        }
+    }
+}

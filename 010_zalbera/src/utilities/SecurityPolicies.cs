@@ -1,0 +1,62 @@
+using zalbera.app.Settings;
+using Caliburn.Micro;
+using Crestron.Zalbera.Common.Impl.Logger;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Security.AccessControl;
+using System.Security.Cryptography.X509Certificates;
+
+namespace zalbera.utilities {
+  public class SecurityPolicies {
+    private const string Tag = "SecurityPolicies";
+
+    /// <summary>
+    /// Write-only; does nothing unless the setting is on. Once the protocols are set, strict
+    /// certificate checks with revocation lists apply process-wide.
+    /// </summary>
+    public static SecurityProtocolType SecurityProtocols {
+      set {
+        if (!IoC.Get<Settings>().EnableSecurityPolicies)
+          return;
+        try {
+          ServicePointManager.SecurityProtocol = value;
+          Log.Info("SecurityPolicies", string.Format("protocols= {0}", (object) value));
+        } catch (Exception ex) {
+          Log.Error("SecurityPolicies", string.Format("SecurityProtocols  protocols= {0}  EXCEPTION  {1}", (object) value, (object) ex));
+          return;
+        }
+        // Not installed if setting the protocols threw, because of the return in the catch.
+        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(SecurityPolicies.ValidateServerCertificate);
+        ServicePointManager.CheckCertificateRevocationList = true;
+      }
+    }
+
+    private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) {
+      Log.Debug("SecurityPolicies", string.Format("SetSecurityProtocols  certificate= {0}  chain= {1}  errors= {2}", (object) certificate, (object) chain, (object) errors));
+      // Any chain, name or availability error rejects the connection.
+      return errors == SslPolicyErrors.None;
+    }
+
+    /// <summary>
+    /// Checks writability by adding an Allow-Write rule for the current user to the folder's ACL;
+    /// success means the ACL could be changed, and it also leaves the rule in place. Always true
+    /// when the policies are off.
+    /// </summary>
+    public static bool IsDirectoryWriteable(string path) {
+      if (!IoC.Get<Settings>().EnableSecurityPolicies)
+        return true;
+      try {
+        DirectoryInfo directoryInfo = new DirectoryInfo(path);
+        DirectorySecurity accessControl = directoryInfo.GetAccessControl();
+        accessControl.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.Write, AccessControlType.Allow));
+        directoryInfo.SetAccessControl(accessControl);
+        return true;
+      } catch (Exception ex) {
+        Log.Error("SecurityPolicies", string.Format("IsDirectoryWriteable  path= {0}  EXCEPTION  {1}", (object) path, (object) ex));
+        return false;
+      }
+    }
+  }
+}

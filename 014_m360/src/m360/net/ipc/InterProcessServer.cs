@@ -1,0 +1,32 @@
+using System.Threading.Tasks;
+using Crestron.Zalbera.Common.Impl;
+using System.IO.Pipes;
+
+namespace m360.net.ipc
+{
+    public class InterProcessServer : InterProcessBase<InterProcessServer>
+    {
+        protected override string Tag => "ipc.server[" + Instance + "]";
+
+        private NamedPipeServerStream Server { get; }
+
+        public InterProcessServer(string instance)
+            : base(instance)
+        {
+            Pipe = Server = new NamedPipeServerStream(instance, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        }
+
+        public Task Start()
+        {
+            Logger.Log.Highlight(Tag, "start");
+
+            Server.BeginWaitForConnection(result =>
+            {
+                Server.EndWaitForConnection(result);
+                OnConnected();
+            }, null);
+
+            return Task.FromResult(true);
+        }
+    }
+}

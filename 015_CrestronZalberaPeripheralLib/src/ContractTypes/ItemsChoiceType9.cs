@@ -1,0 +1,36 @@
+namespace Crestron.Zalbera.PeripheralLib.ContractTypes
+{
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("MSBuild", "17.12.12+1cce77968bca1366760f361c837ffbc3a6af70f0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.nlog-project.org/schemas/NLog.xsd", IncludeInSchema=false)]
+    public enum ItemsChoiceType9
+    {
+        
+        /// <remarks/>
+        backgroundColor,
+        
+        /// <remarks/>
+        compileRegex,
+        
+        /// <remarks/>
+        condition,
+        
+        /// <remarks/>
+        foregroundColor,
+        
+        /// <remarks/>
+        ignoreCase,
+        
+        /// <remarks/>
+        regex,
+        
+        /// <remarks/>
+        text,
+        
+        /// <remarks/>
+        wholeWords,
+    }
+}

@@ -1,0 +1,52 @@
+namespace Crestron.Zalbera.PeripheralLib.ContractTypes
+{
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("MSBuild", "17.12.12+1cce77968bca1366760f361c837ffbc3a6af70f0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(TypeName="NLog.Targets.FileArchivePeriod", Namespace="http://www.nlog-project.org/schemas/NLog.xsd")]
+    [System.Xml.Serialization.XmlRootAttribute("NLog.Targets.FileArchivePeriod", Namespace="http://www.nlog-project.org/schemas/NLog.xsd", IsNullable=false)]
+    public enum NLogTargetsFileArchivePeriod
+    {
+        
+        /// <remarks/>
+        None,
+        
+        /// <remarks/>
+        Year,
+        
+        /// <remarks/>
+        Month,
+        
+        /// <remarks/>
+        Day,
+        
+        /// <remarks/>
+        Hour,
+        
+        /// <remarks/>
+        Minute,
+        
+        /// <remarks/>
+        Sunday,
+        
+        /// <remarks/>
+        Monday,
+        
+        /// <remarks/>
+        Tuesday,
+        
+        /// <remarks/>
+        Wednesday,
+        
+        /// <remarks/>
+        Thursday,
+        
+        /// <remarks/>
+        Friday,
+        
+        /// <remarks/>
+        Saturday,
+    }
+}

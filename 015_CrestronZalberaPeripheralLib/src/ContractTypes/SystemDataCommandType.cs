@@ -1,0 +1,22 @@
+namespace Crestron.Zalbera.PeripheralLib.ContractTypes
+{
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("MSBuild", "17.12.12+1cce77968bca1366760f361c837ffbc3a6af70f0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(TypeName="System.Data.CommandType", Namespace="http://www.nlog-project.org/schemas/NLog.xsd")]
+    [System.Xml.Serialization.XmlRootAttribute("System.Data.CommandType", Namespace="http://www.nlog-project.org/schemas/NLog.xsd", IsNullable=false)]
+    public enum SystemDataCommandType
+    {
+        
+        /// <remarks/>
+        Text,
+        
+        /// <remarks/>
+        StoredProcedure,
+        
+        /// <remarks/>
+        TableDirect,
+    }
+}
