@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using Crestron.Zalbera.Common.Config;
 
 using Newtonsoft.Json;
 
