@@ -9,7 +9,7 @@ using CrestronStreamerClient =
     Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.CrestronStreamerClient;
 using Logger = Crestron.Zalbera.Common.Impl.Logger.Logger2;
 
-using crestron.zalbera.peripheral.messaging.data.dto;
+using StreamTypeEnum = Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.StreamType;
 
 using PeripheralAudioFormat =
  Crestron.Zalbera.Common.Impl.Peripheral.messaging.data.PeripheralAudioFormat;
@@ -198,6 +198,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter {
                             // Subscribed only once the channel is ready, so an early exit during
                             // setup does not set off a restart. ForceCleanup unsubscribes first,
                             // so killing the host itself does not trigger a new restart.
+                            _wfcstreamer.EnableRaisingEvents = true;
                             _wfcstreamer.Exited += _wfcstreamer_Exited;
                             
                             IsInitialized = true;

@@ -9,15 +9,12 @@ namespace Crestron.Zalbera.Selrono
     using m360.net.messaging.session;
     using Crestron.Zalbera.Common.Impl.Logger;
     using Crestron.Zalbera.Common.Impl.Peripheral.messaging.data;
-    using Crestron.Zalbera.Common.Impl.Sender.messaging.data;
     using Crestron.Zalbera.Common.Interfaces.Canvas;
     using Crestron.Zalbera.Presentation.Core;
-    using Crestron.Zalbera.Presentation.Core.ComponentModel;
     using Crestron.Zalbera.Presentation.Core.Enums;
     using Crestron.Zalbera.Presentation.Core.Interfaces;
     using Crestron.Zalbera.Presentation.Core.Utilities;
     using Crestron.Zalbera.Sender;
-    using Selrono.Canvas.Services;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -322,12 +319,29 @@ namespace Crestron.Zalbera.Selrono
                 get { return Time.Elapsed; }
             }
 
+            /// <summary>
+            /// The first heartbeat goes out at once, then one every Interval.
+            /// </summary>
             public void Start(long handle)
             {
+                lock (this._sync)
+                {
+                    this._timer?.Dispose();
+                    this._handle = handle;
+                    this._activeSequence = 0L;
+                    this._timer = new Timer(_ => Send(), null, TimeSpan.Zero, this.Interval);
+                }
             }
 
             public void Stop()
             {
+                lock (this._sync)
+                {
+                    this._timer?.Dispose();
+                    this._timer = null;
+                    this._handle = 0L;
+                    this._activeSequence = 0L;
+                }
             }
 
             private void Send()
@@ -433,7 +447,7 @@ namespace Crestron.Zalbera.Selrono
         }
         private BitrateConverter _bitrateConverter;
         private const string Tag = "selrono";
-        private readonly IEnumerable<VideoCodec> _videoCodecsSupported;
+        private readonly IEnumerable<VideoCodec> _videoCodecsSupported = new[] { VideoCodec.H264 };
         private static readonly TimeSpan DefaultMessageTimeout = TimeSpan.FromSeconds(30);
         /// <summary>
         /// This is 31.5 seconds: the 30 second library message timeout plus a 1.5 second margin.
@@ -441,7 +455,7 @@ namespace Crestron.Zalbera.Selrono
         private static readonly TimeSpan DefaultMessageTaskTimeout = DefaultMessageTimeout + TimeSpan.FromSeconds(1.5);
         private static readonly TimeSpan DefaultDiscoverWaitPeriod = TimeSpan.FromSeconds(4.5);
         private static readonly TimeSpan DefaultHeartbeatInterval = TimeSpan.FromSeconds(90);
-        private readonly PasscodeAuthorization _authorization;
+        private readonly PasscodeAuthorization _authorization = new PasscodeAuthorization();
         private readonly HeartbeatMonitor _heartbeat;
         private readonly object _isMutedSync = new object();
         private bool _isMuted;

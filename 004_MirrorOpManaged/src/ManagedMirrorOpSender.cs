@@ -33,7 +33,7 @@ namespace MirrorOp.Managed
         /// <summary>
         /// Get a value indicating if keeping remote view on is always on or not.
         /// </summary>
-        public abstract bool IsRemoteViewAlwaysOn { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsRemoteViewAlwaysOn { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// This event is invoked after the <see cref="IsRemoteViewAlwaysOn"/> value is changed.
@@ -117,7 +117,7 @@ namespace MirrorOp.Managed
         /// Get a <see cref="ReceiverEndpoint"/> with information about the current receiver the sender is logged into.
         /// This information is only valid if <see cref="IsLoggedIn"/> returns true and contains the information of the receiver the sender is connected to.
         /// </summary>
-        public abstract ReceiverEndpoint Endpoint { get; }
+        public abstract ReceiverEndpoint Endpoint { get; protected set; }
 
         /// <summary>
         /// Get or set username used for security purpose this sender identifies itself when connecting to the receiver.
@@ -265,7 +265,7 @@ namespace MirrorOp.Managed
         /// <summary>
         /// Get a value indicating if the connected receiver supports H.264 video codec. This value is only valid after a successful login into a receiver.
         /// </summary>
-        public abstract bool IsH264Supported { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsH264Supported { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// This event is invoked after the <see cref="IsH264Supported"/> value is changed.
@@ -298,7 +298,7 @@ namespace MirrorOp.Managed
         /// <summary>
         /// Get a value indicating if the sender is currently logged into a receiver.
         /// </summary>
-        public abstract bool IsLoggedIn { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsLoggedIn { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// This event is invoked after a successful login to a receiver.
@@ -325,22 +325,22 @@ namespace MirrorOp.Managed
         /// <summary>
         /// Get the current playing state of the sender.
         /// </summary>
-        public abstract PlayingState State { get; }
+        public abstract PlayingState State { get; protected set; }
 
         /// <summary>
         /// Get a value indicating if the sender is currently started.
         /// </summary>
-        public abstract bool IsStarted { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsStarted { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// Get a value indicating if the sender is currently paused.
         /// </summary>
-        public abstract bool IsPaused { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsPaused { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// Get a value indicating if the sender is currently stopped.
         /// </summary>
-        public abstract bool IsStopped { [return: MarshalAs(UnmanagedType.U1)] get; }
+        public abstract bool IsStopped { [return: MarshalAs(UnmanagedType.U1)] get; protected set; }
 
         /// <summary>
         /// This event is invoked after a successful call to <see cref="Start(QuadView)"/>
@@ -465,7 +465,7 @@ namespace MirrorOp.Managed
         /// <summary>
         /// Get a receiver endpoint with information about a particular IP address. If successful, the receiver's information will be reported in the <paramref name="endpoint"/> parameter.
         /// </summary>
-        public abstract int GetReceiverEndpoint(string ipAddress, ref ReceiverEndpoint endpoint);
+        public abstract int GetReceiverEndpoint(string ipAddress, out ReceiverEndpoint endpoint);
 
         /// <summary>
         /// Scan the network for all receivers currently running and ready to be contacted. If successful, all receivers information will be reported in the <paramref name="list"/> parameter.
@@ -473,7 +473,7 @@ namespace MirrorOp.Managed
         /// <b>NOTE:</b> The size of the buffer <paramref name="list"/> will need to be specified accordingly: either empty list will automatically be resized, non-empty list will be as long as the method returns.
         /// </para>
         /// </summary>
-        public abstract int DiscoverReceivers(ref ReceiverEndpointList list);
+        public abstract int DiscoverReceivers(out ReceiverEndpointList list);
 
         /// <summary>
         /// Login the sender into a receiver if we are not already logged in. This method will success only when the given code in <paramref name="code"/> matches the receiver's one. Furthermore, a username must be set for security purpose.

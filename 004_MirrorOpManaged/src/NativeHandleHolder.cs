@@ -1,6 +1,5 @@
 namespace MirrorOp.Managed {
     using System;
-    using MirrorOpSender;
     using Marshal=System.Runtime.InteropServices;
     
     

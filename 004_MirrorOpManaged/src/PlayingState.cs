@@ -7,6 +7,9 @@ namespace MirrorOp.Managed
 	{
 		Stopped,
 		Playing,
-		Paused
+		Paused,
+		STOPPED = Stopped,
+		RUNNING = Playing,
+		PAUSED = Paused
 	}
 }

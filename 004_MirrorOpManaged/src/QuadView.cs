@@ -14,6 +14,12 @@ namespace MirrorOp.Managed
 		UpperLeft = 0x1,
 		UpperRight = 0x2,
 		LowerLeft = 0x4,
-		LowerRight = 0x8
+		LowerRight = 0x8,
+		Empty = None,
+		View0 = Fullscreen,
+		View1 = UpperLeft,
+		View2 = UpperRight,
+		View3 = LowerLeft,
+		View4 = LowerRight
 	}
 }

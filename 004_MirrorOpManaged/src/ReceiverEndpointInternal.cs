@@ -11,6 +11,13 @@ namespace MirrorOp.Managed {
         
         unsafe private MirrorOpSender.ReceiverEndpoint* endpoint_;
 
+        /// <summary>
+        /// Takes over the record: it is freed when this wrapper is disposed.
+        /// </summary>
+        unsafe internal ReceiverEndpointInternal(MirrorOpSender.ReceiverEndpoint* endpoint) {
+            this.endpoint_ = endpoint;
+        }
+
 		private void _Dispose() {
 			System.GC.SuppressFinalize(this);
 			_DisposeUnmanaged();

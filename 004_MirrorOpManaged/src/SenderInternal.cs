@@ -111,7 +111,7 @@ namespace MirrorOp.Managed {
                 return is_remote_view_always_on_ ?? false;
             }
 
-            private set {
+            protected set {
                 using (AutoLock sync = new AutoLock(sync_)) {
                     if ((is_remote_view_always_on_ != null) && (is_remote_view_always_on_ == value)) {
                         return;
@@ -203,7 +203,7 @@ namespace MirrorOp.Managed {
                 return endpoint_;
             }
 
-            private set {
+            protected set {
                 endpoint_ = value;
             }
         }
@@ -281,7 +281,7 @@ namespace MirrorOp.Managed {
                 return is_h264_supported_ ?? false;
             }
 
-            private set {
+            protected set {
                 using (AutoLock sync = new AutoLock(sync_)) {
                     if ((is_h264_supported_ != null) && (is_h264_supported_ == value)) {
                         return;
@@ -301,7 +301,7 @@ namespace MirrorOp.Managed {
                 return is_logged_in_ ?? false;
             }
 
-            private set {
+            protected set {
                 // Kept so LoggedOut fires only after a real logged-in period, not on the
                 // first-ever assignment of false.
                 bool?   previously_logged_in;
@@ -342,7 +342,7 @@ namespace MirrorOp.Managed {
                 return is_started_ ?? false;
             }
 
-            private set {
+            protected set {
                 using (AutoLock sync = new AutoLock(sync_)) {
                     bool had_started = is_started_ != null;
                     if (had_started && (is_started_ == value)) {
@@ -367,7 +367,7 @@ namespace MirrorOp.Managed {
                 return is_paused_ ?? false;
             }
 
-            private set {
+            protected set {
                 using (AutoLock sync = new AutoLock(sync_)) {
                     bool had_paused   = is_paused_ != null;
                     if (had_paused && (is_paused_ == value)) {
@@ -391,7 +391,7 @@ namespace MirrorOp.Managed {
                 return is_stopped_ ?? true;
             }
 
-            private set {
+            protected set {
                 bool had_stopped;
                 using (AutoLock sync = new AutoLock(sync_)) {
                     had_stopped = is_stopped_ != null;
@@ -523,7 +523,7 @@ namespace MirrorOp.Managed {
                 return state_ ?? PlayingState.Stopped;
             }
 
-            private set {
+            protected set {
                 PlayingState old_value = State;
                 using (AutoLock sync = new AutoLock(sync_)) {
                     bool had_state  = state_ != null;

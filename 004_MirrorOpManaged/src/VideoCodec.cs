@@ -8,6 +8,8 @@ namespace MirrorOp.Managed
 		/// </summary>
 		Auto,
 		Jpeg = 4,
-		H264 = 7
+		H264 = 7,
+		H265 = 8,
+		H265_QuasaviaLl = 9
 	}
 }

@@ -1,15 +1,15 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Threading;
 using CSharp.Toolkit.Tasks;
 using Crestron.Zalbera.Canvas.messaging.data;
 using Crestron.Zalbera.Common.Impl.Logger;
-using Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
+using static Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
 using Crestron.Zalbera.Service;
 using Crestron.Zalbera.Common;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Common.Impl.Canvas;
-using Crestron.Zalbera.Common.Impl.Utilities;
 using Crestron.Zalbera.Common.Impl.Canvas.messaging.data;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
 using Crestron.Zalbera.Presentation.Core.Enums;
@@ -62,8 +62,8 @@ namespace Crestron.Zalbera.Canvas
                         {
                             _instance = new CanvasService();
                             // Initialize queues CreateCanvasController. Any command queued
-                            // afterwards runs after it on the same queue, but _canvasController
-                            // stays null until the asynchronous initialize callback fires.
+                            // afterwards runs after it on the same queue, which waits for the
+                            // initialize callback that sets _canvasController.
                             _instance.Initialize();
                         }
                     }
@@ -129,7 +129,15 @@ namespace Crestron.Zalbera.Canvas
             {
                 Log.Info(Tag, "Create.Canvas.Controller.STARTED");
 
-                ZalbeRaCanvasController.Instance.Initialize(OnCanvasInitializeComplete, OnCanvasInitializeFailed);
+                // The work queue waits for the controller's callback, so a command queued behind
+                // this task finds _canvasController set.
+                using (var initialized = new ManualResetEvent(false))
+                {
+                    ZalbeRaCanvasController.Instance.Initialize(
+                        c => { OnCanvasInitializeComplete(c); initialized.Set(); },
+                        (c, code, message) => { OnCanvasInitializeFailed(c, code, message); initialized.Set(); });
+                    initialized.WaitOne();
+                }
             }
             catch (Exception e)
             {
@@ -1487,25 +1495,32 @@ namespace Crestron.Zalbera.Canvas
         {
             return (ZalbeRaCanvasController source, CanvasUserResponse result) =>
             {
-                // The pending transaction is claimed here, so a later status event for the same id
-                // finds no handler. It is claimed even when callOuterCompleteHandler is false.
-                OuterTaskCompleted<CanvasTaskResult> onComplete = _transactionManager.CompleteWithSuccess<OuterTaskCompleted<CanvasTaskResult>>(transactionId);
-
                 // Only the deregister-style flows pass true, and they report success on the
-                // immediate reply. Every other command leaves the outer handler unanswered here
+                // immediate reply. Every other command leaves the pending transaction in place here
                 // and waits for a COMPLETE status event in OnCanvasStatusEvent, or for the
-                // timeout.
+                // timeout, so a status event arriving after the reply still finds its handler.
                 if (callOuterCompleteHandler)
                 {
+                    OuterTaskCompleted<CanvasTaskResult> onComplete = _transactionManager.CompleteWithSuccess<OuterTaskCompleted<CanvasTaskResult>>(transactionId);
+                    if (onComplete == null)
+                        return;
+
                     Log.Info(Tag, $"{taskName} - Receiver called back with success. TransactionId: { transactionId}]");
 
-                    // A result built from the immediate reply always carries IN_PROGRESS as its
-                    // canvas status, even though it is delivered through the complete handler.
-                    CanvasTaskResult taskResult = GetTaskResult(result);
+                    try
+                    {
+                        // A result built from the immediate reply always carries IN_PROGRESS as its
+                        // canvas status, even though it is delivered through the complete handler.
+                        CanvasTaskResult taskResult = GetTaskResult(result);
 
-                    Log.Info(Tag, string.Format("CanvasTaskResult: {0}", taskResult));
+                        Log.Info(Tag, string.Format("CanvasTaskResult: {0}", taskResult));
 
-                    onComplete(taskResult);
+                        onComplete(taskResult);
+                    }
+                    finally
+                    {
+                        CompleteTaskGuard(transactionId.GuardHandle);
+                    }
                 }
                 else
                 {

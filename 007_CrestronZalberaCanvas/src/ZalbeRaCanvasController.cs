@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using Crestron.Zalbera.Common.Enums;
 using Crestron.Zalbera.Common.Impl.Logger;
 using Crestron.Zalbera.Common.Impl.Canvas;
 using Crestron.Zalbera.Common.Impl.Canvas.messaging.data;
@@ -416,7 +415,7 @@ namespace Crestron.Zalbera.Canvas
                     {
                         IsPrimary = vs.IsPrimary,
                         Resolution = vs.Resolution.ToString(),
-                        Dpi = vs.Dpi.Height,
+                        Dpi = (long)vs.Dpi.Height,
                     };
                     displaysList.Add(display);
                     // If several displays report primary, the last one wins; with none,
@@ -1357,7 +1356,7 @@ namespace Crestron.Zalbera.Canvas
                     ErrorData = data;
                     // A receiver-side timeout is reported as TimedOut rather than Error so callers
                     // see the TIMEOUT error code instead of a generic receiver error.
-                    State = code.Equals(ErrorCodes.TimedOut) ? Status.TimedOut : Status.Error;
+                    State = code.Equals(ErrorCodes.TimedOut) ? Status.TimedOut : Status.Errored;
                 }
             }
         }

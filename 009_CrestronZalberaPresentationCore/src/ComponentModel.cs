@@ -602,7 +602,12 @@ namespace Crestron.Zalbera.Presentation.Core
 				InProgress = 1,
 				Errored = 2,
 				Complete = 3,
-				TimedOut = 4
+				TimedOut = 4,
+
+				// Names the senders use for the members above
+				Completed = Complete,
+				Error = Errored,
+				Timeout = TimedOut
 			}
 
 			#region Public Properties

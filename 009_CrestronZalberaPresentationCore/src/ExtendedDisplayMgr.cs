@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 using Crestron.Zalbera.Presentation.Core.DeviceContext;
 using Crestron.Zalbera.Presentation.Core.DeviceContext.Enums;
 using Crestron.Zalbera.Presentation.Core.DeviceContext.Structures;

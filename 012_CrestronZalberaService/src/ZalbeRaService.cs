@@ -10,8 +10,8 @@ namespace Crestron.Zalbera.Service
    using Presentation.Core.Enums;
    using Presentation.Core.Interfaces;
    using Presentation.Core.Utilities;
-   using Splashtop;
-   using Awind;
+   using Selrono;
+   using Quasavia;
    using WinApi = Presentation.Core.WinApi;
 
    public class ZalbeRaService : ComponentModel
@@ -50,14 +50,14 @@ namespace Crestron.Zalbera.Service
          {
             // Each factory builds a new sender for a given library path. The Splashtop factory
             // wraps the m360 facade and passes on the log message type.
-            factories.Add(path => new SplashtopZalbeRaSender(path, new SplashtopProvider() { Implementer = new m360.net.M360TxFacade() }, messageType));
-            SplashtopZalbeRaSender.SetLibraryInfo();
+            factories.Add(path => new SelronoZalbeRaSender(path, new SelronoProvider() { Implementer = new m360.net.M360TxFacade() }, messageType));
+            SelronoZalbeRaSender.SetLibraryInfo();
          }
 
          if (type.HasFlag(LibraryInformation.TypeOfLibrary.Blink))
          {
-            factories.Add(path => new AwindZalbeRaSender(path));
-            AwindZalbeRaSender.SetLibraryInfo();
+            factories.Add(path => new QuasaviaZalbeRaSender(path));
+            QuasaviaZalbeRaSender.SetLibraryInfo();
          }
 
          // LoadLibraries runs before the factories are stored, so the native libraries are in the
@@ -1513,6 +1513,10 @@ namespace Crestron.Zalbera.Service
       private void InitializeSenders(string path)
       {
          Log.Info(Tag, "InitializeSenders");
+
+         // Initialize(path, ...) alone has no factories yet: the default senders are built here.
+         if (_factories == null)
+            Initialize(Log.MessageType.None, IsDebugMode, path);
 
          // Every call appends new sender instances. ReInitialize does not clear this list, so
          // senders created by an earlier initialization stay in it alongside the new ones.

@@ -358,6 +358,17 @@ namespace Crestron.Zalbera.Quasavia
             }
         }
         /// <summary>
+        /// Closes the current sender and loads the service again from its defaults, as
+        /// InitializeTask does. On failure the status ends Unloaded.
+        /// </summary>
+        protected override void ReInitializeTask()
+        {
+            Log.Info(Tag, "task.reinitialize  STARTED");
+
+            CloseTask();
+            InitializeTask();
+        }
+        /// <summary>
         /// A failed lookup and a null endpoint both throw QueryFailure, carrying the SDK error
         /// text.
         /// </summary>

@@ -20,5 +20,7 @@ namespace Crestron.Zalbera.PeripheralLib
         /// </summary>
         [EnumMember]
         All = 7,
+        None = Invalid,
+        Audio = AudioRender,
     }
 }

@@ -65,7 +65,7 @@ namespace Caliburn.Micro.Toolkit
             _console = new ConsoleViewModel();
 
             TriggerFactory.Initialize();
-            ViewLocator.Initialize();
+            Conventions.ViewLocator.Initialize();
         }
 
         public ToolkitBootstrapper()

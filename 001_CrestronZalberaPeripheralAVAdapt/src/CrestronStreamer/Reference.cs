@@ -176,7 +176,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         private string ElementNameField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
-        private AVAdapter.CrestronStreamer.PerfMetric.MetricTypeEnum MetricTypeField;
+        private global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.PerfMetric.MetricTypeEnum MetricTypeField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private string MetricValueTypeField;
@@ -188,7 +188,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         private string SrcPadNameField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
-        private AVAdapter.CrestronStreamer.PerfMetric.TimeBasedMetricEnum TimeBasedMetricField;
+        private global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.PerfMetric.TimeBasedMetricEnum TimeBasedMetricField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private long ValueField;
@@ -243,7 +243,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public AVAdapter.CrestronStreamer.PerfMetric.MetricTypeEnum MetricType {
+        public global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.PerfMetric.MetricTypeEnum MetricType {
             get {
                 return this.MetricTypeField;
             }
@@ -295,7 +295,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public AVAdapter.CrestronStreamer.PerfMetric.TimeBasedMetricEnum TimeBasedMetric {
+        public global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.PerfMetric.TimeBasedMetricEnum TimeBasedMetric {
             get {
                 return this.TimeBasedMetricField;
             }
@@ -401,7 +401,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         private string ErrorInfoField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
-        private AVAdapter.CrestronStreamer.ErrorReport.ErrorTypeEnum ErrorTypeField;
+        private global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.ErrorReport.ErrorTypeEnum ErrorTypeField;
         
         [global::System.ComponentModel.BrowsableAttribute(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -466,7 +466,7 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public AVAdapter.CrestronStreamer.ErrorReport.ErrorTypeEnum ErrorType {
+        public global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.ErrorReport.ErrorTypeEnum ErrorType {
             get {
                 return this.ErrorTypeField;
             }
@@ -499,19 +499,24 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
             
             [System.Runtime.Serialization.EnumMemberAttribute()]
             ReportAndRestartWC = 2,
+            
+            // Names used by AVAdapter.ProcessPHError; the host never sends Restart.
+            Report = ReportOnly,
+            
+            Restart = 3,
         }
     }
 
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="CrestronStreamer.ICrestronStreamer", CallbackContract=typeof(AVAdapter.CrestronStreamer.ICrestronStreamerCallback))]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="CrestronStreamer.ICrestronStreamer", CallbackContract=typeof(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.ICrestronStreamerCallback))]
     public interface ICrestronStreamer {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/PlugAvDrivers", ReplyAction="http://tempuri.org/ICrestronStreamer/PlugAvDriversResponse")]
-        bool PlugAvDrivers(AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos);
+        bool PlugAvDrivers(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/PlugAvDrivers", ReplyAction="http://tempuri.org/ICrestronStreamer/PlugAvDriversResponse")]
-        System.Threading.Tasks.Task<bool> PlugAvDriversAsync(AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos);
+        System.Threading.Tasks.Task<bool> PlugAvDriversAsync(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/UnplugAvDrivers", ReplyAction="http://tempuri.org/ICrestronStreamer/UnplugAvDriversResponse")]
         bool UnplugAvDrivers();
@@ -520,10 +525,10 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         System.Threading.Tasks.Task<bool> UnplugAvDriversAsync();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/Connect", ReplyAction="http://tempuri.org/ICrestronStreamer/ConnectResponse")]
-        bool Connect(string strConnectionString, string certificate, int heartBeatInterval, int type, AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings);
+        bool Connect(string strConnectionString, string certificate, int heartBeatInterval, int type, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/Connect", ReplyAction="http://tempuri.org/ICrestronStreamer/ConnectResponse")]
-        System.Threading.Tasks.Task<bool> ConnectAsync(string strConnectionString, string certificate, int heartBeatInterval, int type, AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings);
+        System.Threading.Tasks.Task<bool> ConnectAsync(string strConnectionString, string certificate, int heartBeatInterval, int type, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/ICrestronStreamer/StartStream", ReplyAction="http://tempuri.org/ICrestronStreamer/StartStreamResponse")]
         bool StartStream(int type);
@@ -563,10 +568,10 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         void Heartbeat(System.DateTime dateTime);
         
         [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="http://tempuri.org/ICrestronStreamer/PMetricEvent")]
-        void PMetricEvent(AVAdapter.CrestronStreamer.PerfMetric[] perfMetrics);
+        void PMetricEvent(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.PerfMetric[] perfMetrics);
         
         [System.ServiceModel.OperationContractAttribute(IsOneWay=true, Action="http://tempuri.org/ICrestronStreamer/ErrorEvent")]
-        void ErrorEvent(AVAdapter.CrestronStreamer.ErrorReport errorReport);
+        void ErrorEvent(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.ErrorReport errorReport);
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -593,11 +598,11 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
                 base(callbackInstance, binding, remoteAddress) {
         }
         
-        public bool PlugAvDrivers(AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos) {
+        public bool PlugAvDrivers(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos) {
             return base.Channel.PlugAvDrivers(videoInfos, audioInfos);
         }
         
-        public System.Threading.Tasks.Task<bool> PlugAvDriversAsync(AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos) {
+        public System.Threading.Tasks.Task<bool> PlugAvDriversAsync(global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos) {
             return base.Channel.PlugAvDriversAsync(videoInfos, audioInfos);
         }
         
@@ -609,11 +614,11 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
             return base.Channel.UnplugAvDriversAsync();
         }
         
-        public bool Connect(string strConnectionString, string certificate, int heartBeatInterval, int type, AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings) {
+        public bool Connect(string strConnectionString, string certificate, int heartBeatInterval, int type, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings) {
             return base.Channel.Connect(strConnectionString, certificate, heartBeatInterval, type, videoInfos, audioInfos, settings);
         }
         
-        public System.Threading.Tasks.Task<bool> ConnectAsync(string strConnectionString, string certificate, int heartBeatInterval, int type, AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings) {
+        public System.Threading.Tasks.Task<bool> ConnectAsync(string strConnectionString, string certificate, int heartBeatInterval, int type, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.VideoInfo[] videoInfos, global::Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer.AudioInfo[] audioInfos, Crestron.Zalbera.Common.Impl.Peripheral.WCRuntimeSettings settings) {
             return base.Channel.ConnectAsync(strConnectionString, certificate, heartBeatInterval, type, videoInfos, audioInfos, settings);
         }
         
@@ -665,5 +670,6 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer {
         AudioPlayback = (AudioRender*2),
         VideoPlayback = (AudioPlayback*2),
         All = AudioRender | AudioPlayback | VideoPlayback,
+        StreamTypeBoth = AudioPlayback | VideoPlayback,
     }
 }

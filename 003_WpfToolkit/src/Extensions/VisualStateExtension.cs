@@ -1,5 +1,4 @@
 using System.Windows;
-using CSharp.Toolkit.Attributes;
 using CSharp.Toolkit.Logging;
 
 namespace Wpf.Toolkit.Extensions

@@ -1,5 +1,3 @@
-using LogId = Crestron.Zalbera.Common.Impl.Logger.Config.LogId;
-
 namespace Crestron.Zalbera.Canvas.messaging
 {
     /// <summary>
@@ -35,7 +33,10 @@ namespace Crestron.Zalbera.Canvas.messaging
         InvalidNotification    = -29000,///<Notification was malformed
         NotificationNotHandled = -29001,///<Notification was valid but not handled
         InvalidResponse        = -28000,///<Response was malformed
-        ResponseNotHandled     = -28001 ///<Response was valid but not handled
+        ResponseNotHandled     = -28001,///<Response was valid but not handled
+
+        AuthorizationRequired     = NotAuthorized,
+        UserAuthorizationRequired = AuthorizationFailed
     }
 }
 

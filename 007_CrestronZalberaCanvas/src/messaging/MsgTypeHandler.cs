@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Crestron.Zalbera.Canvas.conn;
 using Crestron.Zalbera.Canvas.messaging.data;
 using Crestron.Zalbera.Canvas.messaging.error;
 using Crestron.Zalbera.Common.Impl.Logger;

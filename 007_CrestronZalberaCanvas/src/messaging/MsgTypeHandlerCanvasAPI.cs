@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 
 using Crestron.Zalbera.Common.Impl.Logger;
-using Crestron.Zalbera.Common.Impl.Platform;
 using Crestron.Zalbera.Canvas.messaging.data;
 using Encoder = System.Text.Encoding;
 using Crestron.Zalbera.Canvas.serialization;

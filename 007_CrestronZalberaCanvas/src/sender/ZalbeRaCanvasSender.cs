@@ -2,6 +2,7 @@ using Crestron.Zalbera.Canvas.messaging;
 using Logger = Crestron.Zalbera.Common.Impl.Logger;
 using Crestron.Zalbera.Presentation.Core.Transport;
 using Crestron.Zalbera.Presentation.Core.Transport.Channel;
+using Crestron.Zalbera.Presentation.Core.Utilities;
 using System;
 using System.Collections.Generic;
 
@@ -38,9 +39,8 @@ namespace Crestron.Zalbera.Canvas.sender
 
         private ZalbeRaCanvasSender()
         {
-            // Until a real clock is assigned, Now is always zero, so every transaction shares one
-            // timestamp.
-            ReferenceClock = () => TimeSpan.Zero;
+            // A monotonic process clock, so transaction timestamps advance and timeouts fire.
+            ReferenceClock = () => Time.Elapsed;
         }
 
         public static ZalbeRaCanvasSender Instance

@@ -502,7 +502,7 @@ namespace Crestron.Zalbera.Canvas.serialization
 
                 // An "error" that is a JSON null falls through and the response is handled as a
                 // result.
-                if (error != null)
+                if (error != null && error.Type != JTokenType.Null)
                 {
                     if (error.Type != JTokenType.Object)
                     {

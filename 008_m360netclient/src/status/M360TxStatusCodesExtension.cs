@@ -1,5 +1,4 @@
 using System;
-using m360.net.presenter;
 
 namespace m360.net.client.status
 {

@@ -10,5 +10,7 @@ namespace Crestron.Zalbera.Presentation.Core.Transport
     {
         None = 0x00,
         AmWebSocket = 0x01,
+
+        Websocket = AmWebSocket,
     }
 }

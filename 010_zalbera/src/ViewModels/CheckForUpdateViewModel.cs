@@ -7,6 +7,7 @@ using zalbera.app;
 using zalbera.Events;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
 using Crestron.Zalbera.Presentation.Core;
+using Crestron.Zalbera.Presentation.Core.Utilities;
 using System.Windows;
 
 namespace zalbera.ViewModels

@@ -34,6 +34,7 @@ using ErrorCode = Crestron.Zalbera.Common.Interfaces.Canvas.ErrorCode;
 using TaskCompleted = Crestron.Zalbera.Common.Interfaces.Canvas.TaskCompleted<Crestron.Zalbera.Service.ZalbeRaService,
     System.Collections.Generic.IEnumerable<Crestron.Zalbera.Presentation.Core.Interfaces.IZalbeRaReceiverEndpoint>>;
 using TaskErrored = Crestron.Zalbera.Common.Interfaces.Canvas.TaskErrored<Crestron.Zalbera.Service.ZalbeRaService>;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 namespace zalbera.ViewModels
 {
     [Export]
@@ -700,6 +701,14 @@ namespace zalbera.ViewModels
         public void OnRefreshClicked()
         {
             Start(Option.Search);
+        }
+
+        /// <summary>
+        /// The receiver of the current presentation is gone: search again, so the list drops it.
+        /// </summary>
+        public void AlertViaDisconnect()
+        {
+            OnRefreshClicked();
         }
 
         /// <summary>
@@ -1386,7 +1395,10 @@ namespace zalbera.ViewModels
             Search,
             DelayedSearch,
             OpenRoomList,
-            OverrideSearch
+            OverrideSearch,
+
+            // Name the shell uses when auto discovery is on
+            AutoOnRoomlist = Search
         }
 
         public void OnMouseReleased(MouseButtonEventArgs args)

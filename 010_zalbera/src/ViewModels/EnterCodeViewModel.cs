@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows.Input;
 using Caliburn.Micro;
 using zalbera.Events;
-using zalbera.Observables;
 using zalbera.Properties;
 
 namespace zalbera.ViewModels

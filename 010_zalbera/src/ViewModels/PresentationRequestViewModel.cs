@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using System.ComponentModel.Composition;
 using zalbera.app;
 using Crestron.Zalbera.Presentation.Core;
-using Crestron.Zalbera.Common.Impl.Config;
 using System.Threading;
 
 namespace zalbera.ViewModels

@@ -13,6 +13,7 @@ using SourceRequestStatus = Crestron.Zalbera.Canvas.messaging.data.SourceRequest
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {

@@ -10,6 +10,7 @@ using zalbera.Events;
 using Crestron.Zalbera.Canvas.messaging.data;
 using SourceRequestStatus = Crestron.Zalbera.Canvas.messaging.data.SourceRequestStatus;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {

@@ -1,9 +1,7 @@
 using zalbera.app;
 using zalbera.Events;
-using zalbera.Messaging;
 using zalbera.Navigation;
 using zalbera.Properties;
-using zalbera.ResourceUtils;
 using zalbera.utilities;
 using zalbera.utilities.controls.buttons;
 using Caliburn.Micro;
@@ -25,6 +23,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {

@@ -21,6 +21,7 @@ using zalbera.app;
 using zalbera.app.Settings;
 using zalbera.Events;
 using zalbera.Properties;
+using Settings = zalbera.app.Settings.Settings;
 using zalbera.utilities;
 using zalbera.utilities.controls;
 

@@ -16,31 +16,22 @@ using zalbera.services;
 using zalbera.services.properties;
 using zalbera.utilities;
 using zalbera.utilities.controls;
-using zalbera.utilities.Keyboard;
 using Caliburn.Micro;
 using Caliburn.Micro.Toolkit.ComponentModel;
-using Crestron.Zalbera.Canvas.Interfaces.Features;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
 using Crestron.Zalbera.Presentation.Core;
-using Crestron.Zalbera.Presentation.Core.Entities;
 using Crestron.Zalbera.Presentation.Core.Enums;
-using Crestron.Zalbera.Presentation.Core.Events;
 using Crestron.Zalbera.Presentation.Core.Interfaces;
-using Crestron.Zalbera.Presentation.Core.Redux.DataConnect;
 using Crestron.Zalbera.Presentation.Core.Utilities;
 using Crestron.Zalbera.Presentation.Core.Utilities.Threading;
 using Crestron.Zalbera.Service;
-using Crestron.Zalbera.Service.Interfaces;
-using m360.Canvas;
-using m360.ctrl.core;
 using Microsoft.Win32;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using Newtonsoft.Json;
-using NuGet.Squirrel;
-using Squirrel;
 using ErrorCode = Crestron.Zalbera.Common.Interfaces.Canvas.ErrorCode;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 // ReSharper disable EmptyGeneralCatchClause
 

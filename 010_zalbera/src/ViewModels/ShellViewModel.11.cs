@@ -3,34 +3,20 @@ using Caliburn.Micro.Toolkit.ComponentModel;
 using Crestron.Zalbera.Canvas;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
-using Crestron.Zalbera.Presentation.Core.A4W;
-using Crestron.Zalbera.Presentation.Core.ZalbeRa;
-using Crestron.Zalbera.Presentation.Core.ExtendedDisplayMgr;
+using static Crestron.Zalbera.Presentation.Core.ExtendedDisplayMgr;
+using Crestron.Zalbera.Presentation.Core.Enums;
 using Crestron.Zalbera.Presentation.Core.Interfaces;
-using Crestron.Zalbera.Presentation.Core.RoomList;
-using Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
+using static Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using zalbera.app;
 using zalbera.app.Settings;
 using zalbera.services;
-using zalbera.ViewModels.Conferencing;
-using zalbera.ViewModels.Content;
-using zalbera.ViewModels.Controls;
-using zalbera.ViewModels.Dialogs;
-using zalbera.ViewModels.ForgetMe.Dialogs;
-using zalbera.ViewModels.Menus;
-using zalbera.ViewModels.Modes;
-using zalbera.ViewModels.Popups;
-using zalbera.ViewModels.Properties;
 using zalbera.dialogs;
 using zalbera.Events;
-using zalbera.logger;
 using zalbera.Navigation;
 using zalbera.services.properties;
 using zalbera.utilities;
-using zalbera.ViewModels.Dialogs.Proximity;
-using zalbera.ViewModels.DisplayMgr;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -41,6 +27,7 @@ using System.Windows.Threading;
 using Point = System.Windows.Point;
 using Screen = System.Windows.Forms.Screen;
 using Size = System.Windows.Size;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {
@@ -234,6 +221,61 @@ namespace zalbera.ViewModels
             WaitForClose,
             Closing
         }
+
+        // Moved in from AppViewModel; Idle is the state a fresh shell starts in, the same as None.
+        private enum CleanupState
+        {
+            None,
+            Idle = None,
+            CleanupRequested,
+            CleanupCompleted
+        }
+
+        public enum SenderOpeningMode
+        {
+            None,
+            Inputfile,
+            UriPath,
+            SetupIpAddress,
+            ShowConnectDialog
+        }
+
+        private static class LogCategory
+        {
+            public const string View = "view";
+            public const string System = "system";
+            public const string Audio = "audio";
+            public const string Sender = "sender";
+            public const string Update = "update";
+        }
+
+        IEnumerable<ScreenPosition> DeriveScreenLayout(ScreenPosition occupied)
+        {
+            // Nothing occupied means the whole display is free, so the only candidate is a single
+            // full-screen slot.
+            if(occupied == ScreenPosition.None)
+            return new[] { ScreenPosition.Fullscreen };
+            else
+            {
+                IEnumerable<ScreenPosition[]> layouts = new[]
+                {
+                    new[] { ScreenPosition.Fullscreen },
+                    new[] { ScreenPosition.FourUpperLeft, ScreenPosition.FourUpperRight, ScreenPosition.FourLowerLeft, ScreenPosition.FourLowerRight },
+                    new[] { ScreenPosition.SixUpperLeft, ScreenPosition.SixUpperRight, ScreenPosition.SixCenterRight, ScreenPosition.SixLowerLeft, ScreenPosition.SixLowerCenter, ScreenPosition.SixLowerRight },
+                    new[] { ScreenPosition.NineUpperLeft, ScreenPosition.NineUpperCenter, ScreenPosition.NineUpperRight,
+                            ScreenPosition.NineCenterLeft, ScreenPosition.NineCenter, ScreenPosition.NineCenterRight,
+                                ScreenPosition.NineLowerLeft, ScreenPosition.NineLowerCenter, ScreenPosition.NineLowerRight }
+                };
+
+                // Layouts are tried from fewest to most slots, and the first one owning any
+                // occupied position wins.
+                foreach(var layout in layouts.Where(_ => _.Any(entry => (occupied & entry) == entry)))
+                    return layout;
+
+                    // No layout matched any occupied bit, so the caller receives an empty sequence.
+                    return new ScreenPosition[0];
+                }
+            }
 
         internal void ResetRestartSequence()
         {

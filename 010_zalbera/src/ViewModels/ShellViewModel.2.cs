@@ -12,6 +12,7 @@ using Crestron.Zalbera.Service;
 using Microsoft.Win32;
 using System;
 using System.Windows.Threading;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {
@@ -296,7 +297,7 @@ namespace zalbera.ViewModels
 			NotifyOfPropertyChange(() => Endpoint);
 			NotifyOfPropertyChange(() => ShowEndpoint);
 			NotifyOfPropertyChange(() => HideEndpoint);
-			NotifyOfPropertyChange(() => ShowResponseTime);
+			NotifyOfPropertyChange(nameof(StatusBar.ShowResponseTime));
 
 			StatusBar.ShowClock = true;
 			StatusBar.IsLoggedIn = @new;

@@ -11,7 +11,6 @@ namespace zalbera.ViewModels {
     using System.Threading;
     using System.Windows;
     using Caliburn.Micro.Toolkit.ComponentModel;
-    using app.Events;
     using CSharp.Toolkit.Extensions;
     using ZalbeRa = Crestron.Zalbera.Presentation.Core;
     using Crestron.Zalbera.Service;
@@ -19,14 +18,8 @@ namespace zalbera.ViewModels {
     using System.Windows.Threading;
     using zalbera.dialogs;
     using app.Settings;
-    using CSharp.Toolkit.IO;
-    using CSharp.Toolkit.WPF;
-    using CSharp.Toolkit.WPF.Events;
     using Crestron.Zalbera.Common.Impl;
-    using Crestron.Zalbera.Common.IPCMessages;
     using Crestron.Zalbera.Presentation.Core;
-    using Crestron.Zalbera.Presentation.Core.SettingsMgr;
-    using Crestron.Zalbera.Presentation.Core.Transmit;
     using Crestron.Zalbera.Presentation.Core.Utilities;
     using Properties;
     using services;
@@ -34,6 +27,7 @@ namespace zalbera.ViewModels {
     using utilities;
     using utilities.controls;
     using Screen = System.Windows.Forms.Screen;
+    using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
     public partial class ShellViewModel : ConductorEx<ScreenEx>,
         IMMNotificationClient,

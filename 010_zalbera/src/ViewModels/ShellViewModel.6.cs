@@ -35,6 +35,7 @@ using zalbera.utilities;
 using zalbera.utilities.controls.buttons;
 using zalbera.utilities.controls.progress;
 using Path = System.Windows.Shapes.Path;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {

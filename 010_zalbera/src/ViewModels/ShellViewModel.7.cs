@@ -21,47 +21,32 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using zalbera.app;
 using zalbera.app.Settings;
-using zalbera.dialogs.about;
-using zalbera.dialogs.error;
-using zalbera.dialogs.escalate;
-using zalbera.dialogs.sharing;
 using zalbera.dialogs.diagnostics;
 using zalbera.dialogs.stopwatch;
-using zalbera.dialogs.webcam;
-using zalbera.dialogs.moderated;
 using zalbera.dialogs;
 using zalbera.Events;
 using zalbera.Navigation;
-using zalbera.Presenter;
 using zalbera.Properties;
-using zalbera.Crash;
 using zalbera.utilities.controls;
 using zalbera.utilities;
 using Caliburn.Micro.Toolkit.ComponentModel;
 using Caliburn.Micro;
-using Crestron.Zalbera.Canvas.Events;
 using Crestron.Zalbera.Canvas;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
-using Crestron.Zalbera.Presentation.Core.Dialogs;
 using Crestron.Zalbera.Presentation.Core.Enums;
-using Crestron.Zalbera.Presentation.Core.Events;
-using Crestron.Zalbera.Presentation.Core.Interface;
 using Crestron.Zalbera.Presentation.Core.Interfaces;
-using Crestron.Zalbera.Presentation.Core.Utilities.LibraryInformation;
+using static Crestron.Zalbera.Presentation.Core.Utilities.LibraryInformation;
 using Crestron.Zalbera.Presentation.Core.Utilities.Threading;
-using Crestron.Zalbera.Presentation.Core.Viewers;
 using Crestron.Zalbera.Presentation.Core;
-using Crestron.Zalbera.Raven.Agent;
-using Crestron.Zalbera.Receiver.Api;
 using Crestron.Zalbera.Service;
-using CSharpToolkit.Binding;
-using Crestron.Air.Media.TeamCollaboration.StartPresentation;
 using Wpf.Toolkit.Extensions;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Common.Interfaces.Peripheral;
 using Crestron.Zalbera.Presentation.Core.Utilities;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
+using Settings = zalbera.app.Settings.Settings;
 
 namespace zalbera.ViewModels
 {
@@ -611,7 +596,7 @@ namespace zalbera.ViewModels
                     OnMaxMonitorsChanged();
                     break;
 
-                case nameof(Settings.ExtendedDisplayPosition):
+                case nameof(Settings.ExtendedDisplayPos):
                     OnExtendedDisplayPositionChanged();
                     break;
 

@@ -9,16 +9,11 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using zalbera.app.configs;
-using zalbera.app.settings;
 using zalbera.app.Settings;
-using zalbera.custom.controls;
 using zalbera.dialogs;
 using zalbera.Events;
 using zalbera.Navigation;
-using zalbera.preferences;
 using zalbera.utilities;
-using zalbera.ViewModels.dialogdelegation;
-using zalbera.ViewModels.sessiondelegation;
 using Caliburn.Micro;
 using Caliburn.Micro.Toolkit.ComponentModel;
 using Crestron.Zalbera.Canvas;
@@ -30,8 +25,6 @@ using Crestron.Zalbera.Presentation.Core.Interfaces;
 using Crestron.Zalbera.Presentation.Core.Utilities;
 using Crestron.Zalbera.Presentation.Core.Utilities.Threading;
 using Crestron.Zalbera.Service;
-using Crestron.Zalbera.Service.Impl.AirPlay;
-using Crestron.Zalbera.Service.Interfaces.Canvas;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 
@@ -309,7 +302,7 @@ namespace zalbera.ViewModels
             }
             if (!Presenter.IsActive)
             {
-                Presenter.ResetButtonControlStates();
+                Presenter.ResetButtonControlStates(true);
 
                 if (!lightActivate)
                 {

@@ -22,10 +22,7 @@ using Microsoft.Win32;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using Crestron.Zalbera.Canvas;
-using zalbera.services.audio;
-using zalbera.analytics;
 using Lucene.Net.Util;
-using zalbera.analytics.ui;
 using System.Windows.Threading;
 using zalbera.utilities;
 using System.Collections.Concurrent;
@@ -429,7 +426,7 @@ namespace zalbera.ViewModels
 
         private void CanvasPresentationRequestDeny(CanvasRequestEventArgs args)
         {
-           SendCanvasPresentationRequestResponse(args, RequestStatus.DeniedSender);
+           SendCanvasPresentationRequestResponse(args, RequestStatus.Reject);
         }
 
         /// <summary>
@@ -437,7 +434,7 @@ namespace zalbera.ViewModels
         /// </summary>
         private void CanvasPresentationRequestApprove(CanvasRequestEventArgs args)
         {
-            SendCanvasPresentationRequestResponse(args, RequestStatus.Approved);
+            SendCanvasPresentationRequestResponse(args, RequestStatus.Approve);
             Presenter.SetWCJoinButtionInfoExclusion(false);
             IoC.Get<IEventAggregator>().Publish(new SenderEvent(SenderActionType.Play));
         }

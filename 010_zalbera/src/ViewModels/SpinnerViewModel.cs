@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using Caliburn.Micro.Toolkit.ComponentModel;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.ViewModels
 {

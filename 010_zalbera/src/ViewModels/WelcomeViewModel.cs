@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Windows.Input;
-using zalbera.utilities.Config;
 
 namespace zalbera.ViewModels
 {

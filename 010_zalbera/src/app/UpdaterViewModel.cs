@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Common.Api;
 using Crestron.Zalbera.Common.Impl.Logger;
 using Crestron.Zalbera.Presentation.Core;
 using Crestron.Zalbera.Presentation.Core.Utilities;

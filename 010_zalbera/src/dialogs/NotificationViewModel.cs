@@ -16,7 +16,6 @@ using Crestron.Zalbera.Canvas;
 using zalbera.app.Settings;
 
 using zalbera.utilities;
-using zalbera.utilities.extensions;
 
 namespace zalbera.dialogs
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using CSharp.Toolkit.Threading;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 
 namespace zalbera.utilities

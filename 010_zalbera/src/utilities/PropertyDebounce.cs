@@ -40,6 +40,14 @@ namespace zalbera.utilities
             Timer.Tick += (s, a) => Dispatch();
         }
 
+        /// <param name="start">Start waiting at once, as an Update would.</param>
+        public PropertyDebounce(Dispatcher dispatcher, Action<T> task, TimeSpan interval, bool start)
+            : this(dispatcher, task, interval)
+        {
+            if (start)
+                Update(default(T));
+        }
+
         /// <summary>
         /// Used to signal occurrence of new data.
         /// </summary>
@@ -106,6 +114,18 @@ namespace zalbera.utilities
         }
 
         /// <summary>
+        /// Stop the timer and forget the pending wait, so the next Update waits a full interval.
+        /// </summary>
+        public void Reset()
+        {
+            lock (_sync)
+            {
+                LastUpdate = TimeSpan.Zero;
+                Timer.Stop();
+            }
+        }
+
+        /// <summary>
         /// Stop the timer.
         /// </summary>
         public void Cancel()
@@ -115,6 +135,22 @@ namespace zalbera.utilities
                 // LastUpdate is kept, so an Update arriving after the interval fires at once.
                 Timer.Stop();
             }
+        }
+    }
+
+    /// <summary>
+    /// A debounce for an action without a value.
+    /// </summary>
+    public class PropertyDebounce : PropertyDebounce<bool>
+    {
+        public PropertyDebounce(Dispatcher dispatcher, Action task, TimeSpan interval, bool start)
+            : base(dispatcher, _ => task(), interval, start)
+        {
+        }
+
+        public void Update()
+        {
+            Update(true);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Crestron.Zalbera.Peripheral.Helpers
         /// </summary>
         public bool AudioInfoIsOK(PeripheralAudioFormat toCheck)
         {
-            Logger2.Conferencing.Info(Tag + "::" + nameof(AudioInfoIsOK));
+            Logger2.Conferencing.Info(Tag + "::" + nameof(AudioInfoIsOK), null);
 
             if (toCheck == null)
             {
@@ -99,7 +99,7 @@ namespace Crestron.Zalbera.Peripheral.Helpers
         /// </summary>
         public bool VideoInfoIsOK(PeripheralVideoFormat toCheck)
         {
-            Logger2.Conferencing.Info(Tag + "::" + nameof(VideoInfoIsOK));
+            Logger2.Conferencing.Info(Tag + "::" + nameof(VideoInfoIsOK), null);
 
             if (toCheck == null)
             {

@@ -131,9 +131,9 @@ namespace Crestron.Zalbera.Peripheral.Public
 
             // Driver plugging runs off the caller's thread. The result reaches the caller only
             // through Event_Peripherals under the id generated above.
-            Task.Run(() =>
+            Task.Run(async () =>
             {
-                if (this._avAdapter.PlugAvDrivers(audioFormat, videoFormat))
+                if (await this._avAdapter.PlugAvDrivers(audioFormat, videoFormat))
                 {
                     this.SendSuccessEvt(PeripheralOp.PLUGAVDRIVERS, messageId);
                 }
@@ -166,9 +166,9 @@ namespace Crestron.Zalbera.Peripheral.Public
         public void PlugSpeakerDriver()
         {
             int messageId = GenerateMsgID();
-            Task.Run(() =>
+            Task.Run(async () =>
             {
-                if (this._avAdapter.PlugAvDrivers(null, null))
+                if (await this._avAdapter.PlugAvDrivers(null, null))
                 {
                     this.SendSuccessEvt(PeripheralOp.PLUGSPEAKER, messageId);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.ComponentModel;
 
 namespace Caliburn.Micro.Toolkit.ComponentModel
@@ -91,7 +92,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
         validate(oldValue, value);
     }
 
-    protected void UpdateReference<T>(ref T property, T value, string name, Action<T, T> validate = null) where T : class
+    protected void UpdateReference<T>(ref T property, T value, [CallerMemberName] string name = null, Action<T, T> validate = null) where T : class
     {
       if (Common.Check.IsReferenceEqual(property, value))
         return;
@@ -113,7 +114,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
         validate(oldValue, value);
     }
 
-    protected void UpdateProperty<T>(ref T property, T value, string name, Action<T, T> validate = null)
+    protected void UpdateProperty<T>(ref T property, T value, [CallerMemberName] string name = null, Action<T, T> validate = null)
     {
       if (Common.Check.IsValueEqual(property, value))
         return;
@@ -135,7 +136,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
         validate(oldValue, value);
     }
 
-    protected void UpdateProperty(ref string property, string value, string name, Action<string, string> validate = null)
+    protected void UpdateProperty(ref string property, string value, [CallerMemberName] string name = null, Action<string, string> validate = null)
     {
       if (Common.Check.IsStringEqual(property, value))
         return;

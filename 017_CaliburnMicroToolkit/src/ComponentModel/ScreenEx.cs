@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Caliburn.Micro.Toolkit.ComponentModel
 {
@@ -102,7 +103,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     /// <param name="value">Value to set the property to.</param>
     /// <param name="name">Name of property changed.</param>
     /// <param name="validate">Convenience callback to refresh validation that should run when property was actually changed.</param>
-    protected void UpdateReference<T>(ref T property, T value, string name, Action<T, T> validate = null) where T : class
+    protected void UpdateReference<T>(ref T property, T value, [CallerMemberName] string name = null, Action<T, T> validate = null) where T : class
     {
       if (Common.Check.IsReferenceEqual(property, value))
         return;
@@ -141,7 +142,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     /// <param name="value">Value to set the property to.</param>
     /// <param name="name">Name of property changed.</param>
     /// <param name="validate">Convenience callback to refresh validation that should run when property was actually changed.</param>
-    protected void UpdateProperty<T>(ref T property, T value, string name, Action<T, T> validate = null)
+    protected void UpdateProperty<T>(ref T property, T value, [CallerMemberName] string name = null, Action<T, T> validate = null)
     {
       // Value overloads do no activation, even when the value is a screen.
       if (Common.Check.IsValueEqual(property, value))
@@ -178,7 +179,7 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     /// <param name="value">Value to set the property to.</param>
     /// <param name="name">Name of property changed.</param>
     /// <param name="validate">Convenience callback to refresh validation that should run when property was actually changed.</param>
-    protected void UpdateProperty(ref string property, string value, string name, Action<string, string> validate = null)
+    protected void UpdateProperty(ref string property, string value, [CallerMemberName] string name = null, Action<string, string> validate = null)
     {
       if (Common.Check.IsStringEqual(property, value))
         return;

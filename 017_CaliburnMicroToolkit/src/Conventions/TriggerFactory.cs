@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Interactivity;
+using TriggerBase = System.Windows.Interactivity.TriggerBase;
 using CSharp.Toolkit.Extensions;
 using CSharp.Toolkit.Logging;
 using Wpf.Toolkit.Behaviors;

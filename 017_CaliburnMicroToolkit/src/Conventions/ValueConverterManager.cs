@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Data;
-using CSharp.Toolkit.Unity;
 
 namespace Caliburn.Micro.Toolkit.Conventions
 {

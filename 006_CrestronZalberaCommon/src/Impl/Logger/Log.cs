@@ -17,7 +17,22 @@ namespace Crestron.Zalbera.Common.Impl.Logger
 			Information = 4,
 			Highlight = 16,
 			Warning = 32,
-			Error = 64
+			Error = 64,
+			Fatal = 128,
+			Instruments = 256,
+
+			// Names the callers use for the members above
+			Off = None,
+			VERBOSE = Verbose,
+			DEBUG = Debug,
+			INFO = Information,
+			Info = Information,
+			Warn = Warning,
+			Highlevel = Highlight,
+			Notice = Information,
+			Head = Highlight,
+			User = Information,
+			UserAndDeveloper = Debug
 		}
 
 		/// <summary>

@@ -115,7 +115,84 @@ namespace Crestron.Zalbera.Common.Interfaces.Canvas
         RemoteResponseNotHandled = -28001,
         RemotePropertyNotSettable = -27000,
         RemotePropertyNotChanged = -27001,
-        RemotePropertyFailedToSet = -27002
+        RemotePropertyFailedToSet = -27002,
+
+        // Names the callers use for the members above (each alias has the value its twin file uses)
+        Unsupported = NotSupported,
+        InternalError = MethodInvocationException,
+        CertificateError = CertificateFailed,
+        PropertyUnchanged = PropertyNotChanged,
+        InvalidValue = PropertyNotSettable,
+        PropertyError = PropertyUpdateException,
+        ModelNotAvailable = Null,
+
+        NotInitialized = ServiceUnitialized,
+        NotLoggedIn = LoggedOut,
+
+        ServiceLoadFailed = InvalidServiceState,
+        ServiceInitializeFailed = InitializationError,
+        EndpointQueryFailed = QueryFailed,
+        ServiceDiscoverFailed = DiscoverFailed,
+        ServiceLoginInvalidState = InvalidLoginState,
+        ServiceLoginFailed = LoginFailed,
+        ServiceConnectInvalidState = InvalidDisconnectState,
+        ServicePlayFailed = PlayFailed,
+        ServicePlayInvalidState = InvalidPlayState,
+        ServicePauseFailed = PauseFailed,
+        ServicePauseInvalidState = InvalidPauseState,
+        ServiceStopFailed = StopFailed,
+        ServiceStopInvalidState = InvalidStopState,
+
+        ZalbeRaSender_ValueOutOfRange = PropertyOutOfRange,
+        ZalbeRaSender_PropertyNotSettable = PropertyNotSettable,
+        ZalbeRaSender_LoadingFailure = InvalidServiceState,
+        ZalbeRaSender_QueryFailure = QueryFailed,
+        ZalbeRaSender_DiscoveryFailure = DiscoverFailed,
+        ZalbeRaSender_LoginFailure = LoginRejected,
+        ZalbeRaSender_ConnectionFailure = ConnectFailed,
+        ZalbeRaSender_StartingFailure = PlayFailed,
+        ZalbeRaSender_ModeratorRequired = ModeratorMode,
+        ZalbeRaSender_PausingFailure = PauseFailed,
+        ZalbeRaSender_StoppingFailure = StopFailed,
+        ZalbeRaSender_NotSupported = NotSupported,
+
+        UnknownFailure = InvalidServiceState,
+        ServiceNotInitialized = InitializationError,
+        InvalidAddress = SecureChannelFailed,
+        StreamNotReceived = QueryFailed,
+        CertificateMismatch = CertificateFailed,
+        TryingToConnect = ConnectFailed,
+        AuthorizationFailed = LoginRejected,
+        PasscodeRequired = LoginRequired,
+        PropertyUpdateFailed = PlayFailed,
+        FeatureNotSupported = PropertyNotSettable,
+        RemoteRequestFailed = PropertyUpdateException,
+        ValueMismatch = PropertyNotChanged,
+        ValueOutOfRange = PropertyOutOfRange,
+        ApiErrorTimeoutReached = DiscoverFailed,
+
+        CONNECT_ERROR = CanvasConnectFailed,
+        DISCONNECT_ERROR = CanvasDisconnectFailed,
+        REGISTER_USER_ERROR = CanvasRegisterFailed,
+        DEREGISTER_USER_ERROR = CanvasDeregisterFailed,
+        TIMEOUT = TimedOut,
+        NO_CONNECT = InvalidConnectState,
+        UNKNOWN = InvalidDisconnectState,
+        INTERNAL_ERROR = MethodInvocationException,
+        AUTHORIZATION_FAILED = LoginRejected,
+        AUTHORIZATION_REQUIRED = LoginRequired,
+        ERROR_INVALID_RESPONSE = ConnectFailed,
+
+        AuthorizationRequired = LoginRejected,      // 008: "Incorrect passcode"
+        AuthorizationNeeded = LoginRequired,        // 008: "Passcode required"
+        ProtocolError = ConnectFailed,
+
+        InvalidSecurityCode = LoginRejected,
+        SecurityCodeRequired = LoginRequired,
+        HttpsCertificatesValidationFailed = CertificateFailed,
+        SECURE_CHANNEL_REQUIRED = SecureChannelFailed,
+
+        PeripheralBusy = InvalidServiceState
     }
 
     #region 4SeriesReasonCode
@@ -172,6 +249,49 @@ namespace Crestron.Zalbera.Common.Interfaces.Canvas
         E10006,  /* GW_JSON_INVALID: JSON format is not valid received by Icon GW */
         E10007,  /* GW_APPLET_NOT_RUNNING: Applet is not running in Icon GW */
         E10008,  /* GW_NOT_FOUND: Icon Gateway not found */
+
+        // Names the callers use, by position (E1019 has none)
+        SUCCESS = E1000,
+        BAD_PARAMETER = E1001,
+        OPERATION_TIMEOUT = E1013,
+        OperationComplete = E1000,
+        OperationFailedInternalError = E1001,
+        AllocateTxFailedInternalError = E1002,
+        EstablishCryptoFailedInternalError = E1003,
+        SenderBusy = E1004,
+        PresentationInProgress = E1005,
+        ReadyToPresent = E1006,
+        FailedDuringRelease = E1007,
+        InvalidSourceString = E1008,
+        FailedHandleInstanceMismatch = E1009,
+        Reserved = E1010,
+        FailedMemoryAllocation = E1011,
+        UserNotFound = E1012,
+        InvalidHandle = E1013,
+        ByodUserStatusNotDetected = E1014,
+        ConnectionNotEstablished = E1015,
+        ConnectionClosed = E1016,
+        SenderNameNotInUse = E1017,
+        FailedDueToFaultyProjectionState = E1018,
+        SessionPasswordNotEnforced = E1020,
+        SessionUninitialized = E1060,
+        FailedSessionUserNotFound = E1061,
+        FailedSessionUserHandleInstanceMismatch = E1062,
+        FailedSessionUserAccessDenied = E1063,
+        FailedSessionUserAcknowledgementTimedOut = E1064,
+        FailedSessionEvent = E1070,
+        SessionUserAccessGranted = E1071,
+        SessionUserAcknowledgementTimedOut = E1072,
+        SessionUserAcknowledgementAccessDenied = E1073,
+        SessionUserAcknowledgementAccessGranted = E1074,
+        FailedAcrobatWorkerMethod = E10001,
+        UserClientConnectionfailed = E10002,
+        UserClientLoginRequired = E10003,
+        UserClientLoginRejected = E10004,
+        UserClientInvalidConnectState = E10005,
+        UserClientInvalidDisconnectState = E10006,
+        UserClientDisconnectfailed = E10007,
+        UserClientRegisterFailed = E10008,
     }
 
     /// <summary>
@@ -188,6 +308,11 @@ namespace Crestron.Zalbera.Common.Interfaces.Canvas
         NotImplemented,
         AuthenticationFailed,
         TimeOut,
+
+        COMPLETE = Success,
+        IN_PROGRESS = Uninitialized,
+        FAILED = UnexpectedError,
+        TASK_TIMED_OUT = TimeOut,
     }
     #endregion
 }

@@ -56,6 +56,57 @@ namespace Crestron.Zalbera.Common.Interfaces.Peripheral
         , UnplugAvDrivers
         , PlugSpeakerDriver
         , UnplugSpeakerDriver
+        // Only the application sends or handles these.
+        , Closing
+        , ConfirmDeviceMismatchYes
+        , Initialize
+        , Deinitialize
+        , Shutdown
+        , Shutdown2
+        , Nothing
+        , PeripheralOp_ConnectToService
+        , PeripheralOp_PlugAvDrivers
+        , PeripheralOp_CallStart
+        , PeripheralOp_CallStop
+        , PeripheralOp_RunCEC
+
+        // Names used by the peripheral manager.
+        , IDLE = Invalid
+        , REGISTER = Register
+        , UNREGISTER = Unregister
+        , ACQUIRE = Acquire
+        , RELEASE = Release
+        , STARTDEVICE = StartDev
+        , STOPDEVICE = StopDev
+        , STARTHID = StartHID
+        , STOPHID = StopHID
+        , STARTGSTREAMER = StartGStreamer
+        , STOPGSTREAMER = StopGStreamer
+        , PERIPHERALHOST_RESTARTING = RestartingPeripheralHostOnError
+        , PERIPHERALHOST_RESTARTED = RestartedPeripheralHostOnError
+        , NOSWITCH_REBOOT_PERIPHERALHOST = ForcePeripheralRestart
+        , PLUGAVDRIVERS = PlugAvDrivers
+        , UNPLUGAVDRIVERS = UnplugAvDrivers
+        , PLUGSPEAKER = PlugSpeakerDriver
+        , UNPLUGSPEAKER = UnplugSpeakerDriver
+
+        // Names used by the application.
+        , Start = Acquire
+        , Start2 = StartDev
+        , Stop = StopDev
+        , Stop2 = Release
+        , PeripheralOp_Start = StartGStreamer
+        , PeripheralOp_Stop = StopGStreamer
+        , RestartingPeripheralHost = RestartingPeripheralHostOnError
+        , RestartPeripheralHost = RestartedPeripheralHostOnError
+        , Reset = ForcePeripheralRestart
+        // Sent when the lock screen stops a session still being set up: the host is restarted.
+        , ConfirmDeviceMismatchNo = ForcePeripheralRestart
+        , PeripheralOp_PlugAvDriversFinished = PlugAvDrivers
+        , PeripheralOp_UnplugAVDrivers = UnplugAvDrivers
+        , PeripheralOp_PlugSpeaker = PlugSpeakerDriver
+        , PeripheralOp_UnplugSpeaker = UnplugSpeakerDriver
+        , Noop = Nothing
     }
 
     public interface IWCManager
@@ -115,6 +166,17 @@ namespace Crestron.Zalbera.Common.Interfaces.Peripheral
         , ReportAndStopWC
         , ReportAndRestartWC
         , StopProcessError
+
+        // Names used by the AV adapter.
+        , ToastOnly = ReportOnly
+        , ToastAndReconnect = ReportAndRestartWC
+        , ToastAndRestart = StopProcessError
+
+        // Names used by the application.
+        , WirelessConferencingError = ReportOnly
+        , WirelessConferencingAbortDueToHDMISyncBlocked = ReportAndStopWC
+        , WirelessConferencingStopFailed = ReportAndRestartWC
+        , WirelessConferencingStopProcessing = StopProcessError
     }
 
     public delegate void ToastEventHandler(ToastEventType type);

@@ -13,6 +13,8 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         MuteAll,
         DockAll,
         SessionControlAllowed,
-        DisconnectAll
+        DisconnectAll,
+
+        PresentationControl = SessionControlAllowed
     };
 }

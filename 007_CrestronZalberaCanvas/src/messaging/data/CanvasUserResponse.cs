@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
 
 namespace Crestron.Zalbera.Canvas.messaging.data

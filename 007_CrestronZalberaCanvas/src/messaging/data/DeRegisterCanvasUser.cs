@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 
 namespace Crestron.Zalbera.Canvas.messaging.data

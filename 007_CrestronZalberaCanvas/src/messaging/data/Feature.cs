@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -22,7 +21,12 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         Move,
         Mute,
 
-        Supplemental
+        Supplemental,
+
+        Stream = Streaming,
+        MuteAll = Mute,
+        ClientStream = Supplemental,
+        ContentSharing = Streaming
     };
 
     public class Feature

@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
@@ -58,7 +57,10 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         FullScreen,
         NotFullScreen,
         SessionDelegation,
-        Disconnect
+        Disconnect,
+
+        Transmit = StartPresentation,
+        EDelegateSession = StartPresentation
     };
 
     [JsonConverter(typeof(StringEnumConverter))]
@@ -68,7 +70,9 @@ namespace Crestron.Zalbera.Canvas.messaging.data
 
         AutoApprove,
         AskMe,
-        AutoDeny 
+        AutoDeny,
+
+        DelegateAsParticipant = AskMe
     }
 
     [JsonConverter(typeof(StringEnumConverter))]
@@ -83,7 +87,10 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         Stopping,
         Stopped,
         Docked,
-        Error
+        Error,
+
+        STREAM_START,
+        STREAM_PAUSE
     };
 
     [JsonConverter(typeof(StringEnumConverter))]
@@ -118,7 +125,10 @@ namespace Crestron.Zalbera.Canvas.messaging.data
 
         Mute,
         UnMute,
-        Error
+        Error,
+
+        MUTE_ON,
+        MUTE_OFF
     };
 
     [JsonConverter(typeof(StringEnumConverter))]
@@ -128,7 +138,10 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         /// There is no Uninitialized member, so an unset value defaults to FullScreen.
         /// </summary>
         FullScreen,
-        NotFullScreen
+        NotFullScreen,
+
+        FULLSCREEN_ON = FullScreen,
+        FULLSCREEN_OFF = NotFullScreen
     };
 
     public class FeatureState

@@ -1,5 +1,4 @@
 using System;
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -13,7 +12,14 @@ namespace Crestron.Zalbera.Canvas.messaging.data
         Pause,
         Mute,
         UnMute,
-        FullScreen
+        FullScreen,
+        WCUserMute,
+        MasterMute,
+
+        DockPresent = Dock,
+        DockPlay = Play,
+        MinMax = FullScreen,
+        AudioMute = Mute
     };
 
     public class SourceCapability

@@ -1,4 +1,3 @@
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 using System.Text;
 

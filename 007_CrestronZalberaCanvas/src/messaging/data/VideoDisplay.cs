@@ -1,5 +1,4 @@
 using System;
-using Crestron.Zalbera.Canvas.messaging.validation;
 using Newtonsoft.Json;
 
 namespace Crestron.Zalbera.Canvas.messaging.data

@@ -2,7 +2,12 @@ using System;
 
 namespace Crestron.Zalbera.Presentation.Core.Utilities.Exceptions
 {
-    using Zalbera.Common.Utils.Exceptions;
+    /// <summary>
+    /// The untyped base that the exception manager keeps its handlers as.
+    /// </summary>
+    public interface IExceptionHandler
+    {
+    }
 
     /// <summary>
     /// Implements the <see cref="IExceptionHandler"/> interface.

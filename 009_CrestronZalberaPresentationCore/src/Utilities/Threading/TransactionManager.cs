@@ -89,7 +89,9 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.Threading
         {
             Log.Info(MODULE_NAME, "TransactionManager construction: {0}", DefaultTimeout);
             waitingResponses = new ConcurrentDictionary<TTransaction, ResponseCacheData>();
-            timeouts = new SortedList<DateTime, TTransaction>();
+            // The comparer never reports two deadlines equal, so transactions that share a deadline
+            // are kept side by side (in start order) instead of the second Add throwing.
+            timeouts = new SortedList<DateTime, TTransaction>(Comparer<DateTime>.Create((x, y) => x < y ? -1 : 1));
             waitEvent = new AutoResetEvent(false);
             Timeout = timeout;
 

@@ -240,7 +240,10 @@ namespace zalbera.app.Settings
             Beta,
             QE,
             Released,
-            Debug
+            Debug,
+
+            // Name the shell uses for the presenters tool's mode
+            NONE = Developer
         }
 
         public enum UserLockedOptions

@@ -1,3 +1,5 @@
+using static zalbera.app.Settings.Settings;
+
 namespace zalbera.app.Settings
 {
 	using System;

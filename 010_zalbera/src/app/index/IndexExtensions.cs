@@ -8,7 +8,7 @@ using Crestron.Zalbera.Presentation.Core.Utilities;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Util;
 using CSRBStates = Crestron.Zalbera.Presentation.Core.Enums.ConnectionState.CSRBStates;
@@ -21,7 +21,7 @@ namespace zalbera.app.index
         /// Every parser in this file uses this version, so queries are analyzed the same way as the
         /// documents they search.
         /// </summary>
-        public static readonly Lucene.Net.Util.Version IndexerVersion = Lucene.Net.Util.Version.LUCENE_30;
+        public static readonly LuceneVersion IndexerVersion = LuceneVersion.LUCENE_48;
 
         public static class Fields
         {
@@ -71,8 +71,8 @@ namespace zalbera.app.index
         #region Read Write
 
         /// <summary>
-        /// Every field is stored and analyzed, so values are tokenized by the analyzer. Exact-term
-        /// lookups, such as the id TermQuery in Delete, match only what that analyzer produces.
+        /// Every field but the id is stored and analyzed, so values are tokenized by the analyzer. The
+        /// id is stored whole, so the exact-term lookup in Delete matches it.
         /// </summary>
         private static void Write(this Document document, string name, string value)
         {
@@ -297,7 +297,7 @@ namespace zalbera.app.index
             // A hit on either address or hostname is enough, because the terms are ORed.
             var multiParser = new MultiFieldQueryParser(IndexerVersion, new[] { "endpoint.address", "endpoint.hostname" }, analyzer)
                            {
-                               DefaultOperator = QueryParser.Operator.OR,
+                               DefaultOperator = Operator.OR,
                                FuzzyMinSim = 0.7f,
                            };
 
@@ -414,7 +414,7 @@ namespace zalbera.app.index
                 return;
 
             var document = new Document();
-            document.Write(Fields.Document.Id, endpoint.GetDocumentId());
+            document.Add(new Field(Fields.Document.Id, endpoint.GetDocumentId(), Field.Store.YES, Field.Index.NOT_ANALYZED));
             document.Write(Fields.Document.Type, endpoint.GetDocumentType());
             document.Write(Fields.Endpoint.ListType, endpoint.ListType.ToString());
             document.Write(Fields.Endpoint.IsFavorite, endpoint.IsFavorite);

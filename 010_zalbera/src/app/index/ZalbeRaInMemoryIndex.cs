@@ -6,7 +6,6 @@ using Crestron.Zalbera.Presentation.Core.Utilities;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using Lucene.Net.Util;
 
@@ -28,17 +27,15 @@ namespace zalbera.app.index
         public IEnumerable<IZalbeRaReceiverEndpoint> Endpoints()
         {
             using (var analyzer = CreateAnalyzer())
-            using (var reader = IndexReader.Open(Directory, true))
-            using (var searcher = new IndexSearcher(reader))
-                return searcher.Endpoints(analyzer).ToList();
+            using (var reader = DirectoryReader.Open(Directory))
+                return new IndexSearcher(reader).Endpoints(analyzer).ToList();
         }
 
         public IEnumerable<IZalbeRaReceiverEndpoint_AM22> Endpoints(string searchText)
         {
             using (var analyzer = CreateAnalyzer())
-            using (var reader = IndexReader.Open(Directory, true))
-            using (var searcher = new IndexSearcher(reader))
-                return searcher.Endpoints(analyzer, searchText).ToList();
+            using (var reader = DirectoryReader.Open(Directory))
+                return new IndexSearcher(reader).Endpoints(analyzer, searchText).ToList();
         }
 
         /// <summary>

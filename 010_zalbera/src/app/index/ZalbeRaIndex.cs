@@ -5,7 +5,6 @@ using Crestron.Zalbera.Presentation.Core.Utilities;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using Lucene.Net.Support;
 using Lucene.Net.Util;
@@ -18,9 +17,6 @@ namespace zalbera.app.index
 
         internal ZalbeRaIndex(string userSettingsPath)
         {
-            // Set before the indexes are created, so the flag is already in effect when they run.
-            Cryptography.FIPSCompliant = true;
-
             // The on-disk index lives in an "index" subfolder of the user settings path.
             var indexPath = System.IO.Path.Combine(userSettingsPath, Tag);
 

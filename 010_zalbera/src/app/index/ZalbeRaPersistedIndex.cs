@@ -6,7 +6,6 @@ using Crestron.Zalbera.Presentation.Core.Utilities;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using Lucene.Net.Util;
 
@@ -28,9 +27,8 @@ namespace zalbera.app.index
                 return new IZalbeRaReceiverEndpoint[] { };
 
             using (var analyzer = CreateAnalyzer())
-            using (var reader = IndexReader.Open(Directory, true))
-            using (var searcher = new IndexSearcher(reader))
-                return searcher.Endpoints(analyzer).ToList();
+            using (var reader = DirectoryReader.Open(Directory))
+                return new IndexSearcher(reader).Endpoints(analyzer).ToList();
         }
         /// <summary>
         /// Same as Endpoints but typed for the wider interface; ToList again runs before disposal.
@@ -41,9 +39,8 @@ namespace zalbera.app.index
                 return new IZalbeRaReceiverEndpoint_AM22[] { };
 
             using (var analyzer = CreateAnalyzer())
-            using (var reader = IndexReader.Open(Directory, true))
-            using (var searcher = new IndexSearcher(reader))
-                return searcher.Endpoints_AM22(analyzer).ToList();
+            using (var reader = DirectoryReader.Open(Directory))
+                return new IndexSearcher(reader).Endpoints_AM22(analyzer).ToList();
         }
 
         /// <summary>

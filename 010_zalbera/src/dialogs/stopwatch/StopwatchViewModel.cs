@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using zalbera.app.Settings;
 using zalbera.Properties;
+using Settings = zalbera.app.Settings.Settings;
 using Caliburn.Micro;
 using Caliburn.Micro.Toolkit.ComponentModel;
 using Wpf.Toolkit.Extensions;

@@ -22,6 +22,7 @@ using SystemControlType = System.Windows.Forms.Control;
 using VisibilityType = System.Windows.Visibility;
 using zalbera.ViewModels;
 using Crestron.Zalbera.Presentation.Core.Enums;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.services.properties
 {

@@ -95,7 +95,7 @@ namespace zalbera.utilities.TreeHelpers
         /// <summary>
         /// A null result converts to null for reference types.
         /// </summary>
-        public static ParentType FindVisualParent<ParentType>(object obj, VisualFindOptions options = null) => (ParentType)FindVisualParent(typeof(ParentType), obj, options);
+        public static ParentType FindVisualParent<ParentType>(this object obj, VisualFindOptions options = null) => (ParentType)FindVisualParent(typeof(ParentType), obj, options);
 
 
         public static object FindVisualChild(Type childType, object startingObject, VisualFindOptions options = null)
@@ -254,7 +254,7 @@ namespace zalbera.utilities.TreeHelpers
         }
 
 
-        public static HitTestResult HitTestIgnoreInvisible(Visual reference, Point pt)
+        public static HitTestResult HitTestIgnoreInvisible(this Visual reference, Point pt)
         {
             HitTestResult hit = null;
 

@@ -1,6 +1,5 @@
 using m360.net.messaging;
 using m360.net.messaging.data;
-using m360.net.messaging.request;
 using m360.net.messaging.session;
 using Newtonsoft.Json.Linq;
 

@@ -239,7 +239,36 @@ namespace m360.net
             StopAudioEnd = 0x0007_1001,
             DisconnectBegin = 0x0008_0000,
             DisconnectEnd = 0x0008_0001,
-            MessageReceived = 0x0009_0000			
+            MessageReceived = 0x0009_0000,
+
+            /// <summary>
+            /// The names the sender (Crestron.Zalbera.Selrono) and the test presenter
+            /// (m360.net.client) use for the codes above. SessionClosed and DeviceRemoved have no
+            /// code above, so they take the next values of the audio stop group.
+            /// </summary>
+            SenderControlPlayFailed = StartNoVideo,
+            SenderControlPlayStopped = StopVideoEnd,
+            SenderControlNetworkDisconnect = ConnectionNetwork,
+            SenderControlDeviceDisconnect = Disconnect,
+            ZalbeRaSenderSessionDisconnect = DisconnectEnd,
+            ZalbeRaSenderSessionProjectPlayInfoChanged = StartEnd,
+            ZalbeRaSenderPeripheralAudioPlayStarted = StartAudioEnd,
+            ZalbeRaSenderPeripheralAudioPlayStopped = StopAudioEnd,
+            ZalbeRaSenderPeripheralAudioPlayFailed = StartAudioConnectFail,
+            ZalbeRaSenderPeripheralAudioDeviceNotFound = StartAudioDeviceNotFound,
+            ZalbeRaSenderPeripheralAudioDeviceOpenFailed = StartAudioSourceError,
+            ZalbeRaSenderPeripheralAudioFormatNotSupported = StartAudioEncoderError,
+            ZalbeRaSenderPeripheralAudioNetworkDisconnect = StartAudioBadNetwork,
+            ZalbeRaSenderPeripheralAudioConnectionLost = StartAudioSocketError,
+            ZalbeRaSenderPeripheralAudioSessionClosed = 0x0007_1002,
+            ZalbeRaSenderPeripheralAudioDeviceRemoved = 0x0007_1003,
+            Connected = ConnectionEnd,
+            ConnectionLost = DisconnectEnd,
+            AppStartedPlaying = StartEnd,
+            AppStopPlaying = StopVideoEnd,
+            TxStopPlaying = StopVideoBegin,
+            TxPausedPlaying = Pause,
+            TxDisconnected = Disconnect
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Caliburn.Micro.Toolkit.ComponentModel;
 
 using Crestron.Zalbera.Presentation.Core;
 using Rectangle=System.Drawing.Rectangle;
+using DeviceContext = Crestron.Zalbera.Presentation.Core.DeviceContext;
 
 namespace zalbera.dialogs.diagnostics.pages
 {

@@ -16,7 +16,6 @@ using zalbera.utilities;
 using zalbera.utilities.Binding;
 using zalbera.utilities.Collections;
 using zalbera.utilities.controls.Adorners;
-using zalbera.utilities.Threading;
 using zalbera.utilities.TreeHelpers;
 using zalbera.utilities.Types;
 using TextBox = System.Windows.Controls.TextBox;

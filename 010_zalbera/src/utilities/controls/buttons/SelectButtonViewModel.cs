@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Media;
-using zalbera.utilities.controls.view_model.select_panel;
 using Caliburn.Micro;
 
 namespace zalbera.utilities.controls.buttons

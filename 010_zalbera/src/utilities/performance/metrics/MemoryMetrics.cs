@@ -3,6 +3,7 @@ using System.Linq;
 using zalbera.utilities.performance.components;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Presentation.Core.Utilities;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.utilities.performance.metrics
 {

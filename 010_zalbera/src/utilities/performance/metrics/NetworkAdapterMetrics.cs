@@ -8,6 +8,7 @@ using System.Text;
 using zalbera.utilities.performance.components;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Presentation.Core.Utilities;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.utilities.performance.metrics
 {

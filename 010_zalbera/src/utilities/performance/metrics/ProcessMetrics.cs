@@ -5,6 +5,7 @@ using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Presentation.Core.Utilities;
 using zalbera.app;
 using zalbera.utilities.performance.components;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.utilities.performance.metrics
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Crestron.Zalbera.Common.Impl;
 using Crestron.Zalbera.Presentation.Core.Utilities;
 using zalbera.utilities.performance.components;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace zalbera.utilities.performance.metrics
 {

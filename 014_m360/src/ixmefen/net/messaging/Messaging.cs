@@ -1,14 +1,14 @@
 using System;
 using Newtonsoft.Json.Linq;
-using M360Tx;
-using ixmefen.net.messaging.data;
-using ixmefen.net.messaging.error;
-using ixmefen.net.messaging.receiver;
-using ixmefen.net.messaging.sender;
-using ixmefen.net.messaging.session;
-using ixmefen.net.serialization;
+using static m360.net.M360Tx;
+using m360.net.messaging.data;
+using m360.net.messaging.error;
+using m360.net.messaging.receiver;
+using m360.net.messaging.sender;
+using m360.net.messaging.session;
+using m360.net.serialization;
 
-namespace ixmefen.net.messaging
+namespace m360.net.messaging
 {
     /// <summary>
     /// Maps method names to typed payloads and routes inbound requests and notifications from the

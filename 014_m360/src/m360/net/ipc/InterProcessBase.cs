@@ -4,6 +4,7 @@ using System.IO.Pipes;
 using System.Text;
 using System.Threading.Tasks;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 
 namespace m360.net.ipc
 {

@@ -8,7 +8,11 @@ namespace m360.net.ipc
     public enum InterProcessChannel
     {
         None,
-        General
+        General,
+
+        // The names the test presenter (MCC) and the app's presenters tool (Base) use:
+        MCC = General,
+        Base = General
     }
 
     /// <summary>
@@ -22,6 +26,20 @@ namespace m360.net.ipc
         ClientSettingsCommand,
         ClientLoginCommand,
         ClientConnectCommand,
-        ClientStatusMessage
+        ClientStatusMessage,
+
+        // The names the test presenter (m360.net.client) uses:
+        CommandClientStart = ClientStartCommand,
+        CommandClientStop = ClientStopCommand,
+        ClientSettings = ClientSettingsCommand,
+        CommandClientLogin = ClientLoginCommand,
+        CommandClientConnect = ClientConnectCommand,
+        ClientStatus = ClientStatusMessage,
+
+        // The names the app's presenters tool uses:
+        StartClient = ClientStartCommand,
+        StopClient = ClientStopCommand,
+        LoginClient = ClientLoginCommand,
+        ConnectClient = ClientConnectCommand
     }
 }

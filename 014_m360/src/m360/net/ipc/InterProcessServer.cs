@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Crestron.Zalbera.Common.Impl;
+using Logger = Crestron.Zalbera.Common.Impl.Logger;
 using System.IO.Pipes;
 
 namespace m360.net.ipc

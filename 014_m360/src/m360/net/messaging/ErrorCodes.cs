@@ -22,5 +22,18 @@ namespace m360.net.messaging
         NotificationNotHandled = -29001,
         InvalidResponse = -28000,
         ResponseNotHandled = -28001,
+
+        // Authorization errors whose data carries the receiver's nonce (AuthorizationRequired):
+        ClientAuthorizationRequired = NotAuthorized,
+        ClientBearerAuthorizationRequired = AuthorizationFailed,
+
+        // The names the senders use for the codes above:
+        Unauthorized = NotAuthorized,
+        AuthorizationNeeded = NotAuthorized,
+        AuthorizationRequired = AuthorizationFailed,
+        OperationTimedOut = TimedOut,
+        InitializationError = TimedOut,
+        InternalError = Internal,
+        RuntimeError = Internal,
     };
 }

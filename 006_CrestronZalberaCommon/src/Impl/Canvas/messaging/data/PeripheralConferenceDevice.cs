@@ -27,7 +27,11 @@ namespace Crestron.Zalbera.Common.Impl.Canvas.messaging.data
 			Audio		= 1,
 			Video		= 2,
 			HID			= 3,
-			AudioVideo  = 4
+			AudioVideo  = 4,
+			audio		= Audio,
+			video		= Video,
+			hid			= HID,
+			audiovideo	= AudioVideo
 		}
 
 		[JsonProperty("description")]

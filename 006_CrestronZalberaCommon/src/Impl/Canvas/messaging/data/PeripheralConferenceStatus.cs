@@ -9,7 +9,9 @@ namespace Crestron.Zalbera.Common.Impl.Canvas.messaging.data
 			Unavailable = 0,
 			Available = 1,
 			InUse = 2,
-			Error = 99
+			Error = 99,
+			invalid = Error,
+			available = Available
 		}
 
 		public enum PeripheralBlockEnum
@@ -20,7 +22,10 @@ namespace Crestron.Zalbera.Common.Impl.Canvas.messaging.data
 			/// </summary>
 			None,
 			NoHDMIoutSync,
-			ClientNotConnected
+			ClientNotConnected,
+			RESTART = ClientNotConnected,
+			HDMISyncOutBlocked = NoHDMIoutSync,
+			NoPeripherals = None
 		}
 
 		[JsonProperty("state")]

@@ -31,7 +31,7 @@ namespace zalbera.app.index.components.storage {
         {
           // Any failure while checking is taken as a broken index: the folder is deleted and false
           // is returned.
-          return System.IO.Directory.Exists(_path) && Directory != null && IndexReader.IndexExists(Directory);
+          return System.IO.Directory.Exists(_path) && Directory != null && DirectoryReader.IndexExists(Directory);
         }
         catch (Exception ex)
         {

@@ -47,7 +47,7 @@ namespace zalbera.app.index.components.storage {
         if (!Exists) return 0;
         // Opened read-only and disposed at once, so the count reflects only what writers have
         // already committed.
-        using (var reader = IndexReader.Open(Directory, true)) return reader.NumDocs();
+        using (var reader = DirectoryReader.Open(Directory)) return reader.NumDocs;
       }
     }
 
@@ -84,7 +84,7 @@ namespace zalbera.app.index.components.storage {
 
     protected virtual IndexWriter CreateWriter(Analyzer analyzer)
     {
-      return new IndexWriter(Directory, analyzer, IndexWriter.MaxFieldLength.UNLIMITED);
+      return new IndexWriter(Directory, new IndexWriterConfig(IndexExtensions.IndexerVersion, analyzer));
     }
 
     protected abstract Directory CreateDirectory();
@@ -137,7 +137,7 @@ namespace zalbera.app.index.components.storage {
     public void Optimize()
     {
       Update(writer => {
-        writer.Optimize();
+        writer.ForceMerge(1);
       });
     }
 
@@ -211,7 +211,7 @@ namespace zalbera.app.index.components.storage {
       {
         // Optimize runs before dispose, so every time the last writer closes the segments are
         // merged.
-        _writer.Optimize();
+        _writer.ForceMerge(1);
         _writer.Dispose();
         _analyzer.Dispose();
       }

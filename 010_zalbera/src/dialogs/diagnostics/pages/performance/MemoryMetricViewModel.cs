@@ -7,8 +7,6 @@ using Caliburn.Micro.Toolkit.ComponentModel;
 
 using Crestron.Zalbera.Presentation.Core.Utilities;
 
-using livecharts.cartesian.components.models;
-using livecharts.components.models;
 
 using zalbera.dialogs.diagnostics.pages.performance.charts;
 

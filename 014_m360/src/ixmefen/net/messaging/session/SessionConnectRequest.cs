@@ -1,10 +1,10 @@
 using System;
 using Newtonsoft.Json;
-using M360Tx;
-using ixmefen.net.messaging.data;
-using ixmefen.net.messaging.sender;
+using static m360.net.M360Tx;
+using m360.net.messaging.data;
+using m360.net.messaging.sender;
 
-namespace ixmefen.net.messaging.session
+namespace m360.net.messaging.session
 {
     /// <summary>
     /// Payload of session.connect; the JSON names are the wire contract, so renaming a key breaks

@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Crestron.ZalbeRa.Receiver.Projection;
 using Crestron.Zalbera.Common.Impl.Peripheral.messaging.data;
-using ixmefen.net.messaging.data;
-using ixmefen.net.messaging.receiver;
+using m360.net.messaging.data;
+using m360.net.messaging.receiver;
 
-namespace ixmefen.net.messaging.session
+namespace m360.net.messaging.session
 {
     /// <summary>
     /// Receiver's reply to session.connect. The copy constructor shares the referenced objects and

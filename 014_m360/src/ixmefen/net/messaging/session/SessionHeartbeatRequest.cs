@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace ixmefen.net.messaging.session {
+namespace m360.net.messaging.session {
   /// <summary>
   /// Heartbeat request parameters; the handle identifies the session and the sequence separates one
   /// beat from the next.

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace ixmefen.net.messaging.session {
+namespace m360.net.messaging.session {
   /// <summary>
   /// Heartbeat reply, with the same fields as the request; what the payload holds is left to the
   /// caller filling it in.

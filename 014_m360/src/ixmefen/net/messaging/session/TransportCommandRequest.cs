@@ -1,9 +1,9 @@
 using System;
 using Newtonsoft.Json;
-using M360Tx;
-using ixmefen.net.messaging.data;
+using static m360.net.M360Tx;
+using m360.net.messaging.data;
 
-namespace ixmefen.net.messaging.session
+namespace m360.net.messaging.session
 {
 
     /// <summary>

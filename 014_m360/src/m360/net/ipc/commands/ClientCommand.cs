@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-using Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
+using static Crestron.Zalbera.Presentation.Core.Utilities.SystemInfo;
 
 namespace m360.net.ipc.commands
 {

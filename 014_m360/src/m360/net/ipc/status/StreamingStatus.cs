@@ -8,6 +8,9 @@ namespace m360.net.ipc.status
     {
         Stopped,
         Playing,
-        Paused
+        Paused,
+
+        // The name the app's presenters tool uses:
+        Transmitting = Playing
     }
 }

@@ -1,4 +1,4 @@
-using M360Tx;
+using static m360.net.M360Tx;
 using Newtonsoft.Json;
 
 namespace m360.net.messaging.data

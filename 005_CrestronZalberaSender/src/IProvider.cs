@@ -1,0 +1,11 @@
+namespace Crestron.Zalbera.Sender
+{
+    /// <summary>
+    /// Added: holds the object that implements a sender's library (the senders' providers derive
+    /// from it).
+    /// </summary>
+    public interface IProvider<T>
+    {
+        T Implementer { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace zalbera.Views
+{
+	using System.Windows;
+
+	public partial class ShellView : Window
+	{
+		public ShellView()
+		{
+			InitializeComponent();
+		}
+	}
+}

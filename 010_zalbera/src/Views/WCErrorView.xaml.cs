@@ -1,0 +1,11 @@
+namespace zalbera.Views
+{
+	using System.Windows.Controls;
+
+	public partial class WCErrorView : UserControl
+	{
+		public WCErrorView()
+		{
+		}
+	}
+}

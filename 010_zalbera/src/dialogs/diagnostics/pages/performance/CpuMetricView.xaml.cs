@@ -1,0 +1,11 @@
+namespace zalbera.dialogs.diagnostics.pages.performance
+{
+	using System.Windows.Controls;
+
+	public partial class CpuMetricView : UserControl
+	{
+		public CpuMetricView()
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace zalbera.dialogs.diagnostics.pages.performance
+{
+	using System.Windows.Controls;
+
+	public partial class NetworkMetricView : UserControl
+	{
+		public NetworkMetricView()
+		{
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System.Runtime.InteropServices;
+
+namespace Crestron.Zalbera.PeripheralLib
+{
+    /// <summary>
+    /// Sequential layout; field order and types must match the native structure.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VideoInfoForNative
+    {
+        public int FramesPerSecond;
+        public int VWidth;
+        public int VHeight;
+    }
+}

@@ -1,0 +1,49 @@
+namespace Zalbera.Tests.App
+{
+	using zalbera.utilities;
+	using Xunit;
+
+	public class UriHelperTests
+	{
+		[Fact]
+		public void APresentUriGivesTheReceiverAndItsCode()
+		{
+			// The launch argument as the shell's RunStartupOptions reads it.
+			Assert.True(UriHelper.GetUriPathAndCode("present://room-12?code=1234",
+				out var scheme, out var path, out var code, out var show, out var close));
+
+			Assert.Equal("present", scheme);
+			Assert.Equal("room-12", path);
+			Assert.Equal("1234", code);
+			Assert.Null(show);
+			Assert.Null(close);
+		}
+
+		[Theory]
+		[InlineData("/tmp/rooms.xml")]
+		[InlineData("http://room-12?code=1234")]
+		[InlineData("")]
+		public void InputThatIsNoAppUriGivesNoPath(string input)
+		{
+			// A file path then opens as a file; other schemes are not the app's.
+			Assert.False(UriHelper.GetUriPathAndCode(input,
+				out var scheme, out var path, out var code, out var show, out var close));
+
+			Assert.True(string.IsNullOrEmpty(path));
+			Assert.Null(code);
+		}
+
+		[Fact]
+		public void QueryKeysMatchWhateverTheirCaseAndAnEmptyCloseStillCloses()
+		{
+			Assert.True(UriHelper.GetUriPathAndCode("crestron-zalbera://10.0.0.5?Code=77&show=1&close=",
+				out var scheme, out var path, out var code, out var show, out var close));
+
+			Assert.Equal("crestron-zalbera", scheme);
+			Assert.Equal("10.0.0.5", path);
+			Assert.Equal("77", code);
+			Assert.Equal("1", show);
+			Assert.False(string.IsNullOrWhiteSpace(close));
+		}
+	}
+}
