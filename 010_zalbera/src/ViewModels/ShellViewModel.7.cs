@@ -566,7 +566,7 @@ namespace zalbera.ViewModels
 
                 case nameof(Settings.IsRealtime):
                     _sender?.SetLatency(
-                        settings.IsRealtime ? Latency.Realtime : Latency.Low,
+                        settings.IsRealtime ? Latency.Realtime : Latency.Auto,
                         (t, o, n) => { },
                         (t, e, m, o) => { }
                     );

@@ -47,7 +47,9 @@ namespace Zalbera.Tests.Core
 			Assert.True(done.Wait(Bound));
 
 			Assert.Equal(new[] { "b" }, timedOut.ToArray());
-			// Gone after its timeout: nothing left to complete.
+			// Gone after its timeout: nothing left to complete. The callback runs on its own task,
+			// which may start before the timeout thread has removed the entry.
+			Thread.Sleep(200);
 			Assert.Null(manager.CompleteWithFailure<string>(new TransactionInfo("b")));
 		}
 

@@ -1,0 +1,28 @@
+namespace Zalbera.Tests.App
+{
+	using System.Collections.Generic;
+	using Crestron.Zalbera.Common.Impl.Canvas;
+	using Crestron.Zalbera.Common.Interfaces.Canvas;
+	using zalbera.app;
+	using Xunit;
+
+	public class ZalbeRaStatusTests
+	{
+		[Fact]
+		public void AStatusGivesItsUserMessageFromTheAppResources()
+		{
+			// The messages the screens show for a canvas result (Properties/Resources.resx).
+			var result = new TaskResult { StatusCode = ZalbeRaStatusCode.OperationComplete };
+
+			Assert.Equal("AM22_Ok", result.UserMessage());
+		}
+
+		[Fact]
+		public void AStatusWithoutAnEntryThrows()
+		{
+			var result = new TaskResult { StatusCode = ZalbeRaStatusCode.E1019 };
+
+			Assert.Throws<KeyNotFoundException>(() => result.UserMessage());
+		}
+	}
+}
