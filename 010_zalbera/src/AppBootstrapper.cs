@@ -2,6 +2,8 @@ namespace zalbera
 {
 	using System.ComponentModel.Composition;
 	using System.ComponentModel.Composition.Hosting;
+	using System.Globalization;
+	using System.Threading;
 	using Caliburn.Micro.Toolkit;
 	using Crestron.Zalbera.Presentation.Core.Utilities;
 	using zalbera.app;
@@ -25,6 +27,19 @@ namespace zalbera
 			batch.AddExportedValue(settings);
 			// Hashes in the logs show their input in debug mode, read once as the app starts.
 			DataProtectionExtensions.Instance.IsDebugMode = settings.IsDebugMode;
+			// The configured language applies from the start (a change takes a restart): to the
+			// interface, and to the user agent the senders send, which needs it set first.
+			CultureInfo culture;
+			try
+			{
+				culture = settings.GetConfigCultureInfo();
+			}
+			catch (CultureNotFoundException)
+			{
+				culture = CultureInfo.CurrentUICulture;
+			}
+			Thread.CurrentThread.CurrentUICulture = culture;
+			SystemInfo.ThreeLetterWindowsLanguageName = culture.ThreeLetterWindowsLanguageName;
 			batch.AddExportedValue(new UpdaterViewModel());
 			batch.AddExportedValue(new InterProcessMessaging(App.Instance));
 

@@ -427,9 +427,9 @@ namespace zalbera.ViewModels
             {
                 lock (_avDriversPluggedLockObject)
                 {
-                    // The peripheral formats come only from the sender named "splashtop".
+                    // The peripheral formats come only from the sender named "selrono" (the m360 sender).
                     // SingleOrDefault throws if more than one sender has that name.
-                    var sender = _sender.Senders.SingleOrDefault((IZalbeRaSender s) => s.Name == "splashtop");
+                    var sender = _sender.Senders.SingleOrDefault((IZalbeRaSender s) => s.Name == "selrono");
                     if (sender != null)
                     {
                         if (isConnecting)
@@ -515,7 +515,7 @@ namespace zalbera.ViewModels
                 {
                     if (_avDriversPlugged)
                     {
-                        var sender = _sender.Senders.SingleOrDefault((IZalbeRaSender s) => s.Name == "splashtop");
+                        var sender = _sender.Senders.SingleOrDefault((IZalbeRaSender s) => s.Name == "selrono");
                         if (sender != null)
                         {
                             WCManager.UnplugAvDrivers();
