@@ -98,7 +98,8 @@ namespace Zalbera.Tests.Canvas
 
 			_receiver.StatusBeforeReply = true;
 			var muted = Outcome(out onComplete, out onError);
-			Assert.True(service.TryMutePresentation(CanvasReceiverStandIn.ReceiverStateId, service.GetNewTransactionId(CanvasReceiverStandIn.SessionId), CanvasReceiverStandIn.SessionId, onComplete, onError));
+			// Start's command guard is freed on the service's queue, right after its callback.
+			Assert.True(SpinWaitUntil(() => service.TryMutePresentation(CanvasReceiverStandIn.ReceiverStateId, service.GetNewTransactionId(CanvasReceiverStandIn.SessionId), CanvasReceiverStandIn.SessionId, onComplete, onError)));
 			Assert.True(muted.Wait(Wait), "mute");
 			Assert.Equal(ZalbeRaStatusCode.SUCCESS, muted.Result.StatusCode);
 		}
@@ -132,8 +133,8 @@ namespace Zalbera.Tests.Canvas
 			var response = _receiver.NextRequest("RespondToCanvasRequest");
 			Assert.Equal("Approve", (string)response["params"]["requestStatus"]);
 			Assert.Equal("guest|1", (string)response["params"]["transactionId"]);
-			// The answer freed its command guard.
-			Assert.True(service.TryMutePresentation(args.ReceiverStateId, service.GetNewTransactionId(CanvasReceiverStandIn.SessionId), CanvasReceiverStandIn.SessionId, r => { }, r => { }));
+			// The answer freed its command guard (on the service's queue, right after the callback).
+			Assert.True(SpinWaitUntil(() => service.TryMutePresentation(args.ReceiverStateId, service.GetNewTransactionId(CanvasReceiverStandIn.SessionId), CanvasReceiverStandIn.SessionId, r => { }, r => { })));
 		}
 
 		[Fact]

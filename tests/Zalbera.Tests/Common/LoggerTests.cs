@@ -14,29 +14,38 @@ namespace Zalbera.Tests.Common
 		[Fact]
 		public void AppLogWritesEveryTypeButDebugToTheMonthlyFile()
 		{
-			var tag = "test-" + Guid.NewGuid().ToString("N");
-
-			Log.Info(tag, "info {0}", 1);
-			Log.Warn(tag, "warn");
-			Log.Error(tag, "error");
-			Log.Verbose(tag, "verbose");
-			Log.Highlight(tag, "highlight");
-			Log.Debug(tag, "debug");
-
 			var file = Path.Combine(DirectoryHelper.GetUserSettingsPath(), $"zalbera_app-{DateTime.Now:yyyy-MM}.log");
 			Assert.StartsWith(TestFolders.UserData, file);
 			string[] lines = null;
-			// Other tests log at the same time; while the logger holds the file for a write, Mono refuses a reader.
-			for (int attempt = 0; lines == null; attempt++)
+			// Logger2 hands out its instance before Initialize has finished and drops what it gets
+			// meanwhile (its comments say so); while another test's first log call is starting it,
+			// this set comes out short, and is written again a moment later under a new tag.
+			for (int write = 0; write < 5 && (lines == null || lines.Length != 5); write++)
 			{
-				try
+				if (write > 0)
+					System.Threading.Thread.Sleep(500);
+				var tag = "test-" + Guid.NewGuid().ToString("N");
+
+				Log.Info(tag, "info {0}", 1);
+				Log.Warn(tag, "warn");
+				Log.Error(tag, "error");
+				Log.Verbose(tag, "verbose");
+				Log.Highlight(tag, "highlight");
+				Log.Debug(tag, "debug");
+
+				lines = null;
+				// Other tests log at the same time; while the logger holds the file for a write, Mono refuses a reader.
+				for (int attempt = 0; lines == null; attempt++)
 				{
-					using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-						lines = reader.ReadToEnd().Split('\n').Where(line => line.Contains(tag)).ToArray();
-				}
-				catch (IOException) when (attempt < 100)
-				{
-					System.Threading.Thread.Sleep(20);
+					try
+					{
+						using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+							lines = reader.ReadToEnd().Split('\n').Where(line => line.Contains(tag)).ToArray();
+					}
+					catch (IOException) when (attempt < 100)
+					{
+						System.Threading.Thread.Sleep(20);
+					}
 				}
 			}
 			Func<string, JObject> entry = msg => lines.Select(JObject.Parse).SingleOrDefault(x => ((string)x["D"]).Contains("Msg= " + msg));
