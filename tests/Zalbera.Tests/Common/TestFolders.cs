@@ -30,5 +30,16 @@ namespace Zalbera.Tests.Common
 			Directory.CreateDirectory(UserData);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", UserData);
 		}
+
+		/// <summary>
+		/// Many tests block thread-pool threads while they wait for a receiver, and Mono adds
+		/// threads slowly: callbacks run with Task.Run (transaction timeouts) and NLog's flush,
+		/// which the app logger's start-up waits on, would queue for seconds behind them.
+		/// </summary>
+		[ModuleInitializer]
+		internal static void WidenThreadPool()
+		{
+			System.Threading.ThreadPool.SetMinThreads(64, 64);
+		}
 	}
 }
