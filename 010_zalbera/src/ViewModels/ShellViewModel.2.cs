@@ -297,10 +297,10 @@ namespace zalbera.ViewModels
 			NotifyOfPropertyChange(() => Endpoint);
 			NotifyOfPropertyChange(() => ShowEndpoint);
 			NotifyOfPropertyChange(() => HideEndpoint);
-			NotifyOfPropertyChange(nameof(StatusBar.ShowResponseTime));
 
 			StatusBar.ShowClock = true;
 			StatusBar.IsLoggedIn = @new;
+			StatusBar.NotifyOfPropertyChange(nameof(StatusBar.ShowResponseTime));
 
 			// On logout the screen position goes back to AutoSwitch, so the next session does not
 			// start at the old position.

@@ -302,7 +302,7 @@ namespace zalbera.ViewModels
             }
             if (!Presenter.IsActive)
             {
-                Presenter.ResetButtonControlStates(true);
+                Presenter.ResetButtonControlStates(false);
 
                 if (!lightActivate)
                 {
@@ -388,8 +388,8 @@ namespace zalbera.ViewModels
             var viewModel = IoC.Get<EnterCodeViewModel>();
             viewModel.Configure(
                 host,
-                name,
                 address,
+                name,
                 (d, a, c) =>
                 {
                     IsBackButtonVisible = false;

@@ -3,6 +3,7 @@ namespace Zalbera.Tests.Mirroring
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
+	using System.Linq;
 	using System.Threading;
 	using System.Threading.Tasks;
 	using Crestron.Zalbera.Common.Interfaces.Canvas;
@@ -48,6 +49,10 @@ namespace Zalbera.Tests.Mirroring
 
 				Assert.Equal(ErrorCode.None, Run(_sender.Play));
 				Assert.Equal(StreamingStatus.Playing, _sender.StreamingStatus);
+				// Muting ends with audio projection off on the device (the native sender, whose log tells what it was given).
+				Run((done, error) => _sender.EnableLogging(_path, done, error));
+				Assert.Equal(ErrorCode.None, Run((done, error) => _sender.SetIsAudioMuted(true, (s, o, n) => done(s), (s, c, m, v) => error(s, c, m))));
+				Assert.EndsWith("audio capture 0", File.ReadLines(Path.Combine(_path, QuasaviaZalbeRaSender.Folder + ".log")).Last(l => l.Contains("audio capture")));
 				Assert.Equal(ErrorCode.None, Run(_sender.Pause));
 				Assert.Equal(StreamingStatus.Paused, _sender.StreamingStatus);
 				Assert.Equal(ErrorCode.None, Run(_sender.Stop));

@@ -256,10 +256,11 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.Threading
                 lock (timeouts)
                 {
                     // Entries can't be removed while enumerating, so expired ones are counted here
-                    // and removed afterwards.
+                    // and removed afterwards. One clock reading, so the expired ones are a prefix.
+                    DateTime now = DateTime.Now;
                     foreach (KeyValuePair<DateTime, TTransaction> timeoutEvent in timeouts)
                     {
-                        double t = (timeoutEvent.Key - DateTime.Now).TotalMilliseconds;
+                        double t = (timeoutEvent.Key - now).TotalMilliseconds;
 
                         if (t <= 0)
                         {
