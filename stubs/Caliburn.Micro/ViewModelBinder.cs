@@ -62,6 +62,8 @@ namespace Caliburn.Micro
                 binding.Mode = BindingMode.TwoWay;
             if (element is TextBox)
                 binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            // A view model with IDataErrorInfo validates each property it binds.
+            binding.ValidatesOnDataErrors = typeof(System.ComponentModel.IDataErrorInfo).IsAssignableFrom(modelType);
 
             ApplyValueConverter(binding, bindableProperty, property);
             element.SetBinding(bindableProperty, binding);

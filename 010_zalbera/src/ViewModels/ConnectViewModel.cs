@@ -1524,8 +1524,9 @@ namespace zalbera.ViewModels
                     }
 
                     // Connect only fires if this window also saw the Return key go down. A Return
-                    // carried over from another window does not trigger a connect.
-                    if (!IsSortOpen && _handledPress.ContainsKey(e.Key))
+                    // carried over from another window does not trigger a connect. The press is
+                    // taken here, so its key-up (OnKeyReleased) doesn't connect a second time.
+                    if (!IsSortOpen && _handledPress.Remove(e.Key))
                     {
                         Execute.Dispatch(DispatcherPriority.ApplicationIdle, (Action)Connect);
                     }
@@ -1903,6 +1904,8 @@ namespace zalbera.ViewModels
         public void OnFileDropped(DragEventArgs args)
         {
             DeviceConfigs.FileDropped(args, OnOpenedDeviceList, OnOpenedDevice, OnOpenDroppedFileFailed);
+            // Handled here, so the shell's own drop handler doesn't open the file a second time.
+            args.Handled = true;
         }
 
         private void OnOpenedDeviceList(string path, IList<Device> devices)
