@@ -16,10 +16,6 @@ namespace LiveCharts
 
     public enum LegendLocation
     {
-        None,
         Top,
-        Bottom,
-        Left,
-        Right,
     }
 }

@@ -23,7 +23,6 @@ namespace Squirrel
             SHA1 = sha1;
             Filename = filename;
             Filesize = filesize;
-            PackageName = match.Groups["id"].Value;
             Version = SemanticVersion.Parse(match.Groups["version"].Value);
             IsDelta = string.Equals(match.Groups["kind"].Value, "delta", StringComparison.OrdinalIgnoreCase);
         }
@@ -33,8 +32,6 @@ namespace Squirrel
         public string Filename { get; }
 
         public long Filesize { get; }
-
-        public string PackageName { get; }
 
         public SemanticVersion Version { get; }
 

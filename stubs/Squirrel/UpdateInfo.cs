@@ -7,14 +7,11 @@ namespace Squirrel
 {
     public class UpdateInfo
     {
-        public UpdateInfo(SemanticVersion currentlyInstalledVersion, IEnumerable<ReleaseEntry> releasesToApply, string packageDirectory)
+        public UpdateInfo(IEnumerable<ReleaseEntry> releasesToApply, string packageDirectory)
         {
-            CurrentlyInstalledVersion = currentlyInstalledVersion;
             ReleasesToApply = new List<ReleaseEntry>(releasesToApply);
             PackageDirectory = packageDirectory;
         }
-
-        public SemanticVersion CurrentlyInstalledVersion { get; }
 
         public List<ReleaseEntry> ReleasesToApply { get; }
 

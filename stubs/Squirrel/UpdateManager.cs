@@ -108,7 +108,7 @@ namespace Squirrel
                 .LastOrDefault();
             progress(100);
 
-            return new UpdateInfo(current, newest == null ? new ReleaseEntry[0] : new[] { newest }, PackageDirectory);
+            return new UpdateInfo(newest == null ? new ReleaseEntry[0] : new[] { newest }, PackageDirectory);
         }
 
         /// <summary>

@@ -11,15 +11,6 @@ namespace System.Windows.Interactivity
         private EventInfo _event;
         private Delegate _handler;
 
-        public EventTrigger()
-        {
-        }
-
-        public EventTrigger(string eventName)
-        {
-            EventName = eventName;
-        }
-
         public string EventName { get; set; }
 
         protected override string GetEventName()

@@ -5,10 +5,10 @@ namespace System.Windows.Interactivity
     public static class Interaction
     {
         private static readonly DependencyProperty BehaviorsProperty =
-            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+            DependencyProperty.RegisterAttached("BehaviorCollection", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
 
         private static readonly DependencyProperty TriggersProperty =
-            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
+            DependencyProperty.RegisterAttached("TriggerCollection", typeof(TriggerCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
 
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {

@@ -30,11 +30,6 @@ namespace CSharp.Toolkit.Common
             return Compare(x, y) > 0;
         }
 
-        public override string ToString()
-        {
-            return string.Join(".", _parts);
-        }
-
         private static int Compare(VersionInfo x, VersionInfo y)
         {
             var count = Math.Max(x._parts.Length, y._parts.Length);

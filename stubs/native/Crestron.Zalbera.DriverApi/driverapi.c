@@ -2,13 +2,14 @@
  * Each device (microphone, speaker, combined speaker and microphone, camera, monitor) is one flag.
  * A plug with formats succeeds only with at least one format whose values are all positive; it
  * then sets the flag, an unplug clears it, Is*Plugged reports it. InitializeStreams and
- * ResetStreams mark the device streams open or closed. */
+ * ResetStreams mark the device streams open or closed. The camera keeps the frame rate of its
+ * first format, which the streamer stand-in reads (PluggedCameraFramesPerSecond) for its metric. */
 #include <pthread.h>
 
 typedef struct { int ChannelCount; int BitDepth; int SampleRate; } AudioInfoForNative;
 typedef struct { int FramesPerSecond; int VWidth; int VHeight; } VideoInfoForNative;
 
-static volatile int microphone, speaker, combined, camera, monitor, streams;
+static volatile int microphone, speaker, combined, camera, camera_fps, monitor, streams;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 static int audio_ok(const AudioInfoForNative *formats, int count)
@@ -63,10 +64,14 @@ int IsCombinedSpeakerAndMicrophonePlugged(void) { return combined; }
 
 int PlugCamera(const VideoInfoForNative *formats, int count)
 {
-	return video_ok(formats, count) ? set_flag(&camera, 1) : 0;
+	if (!video_ok(formats, count))
+		return 0;
+	set_flag(&camera_fps, formats[0].FramesPerSecond);
+	return set_flag(&camera, 1);
 }
-int UnplugCamera(void) { return set_flag(&camera, 0); }
+int UnplugCamera(void) { set_flag(&camera_fps, 0); return set_flag(&camera, 0); }
 int IsCameraPlugged(void) { return camera; }
+int PluggedCameraFramesPerSecond(void) { return camera_fps; }
 
 int PlugVirtualMonitor(void) { return set_flag(&monitor, 1); }
 int UnplugVirtualMonitor(void) { return set_flag(&monitor, 0); }

@@ -3,8 +3,9 @@
  * address and at least one of microphone or camera; it then runs until DisconnectStream, which
  * always succeeds.
  * StartStreaming, PauseStream and PlayStream move a running pipeline between playing and paused;
- * called without a running pipeline they fail and report a ReportOnly error, and each start
- * reports one framerate metric, through the reporting stand-in's callbacks. */
+ * called without a running pipeline they fail and report a ReportOnly error, and each start of a
+ * pipeline with a camera reports one framerate metric, the frame rate of the camera's plugged
+ * format (the driver stand-in's), through the reporting stand-in's callbacks. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <pthread.h>
@@ -18,22 +19,36 @@ enum { Framerate = 0 };
 static volatile int gstreamer, running, playing, microphone, camera;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-/* The reporting library sits beside this one. */
-static void *reporting_symbol(const char *name)
+/* The reporting and driver libraries sit beside this one. */
+static void *sibling_symbol(void **handle, const char *library, const char *name)
 {
-	static void *handle;
 	Dl_info info;
 	char path[4096];
 	char *slash;
 
-	if (!handle && dladdr((void *)reporting_symbol, &info) && info.dli_fname) {
+	if (!*handle && dladdr((void *)sibling_symbol, &info) && info.dli_fname) {
 		snprintf(path, sizeof path, "%s", info.dli_fname);
 		slash = strrchr(path, '/');
 		snprintf(slash ? slash + 1 : path, sizeof path - (slash ? (size_t)(slash + 1 - path) : 0),
-			 "libCrestron.Zalbera.PeripheralHost.Reporting.so");
-		handle = dlopen(path, RTLD_NOW);
+			 "%s", library);
+		*handle = dlopen(path, RTLD_NOW);
 	}
-	return handle ? dlsym(handle, name) : NULL;
+	return *handle ? dlsym(*handle, name) : NULL;
+}
+
+static void *reporting_symbol(const char *name)
+{
+	static void *handle;
+
+	return sibling_symbol(&handle, "libCrestron.Zalbera.PeripheralHost.Reporting.so", name);
+}
+
+static int camera_framerate(void)
+{
+	static void *handle;
+	int (*fps)(void) = sibling_symbol(&handle, "libCrestron.Zalbera.DriverApi.so", "PluggedCameraFramesPerSecond");
+
+	return fps ? fps() : 0;
 }
 
 static void report_error(const char *id, const char *info)
@@ -96,17 +111,18 @@ int InitializePipeline(const char *url, const char *certificate, const char *aud
 
 int StartStreaming(int type, int makeCrestronDeviceAsDefault)
 {
-	int result;
+	int result, fps;
 
 	pthread_mutex_lock(&lock);
 	result = running;
 	if (result)
 		playing = 1;
+	fps = camera ? camera_framerate() : 0;
 	pthread_mutex_unlock(&lock);
 	if (!result)
 		report_error("StartStreaming", "no pipeline is running");
-	else
-		report_framerate(30);
+	else if (fps > 0)
+		report_framerate(fps);
 	return result;
 }
 

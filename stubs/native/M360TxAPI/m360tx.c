@@ -8,10 +8,12 @@
  *   M360TxSendMessage writes the message's bytes and a '\n';
  *   each line read is handed to the callback as MessageReceived with a Message {data, length};
  *   the end of the connection (by either side) is reported once as DisconnectEnd.
- * M360TxQuery checks that the receiver accepts a connection and names it "<12 hex>@<address>".
+ * Query channel: a connection of its own, one exchange of text lines.
+ *   M360TxQuery writes "QUERY\n"; the receiver answers one line of four tab-separated fields,
+ *   "<name>\t<version>\t<product>\t<product name>\n" (name "<12 hex>@<host>", product its
+ *   capability flags as a decimal number), and the query closes the connection.
  * Discovery (Bonjour) finds nothing. A failure returns 0 and keeps its status as the last error.
  */
-#include <arpa/inet.h>
 #include <netdb.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -191,8 +193,10 @@ int M360TxUninit(void)
 
 int M360TxQuery(DeviceEntry *entry)
 {
-	struct in_addr ip;
-	int fd;
+	char answer[512], *field[4], *next;
+	size_t used = 0;
+	ssize_t count = 0;
+	int fd, i;
 
 	if (!initialized)
 		return fail(ST_NOT_INITIALIZED);
@@ -201,17 +205,32 @@ int M360TxQuery(DeviceEntry *entry)
 	fd = open_connection(entry->address, atoi(entry->port));
 	if (fd < 0)
 		return M360_FAIL;
+	if (send(fd, "QUERY\n", 6, MSG_NOSIGNAL) == 6)
+		while (used < sizeof answer - 1 && !memchr(answer, '\n', used)
+		       && (count = recv(fd, answer + used, sizeof answer - 1 - used, 0)) > 0)
+			used += (size_t)count;
 	close(fd);
+	answer[used] = 0;
+	next = strchr(answer, '\n');
+	if (!next)
+		return fail(ST_CONNECTION_NETWORK);
+	*next = 0;
+	for (i = 0, next = answer; i < 4; ++i) {
+		field[i] = next;
+		next = next ? strchr(next, '\t') : NULL;
+		if (next)
+			*next++ = 0;
+	}
+	if (!field[3])
+		return fail(ST_CONNECTION_NETWORK);
 
-	/* The name carries a 12-digit hex id, here the IPv4 address, then the host. */
-	if (inet_pton(AF_INET, entry->address, &ip) != 1)
-		ip.s_addr = 0;
 	memset(entry->name, 0, sizeof entry->name);
-	snprintf((char *)entry->name, sizeof entry->name, "%012x@%s", (unsigned)ntohl(ip.s_addr), entry->address);
+	snprintf((char *)entry->name, sizeof entry->name, "%s", field[0]);
 	memset(entry->version, 0, sizeof entry->version);
-	snprintf((char *)entry->version, sizeof entry->version, "1.0.0.0");
+	snprintf((char *)entry->version, sizeof entry->version, "%s", field[1]);
+	entry->product = (int32_t)strtoul(field[2], NULL, 10);
 	memset(entry->productName, 0, sizeof entry->productName);
-	entry->product = 0;
+	snprintf((char *)entry->productName, sizeof entry->productName, "%s", field[3]);
 	return M360_SUCCESS;
 }
 

@@ -15,7 +15,8 @@ namespace Zalbera.Tests.M360
 	/// Stand-in for an m360 receiver on 127.0.0.1:47000 (M360Tx.DefaultPort), speaking the JSON
 	/// lines the native stand-in (stubs/native/M360TxAPI) carries. It answers session.connect with a
 	/// nonce challenge, then with a session when the proof is SHA-256 of nonce + passcode + sender
-	/// nonce; it echoes the sender's heartbeats and keeps every other message it got.
+	/// nonce; it echoes the sender's heartbeats and keeps every other message it got. A query is
+	/// answered with the name, version and capabilities the test gives.
 	/// </summary>
 	sealed class M360Receiver : IDisposable
 	{
@@ -33,6 +34,12 @@ namespace Zalbera.Tests.M360
 			_listener.Start();
 			new Thread(Accept) { IsBackground = true }.Start();
 		}
+
+		public string Name { get; set; } = "00107f000001@receiver-1";
+
+		public string Version { get; set; } = "1.0.0.0";
+
+		public uint Capabilities { get; set; }
 
 		/// <summary>
 		/// Every message from the sender but session.connect.
@@ -99,6 +106,11 @@ namespace Zalbera.Tests.M360
 					string line;
 					while ((line = ReadLine(reader)) != null)
 					{
+						if (line == "QUERY")
+						{
+							Send(string.Join("\t", Name, Version, Capabilities, "AM-3200"));
+							continue;
+						}
 						Answer(JObject.Parse(line));
 					}
 					Closed.Set();

@@ -14,6 +14,7 @@ namespace Zalbera.Tests.M360
 	using Crestron.Zalbera.Quasavia;
 	using Crestron.Zalbera.Selrono;
 	using m360.net;
+	using m360.net.messaging.receiver;
 	using MirrorOp.Managed;
 	using Newtonsoft.Json.Linq;
 	using Xunit;
@@ -74,13 +75,16 @@ namespace Zalbera.Tests.M360
 		[Fact]
 		public void ASessionLogsInWithThePasscodeKeepsItsHeartbeatsFollowsTheReceiverAndDisconnects()
 		{
-			using (var receiver = new M360Receiver("1234"))
+			using (var receiver = new M360Receiver("1234") { Capabilities = (uint)(ReceiverCapabilityFlags.PasswordRequired | ReceiverCapabilityFlags.LayoutCanvasSupported) })
 			{
 				var heartbeat = new TaskCompletionSource<ulong>();
 				_sender.ResponseTime += (s, sequence, time) => heartbeat.TrySetResult(sequence);
 
 				var endpoint = Run<IZalbeRaReceiverEndpoint>((done, error) => _sender.Login("127.0.0.1", "presenter", "1234", done, error));
 				Assert.Equal("127.0.0.1", endpoint.Address);
+				// What the receiver advertised to the query: its name, a passcode and the canvas.
+				Assert.Equal("receiver-1", endpoint.Hostname);
+				Assert.True(endpoint.IsLoginRequired && endpoint.IsCanvasSupported && !endpoint.IsWirelessConferencingSupported);
 				Assert.Equal(LoginStatus.LoggedIn, _sender.LoginStatus);
 				Assert.Equal(ConnectionStatus.Connected, _sender.ConnectionStatus);
 
