@@ -8,7 +8,7 @@ namespace Zalbera.Tests.App
 	public class BitrateConverterTests
 	{
 		[Fact]
-		public void QualityMapsOntoTheDefaultBitrateRangeAndBack()
+		public void QualityMapsOntoTheBitrateRangeAndBack()
 		{
 			// The app's converter (app/Settings: new BitrateConverter()).
 			var converter = new BitrateConverter();
@@ -17,12 +17,6 @@ namespace Zalbera.Tests.App
 			Assert.Equal(8500, converter.ToBitrate(100));
 			Assert.Equal(1458, converter.ToBitrate(50));
 			Assert.Equal(85, converter.ToQuality(converter.ToBitrate(85)));
-		}
-
-		[Fact]
-		public void UpdatedRangesMoveBothEnds()
-		{
-			var converter = new BitrateConverter();
 
 			converter.UpdateRanges(0, 100, 1000, 1000000);
 

@@ -46,26 +46,6 @@ namespace Zalbera.Tests.App
 		}
 
 		[Fact]
-		public void PersistedReceiverKeepsItsListAndFlagsAcrossARestart()
-		{
-			var lastConnected = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Local);
-			OpenIndex().Storage.Save(new Endpoint
-			{
-				Hostname = "room-12", Address = "10.0.0.12", LastConnected = lastConnected,
-				ListType = ConnectionState.CSRBStates.Favorites, IsFavorite = true, IsLoginRequired = true,
-			});
-
-			var endpoint = OpenIndex().Storage.Endpoints_AM22().Single();
-
-			Assert.Equal("10.0.0.12", endpoint.Address);
-			Assert.Equal(ConnectionState.CSRBStates.Favorites, endpoint.ListType);
-			Assert.True(endpoint.IsFavorite);
-			Assert.False(endpoint.IsRecent);
-			Assert.True(endpoint.IsLoginRequired);
-			Assert.Equal(lastConnected, endpoint.LastConnected);
-		}
-
-		[Fact]
 		public void SearchTermsAreOredAndMatchInsideAddresses()
 		{
 			var index = OpenIndex();

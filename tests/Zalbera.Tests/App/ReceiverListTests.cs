@@ -15,7 +15,8 @@ namespace Zalbera.Tests.App
 	using SortOptions = zalbera.services.properties.ReceiverEndpointViewModel.SortOptions;
 
 	/// <summary>
-	/// The receiver lists of the connect screen: their order and the favourites kept across a restart.
+	/// The receiver lists of the connect screen: the files they open from, their order and the
+	/// favourites kept across a restart.
 	/// </summary>
 	public class ReceiverListTests : IDisposable
 	{
@@ -63,9 +64,10 @@ namespace Zalbera.Tests.App
 		{
 			// The connect screen copies a receiver marked favourite into its favourites list and saves
 			// that list's view models to the persisted index; on the next start it wraps what it reads.
+			var lastConnected = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Local);
 			var discovered = Receiver("board", "10.0.0.2");
 			discovered.IsFavorite = true;
-			var favourite = new ReceiverEndpointViewModel(discovered) { ListType = ConnectionState.CSRBStates.Favorites };
+			var favourite = new ReceiverEndpointViewModel(discovered) { ListType = ConnectionState.CSRBStates.Favorites, LastConnected = lastConnected };
 			OpenIndex().Storage.Save(favourite);
 
 			var restored = new ReceiverEndpointViewModel(OpenIndex().Storage.Endpoints_AM22().Single());
@@ -73,6 +75,32 @@ namespace Zalbera.Tests.App
 			Assert.True(restored.IsFavorite);
 			Assert.Equal(ConnectionState.CSRBStates.Favorites, restored.ListType);
 			Assert.Equal("10.0.0.2", restored.Address);
+			Assert.Equal(lastConnected, restored.LastConnected);
+		}
+
+		[Fact]
+		public void AReceiverFileOpensAsItsDeviceOrItsListAndAnotherRootIsRefused()
+		{
+			// As the shell opens a file argument or a dropped file.
+			Directory.CreateDirectory(_folder);
+			var present = Path.Combine(_folder, "room-12.present");
+			File.WriteAllText(present, "<device name=\"room-12\" address=\"10.0.0.12\" code=\"1234\" />");
+			var roomList = Path.Combine(_folder, "rooms.roomlist");
+			File.WriteAllText(roomList, "<devices><device name=\"lobby\" address=\"10.0.1.7\" /><device><name>board</name><address>10.0.0.2</address></device></devices>");
+			var other = Path.Combine(_folder, "other.roomlist");
+			File.WriteAllText(other, "<rooms />");
+			Device device = null;
+			IList<Device> devices = null;
+			var failures = new List<string>();
+			Action<DeviceConfigs.Result, string, string> onFailed = (result, path, message) => failures.Add(result + " " + Path.GetFileName(path));
+
+			Assert.Equal(DeviceConfigs.Result.Ok, DeviceConfigs.Open(present, (p, l) => devices = l, (p, d) => device = d, onFailed));
+			Assert.Equal(DeviceConfigs.Result.Ok, DeviceConfigs.Open(roomList, (p, l) => devices = l, (p, d) => device = d, onFailed));
+			Assert.Equal(DeviceConfigs.Result.InvalidFile, DeviceConfigs.Open(other, (p, l) => devices = l, (p, d) => device = d, onFailed));
+
+			Assert.Equal("room-12 10.0.0.12 1234", string.Join(" ", device.Name, device.Address, device.Code));
+			Assert.Equal(new[] { "lobby 10.0.1.7 rooms.roomlist", "board 10.0.0.2 rooms.roomlist" }, devices.Select(d => string.Join(" ", d.Name, d.Address, d.Source)));
+			Assert.Equal(new[] { "InvalidFile other.roomlist" }, failures);
 		}
 
 		private ZalbeRaIndex OpenIndex()

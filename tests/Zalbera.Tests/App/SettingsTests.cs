@@ -73,14 +73,5 @@ namespace Zalbera.Tests.App
 			Assert.Equal(address, settings.GetSetupAppIpAddress());
 			Assert.Equal("", settings.GetSetupAppIpAddress());
 		}
-
-		[Fact]
-		public void TheDefaultExtendedDisplayPositionIsTheRightMostTheDisplayManagersTest()
-		{
-			var settings = new Settings();
-			settings.Shutdown();
-
-			Assert.Equal(ExtendedDisplayPosition.RightMost, settings.ExtendedDisplayPos);
-		}
 	}
 }

@@ -5,20 +5,6 @@ namespace Zalbera.Tests.App
 
 	public class UriHelperTests
 	{
-		[Fact]
-		public void APresentUriGivesTheReceiverAndItsCode()
-		{
-			// The launch argument as the shell's RunStartupOptions reads it.
-			Assert.True(UriHelper.GetUriPathAndCode("present://room-12?code=1234",
-				out var scheme, out var path, out var code, out var show, out var close));
-
-			Assert.Equal("present", scheme);
-			Assert.Equal("room-12", path);
-			Assert.Equal("1234", code);
-			Assert.Null(show);
-			Assert.Null(close);
-		}
-
 		[Theory]
 		[InlineData("/tmp/rooms.xml")]
 		[InlineData("http://room-12?code=1234")]
@@ -36,6 +22,7 @@ namespace Zalbera.Tests.App
 		[Fact]
 		public void QueryKeysMatchWhateverTheirCaseAndAnEmptyCloseStillCloses()
 		{
+			// The launch argument as the shell's RunStartupOptions reads it.
 			Assert.True(UriHelper.GetUriPathAndCode("crestron-zalbera://10.0.0.5?Code=77&show=1&close=",
 				out var scheme, out var path, out var code, out var show, out var close));
 

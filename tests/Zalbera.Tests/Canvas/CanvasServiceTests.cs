@@ -138,6 +138,25 @@ namespace Zalbera.Tests.Canvas
 		}
 
 		[Fact]
+		public void TheSessionDelegationOptionChosenReachesTheReceiver()
+		{
+			Connect();
+			var service = CanvasService.Instance;
+			OuterTaskCompleted<CanvasTaskResult> onComplete;
+			OuterTaskErrored<CanvasTaskResult> onError;
+			var saved = Outcome(out onComplete, out onError);
+
+			// As the session delegation page sends the user's choice (SessionRequestsViewModel.SaveSessionDelegationDetail).
+			service.UpdateSessionDelegationOption(service.CanvasUserReceiverStateId, service.GetNewTransactionId(service.CanvasUserSessionId),
+				SessionDelegationOption.AutoDeny, onComplete, onError);
+			Assert.True(saved.Wait(Wait), "update");
+
+			var update = _receiver.NextRequest("UpdateSessionDelegationOption")["params"];
+			Assert.Equal("AutoDeny", (string)update["delegationOption"]);
+			Assert.Equal(CanvasReceiverStandIn.ReceiverStateId, (string)update["receiverStateId"]);
+		}
+
+		[Fact]
 		public void DisconnectClosesTheChannel()
 		{
 			Connect();
