@@ -381,7 +381,7 @@ namespace Crestron.Zalbera.Selrono
                 // The numeric "product" value is read as the capability flags, with 0 when it is
                 // missing or not numeric.
                 _capabilities = M360Tx.ToReceiverCapabilities(_properties.Value("product", (int)0));
-                _product = _properties.Value("product_name", Product);
+                _product = _properties.Value("product_name", SelronoDiscovery.Product);
                 _version = _properties.Value("version", "0.0.0.0");
                 _macAddress = _properties.Value("deviceid", "00:10:7F:00:00:00");
                 _ipAddress = _host.IPAddresses.GetIpAddress();

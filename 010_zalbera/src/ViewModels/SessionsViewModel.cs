@@ -870,6 +870,8 @@ namespace zalbera.ViewModels
             Hostname = result.HostName;
             Uuid = result.Uuid;
             SystemName = result.SystemName;
+            NotifyOfPropertyChange(nameof(Hostname));
+            NotifyOfPropertyChange(nameof(SystemName));
             PasscodeRequired = result.PasscodeRequired;
 
             // A null Features list throws here after the reset, leaving the receiver info blank.
