@@ -21,6 +21,8 @@ using Logger = Crestron.Zalbera.Common.Impl.Logger;
 using Size = m360.net.messaging.data.Size;
 using CanvasErrorCode = Crestron.Zalbera.Common.Interfaces.Canvas.ErrorCode;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Zalbera.Tests")]
+
 namespace m360.net.client
 {
     internal class M360Client : ComponentModel, IDisposable
@@ -59,7 +61,7 @@ namespace m360.net.client
                     .Where((status) => status.CanMapToClientEvent())
                     .Select((status) => status.ToClientEvent()))
                 .ObserveOn(_eventScheduler)
-                .Distinct()
+                .DistinctUntilChanged()
                 .Scan(ClientStatus.Initial,
                     (current, e) => current.Update(e))
                 .Multicast(new BehaviorSubject<ClientStatus>(ClientStatus.Initial));
