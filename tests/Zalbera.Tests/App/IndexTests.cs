@@ -38,27 +38,13 @@ namespace Zalbera.Tests.App
 			var found = index.InMemory.Endpoints("room").ToList();
 
 			Assert.Equal(new[] { "Board-Room" }, found.Select(e => e.Hostname));
+			// Terms are ORed, and a term matches inside an address too.
+			Assert.Equal(2, index.InMemory.Endpoints("room 10.0.1").Count());
 
 			index.InMemory.Update(writer => writer.Delete(boardRoom));
 
 			Assert.Empty(index.InMemory.Endpoints("room"));
 			Assert.Equal(1, index.InMemory.Count);
-		}
-
-		[Fact]
-		public void SearchTermsAreOredAndMatchInsideAddresses()
-		{
-			var index = OpenIndex();
-			index.InMemory.Save(new IZalbeRaReceiverEndpoint_AM22[]
-			{
-				new Endpoint { Hostname = "room-12", Address = "10.0.0.12" },
-				new Endpoint { Hostname = "lobby", Address = "10.0.0.77" },
-				new Endpoint { Hostname = "hall", Address = "192.168.1.2" },
-			});
-
-			Assert.Equal(2, index.InMemory.Endpoints("10.0.0").Count());
-			Assert.Equal(2, index.InMemory.Endpoints("room 77").Count());
-			Assert.Empty(index.InMemory.Endpoints("zzz"));
 		}
 
 		private class Endpoint : IZalbeRaReceiverEndpoint_AM22

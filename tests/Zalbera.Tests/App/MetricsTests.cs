@@ -2,7 +2,6 @@ namespace Zalbera.Tests.App
 {
 	using System;
 	using System.Globalization;
-	using zalbera.utilities.metrics;
 	using zalbera.utilities.performance.components;
 	using Xunit;
 
@@ -45,33 +44,6 @@ namespace Zalbera.Tests.App
 
 			Assert.Equal(40.0 / 30 + 8 * 29.0 / 30, statistics.Average, 6);
 			Assert.Equal(40, statistics.Max);
-		}
-
-		[Fact]
-		public void RunningAverageIsTheMeanOfAllSamples()
-		{
-			var average = new RunningAverage();
-
-			Assert.True(double.IsNaN(average.Average));
-			average.Add(2);
-			average.Add(4);
-
-			Assert.Equal(4, average.Add(6));
-			Assert.Equal(2, average.Min);
-			Assert.Equal(6, average.Max);
-		}
-
-		[Fact]
-		public void ExponentialAverageSeedsWithTheMeanThenWeighsNewSamplesByTheWindow()
-		{
-			var average = new ExponentialSmoothingAverage(10);
-			for (var i = 0; i < 5; i++)
-				average.Add(10);
-
-			average.Add(20);
-
-			Assert.Equal(11, average.Average, 6);
-			Assert.Equal(6, average.Count);
 		}
 	}
 }

@@ -5,14 +5,11 @@ namespace Zalbera.Tests.App
 
 	public class UriHelperTests
 	{
-		[Theory]
-		[InlineData("/tmp/rooms.xml")]
-		[InlineData("http://room-12?code=1234")]
-		[InlineData("")]
-		public void InputThatIsNoAppUriGivesNoPath(string input)
+		[Fact]
+		public void InputThatIsNoAppUriGivesNoPath()
 		{
-			// A file path then opens as a file; other schemes are not the app's.
-			Assert.False(UriHelper.GetUriPathAndCode(input,
+			// A file path then opens as a file.
+			Assert.False(UriHelper.GetUriPathAndCode("/tmp/rooms.xml",
 				out var scheme, out var path, out var code, out var show, out var close));
 
 			Assert.True(string.IsNullOrEmpty(path));

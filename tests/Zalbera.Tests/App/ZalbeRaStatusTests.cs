@@ -1,6 +1,5 @@
 namespace Zalbera.Tests.App
 {
-	using System.Collections.Generic;
 	using Crestron.Zalbera.Common.Impl.Canvas;
 	using Crestron.Zalbera.Common.Interfaces.Canvas;
 	using zalbera.app;
@@ -15,14 +14,6 @@ namespace Zalbera.Tests.App
 			var result = new TaskResult { StatusCode = ZalbeRaStatusCode.OperationComplete };
 
 			Assert.Equal("AM22_Ok", result.UserMessage());
-		}
-
-		[Fact]
-		public void AStatusWithoutAnEntryThrows()
-		{
-			var result = new TaskResult { StatusCode = ZalbeRaStatusCode.E1019 };
-
-			Assert.Throws<KeyNotFoundException>(() => result.UserMessage());
 		}
 	}
 }

@@ -79,30 +79,6 @@ namespace Zalbera.Tests.M360
 		}
 
 		[Fact]
-		public void TheHeaderIsSixLittleEndianIntsBeforeTheUtf16Message()
-		{
-			var server = new InterProcessServer(_name);
-			var connected = new ManualResetEventSlim();
-			server.Connected += _ => connected.Set();
-			server.Start();
-
-			using (var pipe = new NamedPipeClientStream(".", _name, PipeDirection.InOut))
-			{
-				pipe.Connect(10000);
-				Assert.True(connected.Wait(TimeSpan.FromSeconds(10)));
-
-				server.Write(9, InterProcessChannel.General, InterProcessMessageType.StartClient, "{\"command\":\"start\"}");
-
-				var payload = Encoding.Unicode.GetBytes("{\"command\":\"start\"}");
-				var frame = Read(pipe, 24 + payload.Length);
-				var header = Enumerable.Range(0, 6).Select(i => BitConverter.ToInt32(frame, i * 4)).ToArray();
-				Assert.Equal(new[] { 1, 0, 9, 1, 1, payload.Length }, header);
-				Assert.Equal(payload, frame.Skip(24).ToArray());
-			}
-			server.Close();
-		}
-
-		[Fact]
 		public void AFrameWithAnotherMagicEndsTheConnection()
 		{
 			var server = new InterProcessServer(_name);

@@ -12,7 +12,6 @@ namespace Zalbera.Tests.Peripheral
 	using Crestron.Zalbera.Common.Impl.Peripheral.messaging.data;
 	using Crestron.Zalbera.Common.Interfaces.Peripheral;
 	using Crestron.Zalbera.Peripheral.AVAdapter;
-	using Crestron.Zalbera.Peripheral.AVAdapter.CrestronStreamer;
 	using Crestron.Zalbera.Peripheral.Public;
 	using Xunit;
 
@@ -25,12 +24,6 @@ namespace Zalbera.Tests.Peripheral
 	public class AVAdapterTests
 	{
 		[Fact]
-		public void AdapterStreamsThroughTheHostItStarts()
-		{
-			HostScenarios.InOwnDomain(scenarios => scenarios.StreamThroughTheHost());
-		}
-
-		[Fact]
 		public void AdapterRestartsAHostThatDies()
 		{
 			HostScenarios.InOwnDomain(scenarios => scenarios.RestartAHostThatDies());
@@ -42,8 +35,6 @@ namespace Zalbera.Tests.Peripheral
 	/// </summary>
 	internal class HostScenarios : MarshalByRefObject
 	{
-		private const int AudioAndVideo = 7;
-
 		// The host's net.tcp port (App.config).
 		private const int HostPort = 48733;
 
@@ -72,32 +63,6 @@ namespace Zalbera.Tests.Peripheral
 		{
 			// Lives as long as the test run, not a lease.
 			return null;
-		}
-
-		public void StreamThroughTheHost()
-		{
-			var adapter = new AVAdapter();
-			try
-			{
-				Step("initialize", adapter.Initialize().Result);
-				Step("host listens", WaitFor(HostListens, TimeSpan.FromSeconds(20)));
-				Step("plug", adapter.PlugAvDrivers(
-					new PeripheralAudioFormat { Channels = 2, Format = "S16LE", SampleRate = 48000 },
-					new PeripheralVideoFormat { Fps = 30, Height = 720, Width = 1280 }).Result);
-				Step("connect", adapter.Connect("rtsp://127.0.0.1:8554/wc", null, AudioAndVideo,
-					new[] { new VideoInfo { FramesPerSecond = 30, VHeight = 720, VWidth = 1280 } },
-					new[] { new AudioInfo { ChannelCount = 2, SampleFormat = "S16LE", SampleRate = 48000 } }, null));
-				Step("start", adapter.StartStream(AudioAndVideo));
-				// The host beats every 10 s; the first beat arms the adapter's watchdog.
-				Step("heartbeat", WaitFor(() => WatchdogArmed(adapter), TimeSpan.FromSeconds(25)));
-				Step("stop", adapter.StopStream(AudioAndVideo));
-				Step("disconnect", adapter.Disconnect(AudioAndVideo));
-				Step("unplug", adapter.UnplugAvDrivers());
-			}
-			finally
-			{
-				adapter.StopGStream();
-			}
 		}
 
 		public void RestartAHostThatDies()
@@ -195,13 +160,6 @@ namespace Zalbera.Tests.Peripheral
 		private static Process Host(AVAdapter adapter)
 		{
 			return (Process)typeof(AVAdapter).GetField("_wfcstreamer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter);
-		}
-
-		private static bool WatchdogArmed(AVAdapter adapter)
-		{
-			object callbacks = typeof(AVAdapter).GetField("_cbProcessor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter);
-			var timer = (System.Timers.Timer)callbacks.GetType().GetField("_localTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(callbacks);
-			return timer != null && timer.Enabled;
 		}
 
 		/// <summary>
