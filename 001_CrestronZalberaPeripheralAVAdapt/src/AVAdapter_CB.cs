@@ -25,11 +25,12 @@ namespace Crestron.Zalbera.Peripheral.AVAdapter {
             // lock on timer
             lock (_timerLock) {
                 _adapter = parent;
-                // The timer is created but not started, so the watchdog only arms on the first
-                // heartbeat. A host that never sends one is never flagged.
+                // The timer is started here, so a host that never sends a heartbeat is still
+                // flagged.
                 _localTimer = new Timer(intervalMS);
                 _localTimer.Elapsed += LocalTimer_Elapsed;
                 _localTimer.AutoReset = true;
+                _localTimer.Start();
             }
         }
 
