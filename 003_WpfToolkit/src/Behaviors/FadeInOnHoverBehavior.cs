@@ -134,8 +134,8 @@ namespace Wpf.Toolkit.Behaviors
       /// <param name="e">Event arguments</param>
       private void OnMouseUp(object sender, MouseButtonEventArgs e)
       {
-         // Unlike OnMouseEnter, this path does not check IsEnabled.
-         if (e == null || e.MouseDevice == null) return;
+         // Like OnMouseEnter, this path checks IsEnabled.
+         if (e == null || e.MouseDevice == null || !IsEnabled) return;
          _isEntered = true;
          AssociatedObject.AnimateOpacity(FadeInOpacity, FadeInDuration);
       }
