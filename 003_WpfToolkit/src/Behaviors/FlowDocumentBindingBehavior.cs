@@ -71,6 +71,7 @@ namespace Wpf.Toolkit.Behaviors
       {
          // Fires only on a value change; a document set before attaching is not applied, since
          // AssociatedObject is null at that point.
+         if (AssociatedObject == null) return;
          AssociatedObject.Document = document;
       }
    }
