@@ -56,10 +56,10 @@ namespace Wpf.Toolkit.Behaviors
       }
 
       /// <summary>
-      /// Applies the flag on load because a value set before the element existed found no
+      /// Applies a true flag on load because a value set before the element existed found no
       /// AssociatedObject to focus.
       /// </summary>
-      private void OnLoaded(object sender, RoutedEventArgs routedEventArgs) { SetFocus(); }
+      private void OnLoaded(object sender, RoutedEventArgs routedEventArgs) { if (HasFocus) SetFocus(); }
 
       protected override void OnDetaching()
       {
