@@ -427,6 +427,10 @@ namespace Wpf.Toolkit.Behaviors {
 			// disabled elements never look pressed or hovered.
 			IsHovering = false;
 			IsFocused = false;
+			if ((AssociatedObject != null) && IsPressed) {
+				AssociatedObject.Effect = null;
+				AssociatedObject.ReleaseMouseCapture();
+			}
 			IsPressed = false;
 			
 			if (AssociatedObject == null) return;
