@@ -176,6 +176,7 @@ namespace Wpf.Toolkit.Components.Cache
         {
             Remove(uri);
             Get(uri);
+            RaiseReloaded(uri);
         }
 
         internal bool Remove(Uri uri)
