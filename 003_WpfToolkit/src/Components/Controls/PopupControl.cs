@@ -344,7 +344,7 @@ namespace Wpf.Toolkit.Components.Controls
                 _hasMeasured = false;
                 // Clearing the cached size makes the sizing in UpdateTransform fall back to the
                 // target's size until Measure runs again.
-                _measuredSize = default(Size);
+                _measuredSize = Size.Empty;
 
                 if (Placement != PopupPlacement.Fixed)
                     UpdateTransform();
@@ -610,7 +610,7 @@ namespace Wpf.Toolkit.Components.Controls
                 if (!IsDimensionValid(width))
                 {
                     var maxWidth = MaxWidth;
-                    if (IsDimensionValid(maxWidth) && IsDimensionValid(_measuredSize.Width))
+                    if (IsDimensionValid(_measuredSize.Width))
                     {
                         width = Math.Min(_measuredSize.Width, maxWidth);
                     }
@@ -624,7 +624,7 @@ namespace Wpf.Toolkit.Components.Controls
                 if (!IsDimensionValid(height))
                 {
                     var maxHeight = MaxHeight;
-                    if (IsDimensionValid(maxHeight) && IsDimensionValid(_measuredSize.Height))
+                    if (IsDimensionValid(_measuredSize.Height))
                     {
                         height = Math.Min(_measuredSize.Height, maxHeight);
                     }
