@@ -59,7 +59,7 @@ namespace Wpf.Toolkit.Extensions
             if (stream == null) return null;
             var image = new BitmapImage();
             image.BeginInit();
-            image.UriSource = uri;
+            image.BaseUri = uri;
             image.StreamSource = stream;
             // Both the request cache and the image cache are bypassed, so an image changed at the
             // same URI is read again.
