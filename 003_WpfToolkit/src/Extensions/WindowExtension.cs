@@ -131,7 +131,12 @@ namespace Wpf.Toolkit.Extensions
 
                     var source = PresentationSource.FromVisual(Window) as System.Windows.Interop.HwndSource;
                     if (source == null)
+                    {
+                        // The native window is gone and its hook with it.
+                        Handle = IntPtr.Zero;
+                        IsRegistered = false;
                         return;
+                    }
 
                     source.RemoveHook(WindowMessageProc);
 
