@@ -214,9 +214,8 @@ namespace Wpf.Toolkit.Extensions {
 
             using (var context = drawingVisual.RenderOpen()) {
                 var v = new VisualBrush(target);
-                // Drawing at the bounds' own origin keeps any offset of the content inside the
-                // bitmap.
-                context.DrawRectangle(v, null, bounds);
+                // Drawing at the bitmap's origin places the content's bounds inside the bitmap.
+                context.DrawRectangle(v, null, new Rect(new Point(), bounds.Size));
             }
 
             // render contents of drawing visual to a render target bitmap
