@@ -76,7 +76,8 @@ namespace Wpf.Toolkit.Triggers
         {
             RoutedEvent @event = Event;
             // Returns an empty string when no routed event is set, so the name is never null.
-            return (null == @event) ? string.Empty : @event.Name;
+            // The suffix keeps the base class from also hooking a CLR event of the same name.
+            return (null == @event) ? string.Empty : @event.Name + "Event";
         }
 
         /// <summary>オーナーにアタッチされたときのイベントハンドラです。</summary>
