@@ -9,10 +9,10 @@ namespace Crestron.Zalbera.Common.Impl.Logger
 		public const string StopButtonEnabledUser = "##StopButtonEnabledUser##";
 		public const string StartButtonPressedWC = "##StartButtonPressedWC##";
 		/// <summary>
-		/// StopButtonPressedWC has the same value as StartButtonPressedWC, and StartButtonEnabled
-		/// holds the text of a stop marker, so log searches on these values cannot tell them apart.
+		/// StartButtonEnabled holds the text of a stop marker, so log searches on that value
+		/// cannot tell it apart from a stop marker.
 		/// </summary>
-		public const string StopButtonPressedWC = "##StartButtonPressedWC##";
+		public const string StopButtonPressedWC = "##StopButtonPressedWC##";
 		public const string StartButtonEnabled = "##StopButtonEnabled##";
 		/// <summary>
 		/// Written as both key and value on highlighted events.
