@@ -276,10 +276,10 @@ namespace Crestron.Zalbera.Canvas
             }
             catch (Exception ex)
             {
-                // Exceptions from the transaction helper itself skip the branches above, so on
-                // those paths connection status is left as Connecting; only registration is reset
-                // here.
+                // Exceptions from the transaction helper itself skip the branches above, so both
+                // connection and registration status are reset here.
                 Log.Error(Tag, "task.connectCanvas  EXCEPTION  {0}", ex);
+                _connectionStatus = ConnectionStatus.Disconnected;
                 _registrationStatus = RegistrationStatus.Unregistered;
                 throw;
             }
@@ -292,6 +292,7 @@ namespace Crestron.Zalbera.Canvas
 
         private void DisconnectTask()
         {
+            bool disconnectStarted = false;
             try
             {
                 // Connecting or Disconnecting means another task is mid-flight, so this refuses
@@ -317,6 +318,7 @@ namespace Crestron.Zalbera.Canvas
                         else
                         {
                             _connectionStatus = ConnectionStatus.Disconnecting;
+                            disconnectStarted = true;
 
                             MessageTaskTransaction<CanvasDisconnectReq, CanvasDisconnectResp> transaction = MessageTaskTransaction<CanvasDisconnectReq, CanvasDisconnectResp>.Execute(
                                     new CanvasDisconnectReq
@@ -370,6 +372,10 @@ namespace Crestron.Zalbera.Canvas
             {
                 Log.Error(Tag, "task.registerCanvasUser  EXCEPTION  {0}", ex);
                 _registrationStatus = RegistrationStatus.Unregistered;
+                if (disconnectStarted)
+                {
+                    _connectionStatus = ConnectionStatus.Disconnected;
+                }
                 throw;
             }
             finally
