@@ -31,7 +31,7 @@ namespace Crestron.Zalbera.Canvas.messaging.data
             return "CanvasUserSim " + ToPropertiesString(this);
         }
         /// <summary>
-        /// The log text includes PassCode as it is, and leaves out OsVersion.
+        /// The log text masks PassCode, and leaves out OsVersion.
         /// </summary>
         public static String ToPropertiesString(CanvasUserSim self)
         {
@@ -39,7 +39,7 @@ namespace Crestron.Zalbera.Canvas.messaging.data
             {
                 return "[ null ]";
             }
-            return $"[ name= {self.Name} · uuId= {self.Uuid} · passCode= {self.PassCode} · appVersion= {self.AppVersion}" + "]";
+            return $"[ name= {self.Name} · uuId= {self.Uuid} · passCode= {(self.PassCode == null ? "null" : "***")} · appVersion= {self.AppVersion}" + "]";
         }
     }
 }
