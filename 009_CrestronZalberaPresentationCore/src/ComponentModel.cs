@@ -25,6 +25,25 @@ namespace Crestron.Zalbera.Presentation.Core
 
 		private const int CertificateError = unchecked((int)(0x80131501));
 
+		/// <summary>
+		/// WAITS FOR EVERY HANDLE TO SIGNAL WITHIN ONE SHARED TIMEOUT.
+		/// </summary>
+		private static bool WaitAllSignals(WaitHandle[] handles, TimeSpan timeout)
+		{
+			var watch = Stopwatch.StartNew();
+			foreach (var handle in handles)
+			{
+				var remaining = timeout - watch.Elapsed;
+				if (timeout == Timeout.InfiniteTimeSpan)
+					remaining = timeout;
+				else if (remaining < TimeSpan.Zero)
+					remaining = TimeSpan.Zero;
+				if (!handle.WaitOne(remaining))
+					return false;
+			}
+			return true;
+		}
+
 		protected abstract void EnsureLoaded();
 
 		#region Constructor
@@ -746,12 +765,12 @@ namespace Crestron.Zalbera.Presentation.Core
 			public static IEnumerable<MethodTaskTransaction<TSource>>
 			Execute(IEnumerable<TSource> sources, Method method, TimeSpan timeout)
 			{
-				// ToList starts every method before waiting. With no sources, WaitAll is given an
-				// empty array, which throws ArgumentNullException.
+				// ToList starts every method before waiting. With no sources there is nothing to
+				// wait on and the empty list is returned.
 				var transactions = sources.Select(source => Execute(source, method)).ToList();
 
 				// WAIT FOR ALL TRANSACTIONS TO SIGNAL
-				if (!WaitHandle.WaitAll(transactions.Select(x => x.Signal).ToArray(), timeout))
+				if (!WaitAllSignals(transactions.Select(x => x.Signal).ToArray(), timeout))
 				{
 					// TIMEOUTS ..............
 					foreach (var transaction in transactions)
@@ -845,7 +864,7 @@ namespace Crestron.Zalbera.Presentation.Core
 				var transactions = sources.Select(source => Execute(source, method)).ToList();
 
 				// WAIT FOR ALL TRANSACTIONS TO SIGNAL
-				if (!WaitHandle.WaitAll(transactions.Select(x => x.Signal).ToArray(), timeout))
+				if (!WaitAllSignals(transactions.Select(x => x.Signal).ToArray(), timeout))
 				{
 					// TIMEOUTS ..............
 					foreach (var transaction in transactions)
@@ -989,7 +1008,7 @@ namespace Crestron.Zalbera.Presentation.Core
 				var transactions = sources.Select(source => Execute(source, value, property)).ToList();
 
 				// WAIT FOR ALL TRANSACTIONS TO SIGNAL
-				if (!WaitHandle.WaitAll(transactions.Select(x => x.Signal).ToArray(), timeout))
+				if (!WaitAllSignals(transactions.Select(x => x.Signal).ToArray(), timeout))
 				{
 					// TIMEOUTS ..............
 					foreach (var transaction in transactions)
