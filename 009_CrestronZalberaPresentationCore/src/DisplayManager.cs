@@ -275,9 +275,8 @@ namespace Crestron.Zalbera.Presentation.Core
             // setting.
             if (!manager.IsExtendedDeviceAttached)
             {                
-                // The name and setting come from the manager's own extended display, not from the
-                // arguments.
-                return manager.AttachExtendedDisplay(ExtendedDisplay.DisplayName, ExtendedDisplay.PreferredSetting);
+                // The name and setting come from the arguments.
+                return manager.AttachExtendedDisplay(display, setting);
             }
 
             return true;
