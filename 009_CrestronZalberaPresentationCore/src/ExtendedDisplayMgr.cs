@@ -421,10 +421,11 @@ namespace Crestron.Zalbera.Presentation.Core
                 {
                     var pathInfoPathInfo = pathInfo;
 
-                    // The device name struct is only constructed here and not queried, so
-                    // MonitorDevicePath holds whatever the constructor set.
+                    // The device name is queried so that MonitorDevicePath reflects the monitor
+                    // actually on the target; a failed query leaves the target untouched.
                     var targetName = new DisplayConfigTargetDeviceName(pathInfoPathInfo.targetInfo.adapterId, pathInfoPathInfo.targetInfo.id);
-                    if (string.IsNullOrEmpty(targetName.MonitorDevicePath))
+                    if (DisplayConfigApi.DisplayConfigGetDeviceInfo(ref targetName) == Win32Status.Success &&
+                        string.IsNullOrEmpty(targetName.MonitorDevicePath))
                     {
                         var targetId = pathInfoPathInfo.targetInfo.id;
                         var targetAdapterId = pathInfoPathInfo.targetInfo.adapterId;
