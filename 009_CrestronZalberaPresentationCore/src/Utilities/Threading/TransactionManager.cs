@@ -114,6 +114,11 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.Threading
                 return false;
             }
 
+            if (Timeout == DefaultTimeout)
+            {
+                Timeout = this.Timeout;
+            }
+
             ResponseCacheData<TSuccess, TFail> data = new ResponseCacheData<TSuccess, TFail>(transactionId, successAction, failAction, DateTime.Now, timeoutAction, Timeout);
 
             if (!waitingResponses.TryAdd(transactionId, data))
@@ -266,29 +271,24 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.Threading
                         {
                             // Already completed, so there is nothing to fire, but the deadline
                             // entry still counts as expired.
-                            if (!waitingResponses.ContainsKey(timeoutEvent.Value))
+                            ResponseCacheData pendingData;
+                            if (!waitingResponses.TryRemove(timeoutEvent.Value, out pendingData))
                             {
                                 Log.Error(MODULE_NAME, "timeoutThread -- Transaction Id already unsubscribed.  No timeout event generated : {0} : {1} ", timeoutEvent.Key.ToString(), timeoutEvent.Value.ToString());
                                 expiredCount++;
                             }
                             else
                             {
-                                // The callback and id are copied before removal so the task never
-                                // reads the dictionary. Running the callback on another thread
+                                // The entry is removed before the callback is queued, so a late
+                                // completion cannot run it as well, and the task never reads the
+                                // dictionary. Running the callback on another thread
                                 // keeps a slow callback from holding the timeouts lock.
-                                Action<TTransaction, TaskResult> timeoutAction = waitingResponses[timeoutEvent.Value].TimeoutAction;
-                                TTransaction transactionId = waitingResponses[timeoutEvent.Value].TransactionId;
+                                Action<TTransaction, TaskResult> timeoutAction = pendingData.TimeoutAction;
+                                TTransaction transactionId = pendingData.TransactionId;
 
                                 //  Invoke any timouts on a separate thread
                                 Task.Run(() => timeoutAction.Invoke(transactionId, new TaskResult()));
                                 expiredCount++;
-
-                                ResponseCacheData responseCacheData;
-                                if (!waitingResponses.TryRemove(timeoutEvent.Value, out responseCacheData))
-                                {
-                                    Log.Error(MODULE_NAME, "timeoutThread -- Error removing Transaction id : {0} ",
-                                        timeoutEvent.Value.ToString());
-                                }
                             }
                         }
                     }
