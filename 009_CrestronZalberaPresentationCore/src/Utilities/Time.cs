@@ -24,9 +24,9 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities
 
         public static string ToUsEnglish(this DateTime timestamp)
         {
-            // Local times include the offset via "zz", e.g. "+02"; UTC times omit it and the AM/PM
-            // marker, leaving a 12-hour clock with no AM/PM.
-            return timestamp.ToString(timestamp.Kind == DateTimeKind.Utc ? "dddd, yyyy-MMM-dd hh:mm:ss" : "dddd, yyyy-MMM-dd hh:mm:ss tt zz", new CultureInfo("en-US"));
+            // Local times include the offset via "zz", e.g. "+02"; UTC times omit it but keep the AM/PM
+            // marker.
+            return timestamp.ToString(timestamp.Kind == DateTimeKind.Utc ? "dddd, yyyy-MMM-dd hh:mm:ss tt" : "dddd, yyyy-MMM-dd hh:mm:ss tt zz", new CultureInfo("en-US"));
         }
     }
 }
