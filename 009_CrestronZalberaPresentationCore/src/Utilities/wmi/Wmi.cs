@@ -122,8 +122,8 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.wmi
         }
 
         /// <summary>
-        /// Returns a lazy sequence from inside using, so the class object is disposed before
-        /// enumeration starts; errors during enumeration are not caught here.
+        /// Enumerates the instances while the class object is still open; errors are logged
+        /// and yield an empty sequence.
         /// </summary>
         internal static IEnumerable<T> Instances<T>(this string name, Func<ManagementBaseObject, T> handle) where T : class
         {
@@ -131,7 +131,7 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities.wmi
             {
                 using (var management = new ManagementClass(name))
                 {
-                    return management.Instances(handle);
+                    return new List<T>(management.Instances(handle));
                 }
             }
             catch (Exception ex)
