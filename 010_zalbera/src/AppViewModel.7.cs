@@ -745,9 +745,6 @@ namespace zalbera
             catch (Exception e)
             {
                 CSToolkitLog.Error("sender", "Stop.STARTED.EXCEPTION  {0}", e);
-            }
-            finally
-            {
                 _transportsGuard.Complete(handle);
             }
         }
