@@ -272,6 +272,8 @@ namespace zalbera
                     {
                         // Keys are trimmed and lower-cased before comparison, so a key matches
                         // only if the UpdaterViewModel constant is itself trimmed lower case.
+                        if (allKeys[i] == null)
+                            continue;
                         var param = allKeys[i].Trim();
                         if (!string.IsNullOrWhiteSpace(param))
                         {
