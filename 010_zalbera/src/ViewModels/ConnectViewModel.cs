@@ -743,12 +743,13 @@ namespace zalbera.ViewModels
 
         /// <summary>
         /// When there is no room-list file, only an explicit search goes on. A delayed search is
-        /// flagged for later, and other options do nothing.
+        /// flagged for later, and the discovery state is set from the current list.
         /// </summary>
         private void StartTask(Option option)
         {
             if (string.IsNullOrWhiteSpace(RoomlistPath) && (option != Option.Search && option != Option.OverrideSearch))
             {
+                CSDiscoveryState = _endpoints.Count > 0 ? ConnectionState.CSDiscoveryStates.Discovered : ConnectionState.CSDiscoveryStates.NotDiscovered;
                 if (option == Option.DelayedSearch)
                 {
                     _isSearchDelayed = true; 
@@ -854,11 +855,11 @@ namespace zalbera.ViewModels
 
         /// <summary>
         /// Storage is cleared and rewritten in full, Recent first and then Favorites. When both
-        /// lists are empty, nothing is written, so the stored data is kept as it was.
+        /// lists are empty, the stored data is cleared.
         /// </summary>
         public void SaveRecentAndFavorite()
         {
-            if (_endpointsRecent?.Count > 0 || _endpointsFavorite?.Count > 0)
+            if (_endpointsRecent != null && _endpointsFavorite != null)
             {
                 ZalbeRaPersistedIndex storage = _index.Storage;
 
@@ -1625,7 +1626,7 @@ namespace zalbera.ViewModels
                 }
             }
 
-            int discoveredListIndex = FindIndex(_endpoints, viewModel);
+            int discoveredListIndex = _endpoints.Cast<ReceiverEndpointViewModel>().ToList().FindIndex(x => UniqueDeviceId(x) == UniqueDeviceId(viewModel) && x.Address == viewModel.Address);
             int recentListIndex = FindIndex(_endpointsRecent, viewModel);
             int favoriteListIndex = FindIndex(_endpointsFavorite, viewModel);
             
