@@ -539,7 +539,7 @@ namespace zalbera.ViewModels
                         vm.DevicesStackPanel.WebcamVisibility = Visibility.Collapsed;
                         vm.DevicesStackPanel.SpeakerVisibility = Visibility.Collapsed;
                     }
-                    else if (vm.SourceSource.UUID.Equals(_lastWCState.UUID) && !string.IsNullOrEmpty(vm.SourceSource.UUID))
+                    else if (!string.IsNullOrEmpty(vm.SourceSource.UUID) && vm.SourceSource.UUID.Equals(_lastWCState.UUID))
                     {
 
                         Logger.Log.Info(_tag, $"SynchPeripheralInfo: visible uuid={vm.SourceSource.UUID}");
