@@ -1158,7 +1158,7 @@ namespace zalbera.ViewModels
                 // The text is chosen from the codec value.
                 if (PreferredCodec == VideoCodec.MpegH264)
                     return "H.264";
-                else if (PreferredCodec == VideoCodec.None)
+                else if (PreferredCodec == VideoCodec.MJpeg)
                     return "JPEG";
                 else return "Auto";
             }
