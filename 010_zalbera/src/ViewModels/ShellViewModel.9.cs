@@ -395,7 +395,7 @@ namespace zalbera.ViewModels
                               OnOpenDroppedFileFailed( r, p, m);
                               // On failure the connect view falls back to search so the user is
                               // not left without a way to connect.
-                              ActivateConnectView(null, ConnectViewModel.Option.Search,null);
+                              Dispatcher.BeginInvoke(new Action(() => ActivateConnectView(null, ConnectViewModel.Option.Search,null)));
                           }
                          );
             });
