@@ -61,9 +61,12 @@ namespace zalbera.ViewModels
         {
             switch (e.Key)
             {
-                // Return saves with no length check and stays on this screen.
+                // Return saves only a name that passes the length check and stays on this screen.
                 case Key.Return:
-                    SaveUserName();
+                    if (ValidateUserName())
+                    {
+                        SaveUserName();
+                    }
                     break;
 
                 case Key.Escape:
