@@ -865,19 +865,19 @@ namespace zalbera.app
       ForceFullUpdate = other.ForceFullUpdate;
       IsRealtime = other.IsRealtime;
       UserLockedOption = other.UserLockedOption;
-      // Quality is clamped here against the current min and max levels, before those levels are
-      // copied from other on the next lines. A value outside this instance's old range is cut to
-      // that range. For example, with the current max level at 80, a source value of 90 is stored
-      // as 80 even if the source's own max level is 100.
-      Quality = other.Quality;
+      // Quality is clamped against the min and max levels, so those levels are copied from other
+      // first and Quality is then clamped against the copied range.
       QualityMaxLevel = other.QualityMaxLevel;
       QualityMinLevel = other.QualityMinLevel;
+      Quality = other.Quality;
       QualityStep = other.QualityStep;
-      // The same ordering applies as for Quality. Fps is clamped against this instance's current
-      // FpsMinLevel and FpsMaxLevel before other's levels replace them.
-      Fps = other.Fps;
+      BitrateMaxLevel = other.BitrateMaxLevel;
+      BitrateMinLevel = other.BitrateMinLevel;
+      // The same ordering applies as for Quality. Fps is clamped against FpsMinLevel and
+      // FpsMaxLevel after other's levels have replaced them.
       FpsMaxLevel = other.FpsMaxLevel;
       FpsMinLevel = other.FpsMinLevel;
+      Fps = other.Fps;
       FpsStep = other.FpsStep;
       RoomListPath = other.RoomListPath;
       UpdatePath = other.UpdatePath;
