@@ -312,9 +312,8 @@ namespace zalbera.app.Settings
         public int CurrentLog
         {
             get => SettingsHelper.GetSetting(SettingsHelper.ApplicationSection, "logs.current", 0);
-            // The setter calls GetSetting with the new value, not Set, so it looks up the key and
-            // does not store the value.
-            set => SettingsHelper.GetSetting(SettingsHelper.ApplicationSection, "logs.current", value);
+            // The setter stores the new value with Set.
+            set => SettingsHelper.Set(SettingsHelper.ApplicationSection, "logs.current", value.ToString());
         }
 
         public bool? IsVirtualDisplayEnabledInXml { get; private set; }
@@ -1545,8 +1544,8 @@ namespace zalbera.app.Settings
         }
 
         /// <summary>
-        /// Quality and Fps are copied before their min and max levels, so they are clamped against
-        /// this object's current range and not the range of other.
+        /// Quality is copied before its min and max levels, so it is clamped against this object's
+        /// current range and not the range of other.
         /// </summary>
         public void Populate(Settings other)
         {
@@ -1572,10 +1571,13 @@ namespace zalbera.app.Settings
             QualityMinLevel = other.QualityMinLevel;
             QualityStep = other.QualityStep;
 
-            Fps = other.Fps;
             FpsMaxLevel = other.FpsMaxLevel;
             FpsMinLevel = other.FpsMinLevel;
+            Fps = other.Fps;
             FpsStep = other.FpsStep;
+
+            BitrateMaxLevel = other.BitrateMaxLevel;
+            BitrateMinLevel = other.BitrateMinLevel;
 
             RoomListPath = other.RoomListPath;
             UpdatePath = other.UpdatePath;
@@ -1606,6 +1608,27 @@ namespace zalbera.app.Settings
             LocalCulture = other.LocalCulture;
             DefaultDisplay = other.DefaultDisplay;
             IsForceCrestronAudioDriverEnabled = other.IsForceCrestronAudioDriverEnabled;
+            IsKeyboardShortcutsEnabled = other.IsKeyboardShortcutsEnabled;
+            IsShowAgreementOnStartupEnabled = other.IsShowAgreementOnStartupEnabled;
+            IsGlobalizationSupported = other.IsGlobalizationSupported;
+            GstTracing = other.GstTracing;
+            GstTraceLogging = other.GstTraceLogging;
+            GstPipelineDiagram = other.GstPipelineDiagram;
+            GstFramerateTracer = other.GstFramerateTracer;
+            GstFramerateTracerRate = other.GstFramerateTracerRate;
+            GstFramerateTracerRateMaxLevel = other.GstFramerateTracerRateMaxLevel;
+            GstFramerateTracerRateMinLevel = other.GstFramerateTracerRateMinLevel;
+            GstFramerateTracerRateStep = other.GstFramerateTracerRateStep;
+            GstBitrateTracer = other.GstBitrateTracer;
+            GstBitrateTracerRate = other.GstBitrateTracerRate;
+            GstBitrateTracerRateMaxLevel = other.GstBitrateTracerRateMaxLevel;
+            GstBitrateTracerRateMinLevel = other.GstBitrateTracerRateMinLevel;
+            GstBitrateTracerRateStep = other.GstBitrateTracerRateStep;
+            GstInterlatencyTracer = other.GstInterlatencyTracer;
+            GstProctimeTracer = other.GstProctimeTracer;
+            GstScheduleTimeTracer = other.GstScheduleTimeTracer;
+            GstQueueLevelTracer = other.GstQueueLevelTracer;
+            GstBufferTracer = other.GstBufferTracer;
         }
 
         public string GetSetupAppIpAddress()
