@@ -1525,7 +1525,7 @@ namespace zalbera.app.Settings
                     }
                     if (SystemWideXmlSettings.UpdateSettings?.VirtualDisplay != null)
                     {
-                        _enableVirtualDisplay = SystemWideXmlSettings.StartupSettings.VirtualDisplayEnabled;
+                        _enableVirtualDisplay = SystemWideXmlSettings.UpdateSettings.VirtualDisplay;
                     }
                     else if (SystemWideXmlSettings.StartupSettings?.VirtualDisplayEnabled != null)
                     {
@@ -1546,7 +1546,7 @@ namespace zalbera.app.Settings
                     }
                     if (UserXmlSettings.UpdateSettings?.VirtualDisplay != null)
                     {
-                        _enableVirtualDisplay = UserXmlSettings.StartupSettings.VirtualDisplayEnabled;
+                        _enableVirtualDisplay = UserXmlSettings.UpdateSettings.VirtualDisplay;
                     }
 
                     else if (UserXmlSettings.StartupSettings?.VirtualDisplayEnabled != null)
