@@ -1361,7 +1361,12 @@ namespace zalbera.app
                 _supportedCultures.Add(vm);
             }
             // add the UI culture
-            _supportedCultures.Add(new CultureViewModel(CultureInfo.InstalledUICulture));
+            var uiCultureVm = new CultureViewModel(CultureInfo.InstalledUICulture);
+            uiCultureVm.IsSelectedChanged += (m, v) =>
+            {
+                if (v) SelectedCulture = (CultureViewModel)m;
+            };
+            _supportedCultures.Add(uiCultureVm);
 
             // resolve non-unique cultures
             UpdateUniqueCultures(_supportedCultures);
