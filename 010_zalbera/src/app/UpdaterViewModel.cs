@@ -999,24 +999,28 @@ namespace zalbera.app
 			{
 				using (var mgr = CreateManager())
 				{
-					var settings = IoC.Get<Settings.Settings>();
-					var updateInfo = await mgr.CheckForUpdate(settings.ForceFullUpdate);
-					var updatePath = updateInfo.PackageDirectory;
-
 					try
 					{
+						var settings = IoC.Get<Settings.Settings>();
+						var updateInfo = await mgr.CheckForUpdate(settings.ForceFullUpdate);
+						var updatePath = updateInfo.PackageDirectory;
+
 						if (updateInfo.ReleasesToApply.Any())
 						{
 							var releases = updateInfo.ReleasesToApply.OrderBy(x => x.Version);
 							await mgr.DownloadReleases(releases.ToList());
 
-							// The first release in version order is the one whose signature is
-							// verified and whose embedded executable is inspected.
+							// Every release's signature is verified; the first release in version
+							// order is the one whose embedded executable is inspected.
 							var nugetPacakageFile = Path.Combine(updatePath, releases.FirstOrDefault().Filename);
 
 							Log.Info(Tag, "Updater.InternalUpdate, verify signature for package file: {0}", nugetPacakageFile);
 
 							var packageVerified = await Avu.NuGetPkgVerifier.PackageVerifyAsync(nugetPacakageFile);
+							foreach (var release in releases.Skip(1))
+							{
+								packageVerified = packageVerified && await Avu.NuGetPkgVerifier.PackageVerifyAsync(Path.Combine(updatePath, release.Filename));
+							}
 
 							// The peripheral version check runs at most once until an update
 							// succeeds. After a warning, WarnedOnce lets the next Update() call
