@@ -43,9 +43,9 @@ namespace zalbera.app.configs {
         var xml = new Uri(path, UriKind.Absolute).Deserialize<Devices>(DeviceConfigs.Devices).SingleOrDefault();
         if (xml != null)
         {
-          // A document with no device elements can leave the list null, so the loop and callers
-          // must allow for that.
-          list = xml.DevicesList;
+          // A document with no device elements can leave the list null, so an empty list is used
+          // in that case.
+          list = xml.DevicesList ?? new List<Device>();
           var name = Path.GetFileName(path);
           foreach (var device in list)
             device.Source = name;
