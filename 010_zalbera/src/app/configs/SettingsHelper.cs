@@ -499,13 +499,17 @@ namespace zalbera.app.configs
                     if (_userEnableCrashMonitor.Value || !string.IsNullOrWhiteSpace(_userCrashMonitorArgs))
                     {
                         // The section is replaced only when monitoring is on or arguments are
-                        // given. Enable false with no arguments leaves the section loaded from the
-                        // file as it was.
+                        // given. Enable false with no arguments removes the section from the
+                        // user file.
                         UserXmlSettings.CrashMonitorSettings = new CrashMonitorSettings
                         {
                             Enable = _userEnableCrashMonitor,
                             Args = _userCrashMonitorArgs
                         };
+                    }
+                    else
+                    {
+                        UserXmlSettings.CrashMonitorSettings = null;
                     }
                 }
 
@@ -610,10 +614,15 @@ namespace zalbera.app.configs
                 if (_userExtendedDisplayPos != null)
                 {
                     video = UserVideoSettings ?? video ?? new VideoSettings();
-                    // Codec, frame rate, quality, bitrate and display position are the only
-                    // triggers here. The maximum monitor count is never part of what decides to
-                    // write this section.
+                    // Codec, frame rate, quality, bitrate, display position and the maximum
+                    // monitor count are the triggers that decide to write this section.
                     video.ExtendedDisplayPosition = _userExtendedDisplayPos;
+                }
+
+                if (_userMaxMonitorsSupported != null)
+                {
+                    video = UserVideoSettings ?? video ?? new VideoSettings();
+                    video.MaxMonitors = _userMaxMonitorsSupported;
                 }
 
 				// When no user video value was set, video is null and the video section is removed
@@ -621,6 +630,7 @@ namespace zalbera.app.configs
 				UserXmlSettings.VideoSettings = video;
 
                 //DiscoverSettings
+			    UserXmlSettings.DiscoverSettings = null;
 			    if (_userDiscoverScanTime != null && _userDiscoverScanTime.Value != Settings.Defaults.DiscoverScanTime)
 			    {
 			        var currentSettings = new DiscoverSettings { ScanTime = _userDiscoverScanTime };
@@ -628,7 +638,7 @@ namespace zalbera.app.configs
 			    }
 
                 // A retry count of 2 matches the getter's default and is not written. Otherwise it
-                // joins the section created above, or the one loaded from the file.
+                // joins the section created above, or a new one.
                 if (_userDiscoverRetry != null && _userDiscoverRetry.Value != 2)
                 {
                     if (UserXmlSettings.DiscoverSettings == null)
