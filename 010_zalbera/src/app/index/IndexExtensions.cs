@@ -293,6 +293,8 @@ namespace zalbera.app.index
             // "room-12 a" becomes "*room*  *12*  *a*", so each fragment matches anywhere inside a
             // token. queryTerm must not be null, or Split throws.
             string queryString = PrepareForWildCardSearch(queryTerm);
+            if (string.IsNullOrEmpty(queryString))
+                yield break;
 
             // A hit on either address or hostname is enough, because the terms are ORed.
             var multiParser = new MultiFieldQueryParser(IndexerVersion, new[] { "endpoint.address", "endpoint.hostname" }, analyzer)
@@ -419,6 +421,9 @@ namespace zalbera.app.index
             document.Write(Fields.Endpoint.ListType, endpoint.ListType.ToString());
             document.Write(Fields.Endpoint.IsFavorite, endpoint.IsFavorite);
             document.Write(Fields.Endpoint.IsRecent, endpoint.IsRecent);
+            document.Write(Fields.Endpoint.IsCanvasSupported, endpoint.IsCanvasSupported);
+            document.Write(Fields.Endpoint.IsWirelessConferencingSupported, endpoint.IsWirelessConferencingSupported);
+            document.Write(Fields.Endpoint.IsAutoPresentDisabled, endpoint.IsAutoPresentDisabled);
             document.Write(endpoint);
 
             writer.AddDocument(document);
