@@ -168,7 +168,7 @@ namespace zalbera.app.index.components.storage {
       }
       catch (Exception)
       {
-
+        throw;
       }
       finally
       {
@@ -179,7 +179,7 @@ namespace zalbera.app.index.components.storage {
           // caller leaving does not close it under the others.
           if (Synchronizer.Count == 0)
           {
-            Synchronizer.Resource.Dispose();
+            Synchronizer.Resource?.Dispose();
             Synchronizer.Resource = null;
             IsSearchable = true;
           }
