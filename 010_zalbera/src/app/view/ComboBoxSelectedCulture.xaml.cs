@@ -10,6 +10,7 @@ namespace zalbera.app.view
     /// </summary>
     public ComboBoxSelectedCulture()
     {
+      InitializeComponent();
     }
   }
 }
