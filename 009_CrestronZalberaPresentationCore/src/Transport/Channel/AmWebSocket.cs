@@ -82,6 +82,11 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Channel {
 		public bool Secure { get; private set; }
 
 		/// <summary>
+		/// Indicates whether a server certificate with errors is rejected.
+		/// </summary>
+		public bool ValidateCertificate { get; private set; }
+
+		/// <summary>
 		/// Gets the local IP address of the channel.
 		/// </summary>
 		/// <returns>IP address of the channel.</returns>
@@ -121,6 +126,7 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Channel {
 			DestinationAddress = ((AmWebSocketConnectArgs)connectionArgs).DestAddress;
 			DestinationPort = ((AmWebSocketConnectArgs)connectionArgs).DestPort;
 			Secure = ((AmWebSocketConnectArgs)connectionArgs).Secure;
+			ValidateCertificate = ((AmWebSocketConnectArgs)connectionArgs).ValidateCertificate;
 			ChannelId = ((AmWebSocketConnectArgs)connectionArgs).ChannelId;
 		}
 
@@ -187,15 +193,15 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Channel {
 		/// details.  Allows accepting certs with errors or rejecting them.
 		/// </summary>
 		/// <remarks>
-		/// Currently this function accepts any cert regardless of errors and just logs them.
+		/// Currently this function logs any cert errors and rejects such a cert only when certificate validation is enabled.
 		/// </remarks>
 		/// <param name="sender">An object that contains state information for this validation.</param>
 		/// <param name="certificate">The X509Certificate used to authenticate the remote party.</param>
 		/// <param name="chain">The X509Chain used to build the certificate.</param>
 		/// <param name="sslPolicyErrors">One or more errors associated with the remote certificate.</param>
-		/// <returns>Always true.</returns>
+		/// <returns>True when there are no SSL policy errors or certificate validation is disabled.</returns>
 		private bool ServerCertificateValidationEvent(Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
-			bool acceptCert = true;
+			bool acceptCert = !ValidateCertificate || sslPolicyErrors == SslPolicyErrors.None;
 			if (sslPolicyErrors != SslPolicyErrors.None) {
 				Log.Error(Tag, "ServerCertificateValidationEvent - encountered SSL policy errors: " + sslPolicyErrors.ToString());
 			}
@@ -275,7 +281,9 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Channel {
 		/// <param name="e">Event arguments.</param>
 		private void OnWsError(Object sender, ErrorEventArgs e) {
 			Log.Error(Tag, String.Format("OnWsError: Received error event - {0}", e.Message));
-			Errored(new ChannelErrorEventArgs(ChannelId, e.Exception.HResult, e.Exception.Message));
+			Errored(new ChannelErrorEventArgs(ChannelId,
+				e.Exception != null ? e.Exception.HResult : (Int32)AmWsError.ReceiverError,
+				e.Exception != null ? e.Exception.Message : e.Message));
 		}
 		
 		/// <summary>
