@@ -88,6 +88,7 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Framing
                 _channel.OnConnected += OnChannelConnected;
                 _channel.OnReceived += OnChannelReceive;
                 _channel.OnDisconnected += OnChannelDisconnected;
+                _channel.OnError += OnChannelError;
 
                 _channel.Connect();
             }
@@ -111,11 +112,18 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Framing
                 throw new ArgumentException("Framer - Send() - channel not connected");
             }
 
+            var payload = data;
+            if (data != null && size < (ulong) data.Length)
+            {
+                payload = new byte[size];
+                Array.Copy(data, payload, (long) size);
+            }
+
             var messageData = new MessageQueueItem
             {
                 MessageType = (ushort) messageType,
                 Id = GetNextMsgId(),
-                Data = data
+                Data = payload
             };
             _messageQueue.QueueDataPacket(messageData);
         }
@@ -316,14 +324,12 @@ namespace Crestron.Zalbera.Presentation.Core.Transport.Framing
                 $"   Code: [{e.Code}]  |  Code Type: [{e.CodeType}]  |  Closed cleanly: [{e.WasClean}]  |  Reason: {e.Reason}");
             var args = new CommDisconnectEventArgs(e);
 
-            if (_channelConnected)
-            {
-                _channelConnected = false;
+            _channelConnected = false;
 
-                _channel.OnConnected -= OnChannelConnected;
-                _channel.OnReceived -= OnChannelReceive;
-                _channel.OnDisconnected -= OnChannelDisconnected;
-            }
+            _channel.OnConnected -= OnChannelConnected;
+            _channel.OnReceived -= OnChannelReceive;
+            _channel.OnDisconnected -= OnChannelDisconnected;
+            _channel.OnError -= OnChannelError;
 
             OnDisconnected?.Invoke(this, args);
         }
