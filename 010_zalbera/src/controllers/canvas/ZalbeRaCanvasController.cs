@@ -264,6 +264,7 @@ namespace zalbera.controllers.canvas {
 
             } catch (Exception ex) {
                 Log.Error(Tag, "task.registerCanvasUser  EXCEPTION  {0}", ex);
+                _connectionStatus = ConnectionStatus.Disconnected;
                 _registrationStatus = RegistrationStatus.Unregistered;
                 throw;
             }
@@ -305,8 +306,14 @@ namespace zalbera.controllers.canvas {
                         // rejected by the Disconnecting case above.
                         _connectionStatus = ConnectionStatus.Disconnecting;
 
-                        var transaction = MessageTaskTransaction<CanvasDisconnectReq, CanvasDisconnectResp>
-                            .Execute(new CanvasDisconnectReq {ChannelId = _channelId}, _canvasMsgHandler.SendDisconnectCanvas, DefaultMessageTaskTimeout);
+                        MessageTaskTransaction<CanvasDisconnectReq, CanvasDisconnectResp> transaction;
+                        try {
+                            transaction = MessageTaskTransaction<CanvasDisconnectReq, CanvasDisconnectResp>
+                                .Execute(new CanvasDisconnectReq {ChannelId = _channelId}, _canvasMsgHandler.SendDisconnectCanvas, DefaultMessageTaskTimeout);
+                        } catch {
+                            _connectionStatus = ConnectionStatus.Disconnected;
+                            throw;
+                        }
                         if (transaction.IsErrored) {
                             _connectionStatus = ConnectionStatus.Disconnected;
                             _registrationStatus = RegistrationStatus.Unregistered;
