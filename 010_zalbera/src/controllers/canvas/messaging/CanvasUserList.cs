@@ -27,9 +27,9 @@ namespace zalbera.controllers.canvas.messaging
             {
                 return "[ null ]";
             }
-            // Throws NullReferenceException when CanvasUsers is null, for example when the key is
+            // Reports null when CanvasUsers is null, for example when the key is
             // missing from the JSON.
-            return "[ Total Users Retrieved = " + self.CanvasUsers.Length.ToString() + "]";
+            return "[ Total Users Retrieved = " + (self.CanvasUsers == null ? "null" : self.CanvasUsers.Length.ToString()) + "]";
         }
 
         #endregion
