@@ -42,7 +42,7 @@ namespace zalbera.controllers.canvas.messaging
             }
             // A null Uuid cannot occur because Guid is a value type, and a missing value prints as
             // all zeros.
-            return string.Format("[ name= {0} · uuId= {1} · passCode= {2} · appVersion= {3}]", self.Name, self.Uuid, self.PassCode, self.AppVersion);
+            return string.Format("[ name= {0} · uuId= {1} · passCode= {2} · appVersion= {3}]", self.Name, self.Uuid, self.PassCode == null ? "null" : "***", self.AppVersion);
         }
         #endregion
     }
