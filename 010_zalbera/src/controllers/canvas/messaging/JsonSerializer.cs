@@ -416,7 +416,8 @@ namespace zalbera.controllers.canvas.messaging
             }
             // When both "error" and "result" are present, "error" wins.
             if (message.Has ("error") &&
-                (message [ "error" ] != null))
+                (message [ "error" ] != null) &&
+                (message [ "error" ].Type != JTokenType.Null))
             {
                 if (message [ "error" ].Type != JTokenType.Object)
                 {
