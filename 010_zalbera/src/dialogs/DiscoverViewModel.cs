@@ -820,10 +820,10 @@ namespace zalbera.dialogs
 
             // Name and address are compared crosswise too, because a file may list a hostname in
             // the address field or the other way round. Comparison ignores case.
-            return string.Equals(model.Hostname, device.Name, StringComparison.InvariantCultureIgnoreCase) 
-                || string.Equals(model.Address, device.Address, StringComparison.InvariantCultureIgnoreCase) 
-                || string.Equals(model.Hostname, device.Address, StringComparison.InvariantCultureIgnoreCase)
-                || string.Equals(model.Address, device.Name, StringComparison.InvariantCultureIgnoreCase);
+            return (!string.IsNullOrWhiteSpace(model.Hostname) && string.Equals(model.Hostname, device.Name, StringComparison.InvariantCultureIgnoreCase)) 
+                || (!string.IsNullOrWhiteSpace(model.Address) && string.Equals(model.Address, device.Address, StringComparison.InvariantCultureIgnoreCase)) 
+                || (!string.IsNullOrWhiteSpace(model.Hostname) && string.Equals(model.Hostname, device.Address, StringComparison.InvariantCultureIgnoreCase))
+                || (!string.IsNullOrWhiteSpace(model.Address) && string.Equals(model.Address, device.Name, StringComparison.InvariantCultureIgnoreCase));
         }
 
         private static bool IsMatched(Device lhs, Device rhs)
