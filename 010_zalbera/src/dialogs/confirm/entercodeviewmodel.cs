@@ -107,7 +107,7 @@ namespace zalbera.dialogs.confirm
         /// </summary>
         protected override void OnInitialize()
         {
-            OnValidateInput(String.Empty, Input);
+            CanConnect = !String.IsNullOrWhiteSpace(Input);
             base.OnInitialize();
         }
 
