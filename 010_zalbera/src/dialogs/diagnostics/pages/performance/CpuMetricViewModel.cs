@@ -145,8 +145,8 @@ namespace zalbera.dialogs.diagnostics.pages.performance
         }
 
         /// <summary>
-        /// Min properties are not re-notified here, so a bound SystemMin or ProcessMin only
-        /// refreshes on other notifications.
+        /// All statistic properties, including SystemMin and ProcessMin, are re-notified here on
+        /// each tick.
         /// </summary>
         public override void Update()
         {
@@ -154,10 +154,12 @@ namespace zalbera.dialogs.diagnostics.pages.performance
 
             this.NotifyOfPropertyChange("SystemCurrent");
             this.NotifyOfPropertyChange("SystemAverage");
+            this.NotifyOfPropertyChange("SystemMin");
             this.NotifyOfPropertyChange("SystemMax");
 
             this.NotifyOfPropertyChange("ProcessCurrent");
             this.NotifyOfPropertyChange("ProcessAverage");
+            this.NotifyOfPropertyChange("ProcessMin");
             this.NotifyOfPropertyChange("ProcessMax");
         }
 
