@@ -130,13 +130,14 @@ namespace zalbera.dialogs.diagnostics.pages.performance
 
 			NotifyOfPropertyChange ("TxCurrent");
 			NotifyOfPropertyChange ("TxAverage");
-			// TxMin and RxMin get no change notice here, so those figures can stay stale between
-			// updates.
+			// Every figure, the minimums included, gets a change notice here on each update.
+			NotifyOfPropertyChange ("TxMin");
 			NotifyOfPropertyChange ("TxMax");
 			NotifyOfPropertyChange ("TxErrors");
 
 			NotifyOfPropertyChange ("RxCurrent");
 			NotifyOfPropertyChange ("RxAverage");
+			NotifyOfPropertyChange ("RxMin");
 			NotifyOfPropertyChange ("RxMax");
 			NotifyOfPropertyChange ("RxErrors");
 		}
