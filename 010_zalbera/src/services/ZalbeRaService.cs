@@ -1469,6 +1469,7 @@ namespace zalbera.services
                         IsProjectionLocked = false;
 
                         // Ensure the senders are loaded
+                        _senders.Clear();
                         foreach (var factory in Factories)
                             _senders.Add(factory(path));
 
