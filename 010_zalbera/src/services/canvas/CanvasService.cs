@@ -120,6 +120,7 @@ namespace zalbera.services.canvas
                 _canvasController.LayoutStatesChanged += OnLayoutStatesChangedEvent;
                 _canvasController.CanvasStatus += OnCanvasStatusEvent;
                 _canvasController.CanvasRequest += OnCanvasRequestEvent;
+                _isCanvasInitializing = false;
             }
             catch (Exception ex)
             {
@@ -455,11 +456,12 @@ namespace zalbera.services.canvas
             {
                 _canvasController.PausePresentation(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                // A synchronous throw from the controller releases the guard here. The started
-                // transaction is left to its timeout path.
-                CompleteTaskGuard(handle);
+                // A synchronous throw from the controller ends the started transaction through
+                // the failure handler, which releases the guard only once.
+                Log.Error(Tag, "PausePresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -502,9 +504,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.MutePresentation(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "MutePresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -543,9 +546,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.UnMutePresentation(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "UnMutePresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -580,9 +584,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.StartPresentation(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "StartPresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -617,9 +622,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.StopPresentation(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "StopPresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -654,9 +660,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.DisconnectCanvasUser(receiverStateId, transactionId, sessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "DisconnectCanvasUserTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -696,9 +703,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.RenameCanvasUser(receiverStateId, transactionId, sessionId, userName, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "RenameCanvasUserTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -734,9 +742,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.SetFullScreenPresentation(receiverStateId, transactionId, sessionId, setFullScreen, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "SetFullScreenPresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -772,9 +781,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.SwapPresentation(receiverStateId, transactionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "SwapPresentationTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -846,9 +856,10 @@ namespace zalbera.services.canvas
             {
                 _canvasController.UpdateSessionDelegationOption(receiverStateId, transactionId, option, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "UpdateSessionDelegationOptionTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -878,9 +889,10 @@ namespace zalbera.services.canvas
                 // that value is unset.
                 _canvasController.RespondToCanvasRequest(receiverStateId, transactionId, status, CanvasUserSessionId, onInnerComplete, onInnerError);
             }
-            catch
+            catch (Exception ex)
             {
-                CompleteTaskGuard(handle);
+                Log.Error(Tag, "RespondToCanvasRequestTask.EXCEPTION  {0}", ex);
+                onInnerError(_canvasController, ErrorCode.MethodInvocationException, ex.Message);
             }
         }
 
@@ -1201,16 +1213,26 @@ namespace zalbera.services.canvas
         {
             return (ZalbeRaCanvasController source, CanvasUserResponse result) =>
             {
-                // The transaction is closed on the first success callback whether or not the outer
-                // handler is called. Only tasks created with callOuterCompleteHandler true pass
-                // the response to the caller.
-                var onComplete = _transactionManager.CompleteWithSuccess<OuterTaskCompleted<TaskResult>>(transactionId);
+                // The transaction is closed on the success callback only when the outer handler is
+                // called; other tasks wait for their status event. Only tasks created with
+                // callOuterCompleteHandler true pass the response to the caller.
                 if (callOuterCompleteHandler)
                 {
+                    var onComplete = _transactionManager.CompleteWithSuccess<OuterTaskCompleted<TaskResult>>(transactionId);
                     Log.Info(Tag, $"{taskName} - Receiver called back with success. TransactionId: {transactionId}]");
-                    var taskResult = GetTaskResult(result);
-                    Log.Info(Tag, $"TaskResult: {taskResult}");
-                    onComplete(taskResult);
+                    if (onComplete != null)
+                    {
+                        try
+                        {
+                            var taskResult = GetTaskResult(result);
+                            Log.Info(Tag, $"TaskResult: {taskResult}");
+                            onComplete(taskResult);
+                        }
+                        finally
+                        {
+                            CompleteTaskGuard(transactionId.GuardHandle);
+                        }
+                    }
                 }
                 else
                 {
