@@ -332,7 +332,7 @@ namespace zalbera.services.properties
         public bool IsRemoteAudioMuteSupported => _endpoint.IsRemoteAudioMuteSupported;
         public bool IsProjectionLocked => _endpoint.IsProjectionLocked;
         public bool IsCanvasSupported => _endpoint.IsCanvasSupported;
-        public bool IsWirelessConferencingSupported => _endpoint.IsCanvasSupported;
+        public bool IsWirelessConferencingSupported => _endpoint.IsWirelessConferencingSupported;
         public bool IsAutoPresentDisabled => _endpoint.IsAutoPresentDisabled;
         public bool IsRemoteViewSupported => _endpoint.IsRemoteViewSupported;
         public bool IsPersisted => _endpoint.IsPersisted;
