@@ -538,6 +538,10 @@ namespace zalbera.services.splashtop
    {
     Log.Error(Tag, "task.login  address= {0}  EXCEPTION  {2}", address, passcode, ex);
     LoginStatus = LoginStatus.LoggedOut;
+    if (ConnectionStatus == ConnectionStatus.Connected)
+    {
+     SafelyDisconnectTask();
+    }
     ConnectionStatus = ConnectionStatus.Disconnected;
     throw;
    }
