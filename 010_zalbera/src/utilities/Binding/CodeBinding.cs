@@ -119,11 +119,10 @@ namespace zalbera.utilities.Binding
         }
 
         /// <summary>
-        /// Registered as IList&lt;CodeBinding&lt;T&gt;&gt;, while the accessors below use
-        /// IList&lt;CodeBinding&gt;.
+        /// Registered as IList&lt;CodeBinding&gt;, the same type the accessors below use.
         /// </summary>
         public static readonly DependencyProperty CodeBindingsProperty =
-           DependencyProperty.RegisterAttached("CodeBindings", typeof(IList<CodeBinding<T>>), typeof(CodeBinding<T>),
+           DependencyProperty.RegisterAttached("CodeBindings", typeof(IList<CodeBinding>), typeof(CodeBinding<T>),
            new UIPropertyMetadata(null));
 
         public static IList<CodeBinding> GetCodeBindings(DependencyObject obj)
