@@ -53,13 +53,13 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities
 
         private void UpdateConstants()
         {
-            // K scales log-bitrate so that BitrateMin maps to quality 0 and BitrateMax maps to
-            // QualityMax. For example, with a range of 1000..1000000 bps and QualityMax 100, K =
+            // K scales log-bitrate so that BitrateMin maps to QualityMin and BitrateMax maps to
+            // QualityMax. For example, with a range of 1000..1000000 bps, QualityMin 0 and QualityMax 100, K =
             // 100 / ln(1000) ≈ 14.48.
-            K = QualityMax / ( Math.Log(BitrateMax) - Math.Log(BitrateMin) );
-            // C shifts the curve so that K*ln(BitrateMin)+C is 0. Both bitrates must be positive
+            K = (QualityMax - QualityMin) / ( Math.Log(BitrateMax) - Math.Log(BitrateMin) );
+            // C shifts the curve so that K*ln(BitrateMin)+C is QualityMin. Both bitrates must be positive
             // and must differ, or K and C become infinite or NaN.
-            C = -K * Math.Log(BitrateMin);
+            C = QualityMin - K * Math.Log(BitrateMin);
         }
 
         public static string ToStringUnits(double bitrate)
