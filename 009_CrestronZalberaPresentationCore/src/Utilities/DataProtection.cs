@@ -63,7 +63,9 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities {
 			var joined = new byte[input.Length + Entropy.Length];
 			Buffer.BlockCopy(input, 0, joined, 0, input.Length);
 			Buffer.BlockCopy(Entropy, 0, joined, input.Length, Entropy.Length);
-			return HashAlgorithm.ComputeHash(joined);
+			lock (HashAlgorithm) {
+				return HashAlgorithm.ComputeHash(joined);
+			}
 		}
 
 		public static string Encrypt(string input) {
