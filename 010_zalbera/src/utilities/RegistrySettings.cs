@@ -298,7 +298,7 @@ namespace zalbera.utilities
 
         /// <summary>
         /// An empty "URL Protocol" value is what marks the key as a URL scheme for the shell. The
-        /// method returns false on every path, including a successful write.
+        /// method returns true once the scheme is written, and false otherwise.
         /// </summary>
         private static bool AssociateScheme(this RegistryKey key, string scheme, string application, IEnumerable<string> parameters)
         {
@@ -313,6 +313,7 @@ namespace zalbera.utilities
                 {
                     subkey.SetValue("URL Protocol", string.Empty);
                     WriteShellCommand(subkey, application, parameters);
+                    return true;
                 }
             }
             catch (Exception e)
