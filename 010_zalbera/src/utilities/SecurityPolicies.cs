@@ -40,8 +40,8 @@ namespace zalbera.utilities {
     }
 
     /// <summary>
-    /// Checks writability by adding an Allow-Write rule for the current user to the folder's ACL;
-    /// success means the ACL could be changed, and it also leaves the rule in place. Always true
+    /// Checks writability by creating a temporary file in the folder, which is deleted on close;
+    /// success means a file could be written there. Always true
     /// when the policies are off.
     /// </summary>
     public static bool IsDirectoryWriteable(string path) {
@@ -49,9 +49,7 @@ namespace zalbera.utilities {
         return true;
       try {
         DirectoryInfo directoryInfo = new DirectoryInfo(path);
-        DirectorySecurity accessControl = directoryInfo.GetAccessControl();
-        accessControl.AddAccessRule(new FileSystemAccessRule(Environment.UserName, FileSystemRights.Write, AccessControlType.Allow));
-        directoryInfo.SetAccessControl(accessControl);
+        using (FileStream probe = File.Create(Path.Combine(directoryInfo.FullName, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose)) { }
         return true;
       } catch (Exception ex) {
         Log.Error("SecurityPolicies", string.Format("IsDirectoryWriteable  path= {0}  EXCEPTION  {1}", (object) path, (object) ex));
