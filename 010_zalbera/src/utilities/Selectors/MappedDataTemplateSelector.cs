@@ -120,7 +120,7 @@ namespace zalbera.utilities.Selectors
                     {
                         // Catches interfaces and any remaining assignable types. The first such
                         // mapping in list order wins.
-                        mapping = Mappings.FirstOrDefault(m => m.DataType.IsInstanceOfType(item));
+                        mapping = Mappings.FirstOrDefault(m => m.DataType != null && m.DataType.IsInstanceOfType(item));
                     }
                 }
 
