@@ -126,7 +126,7 @@ namespace zalbera.utilities {
       // Each flag of the enum is tested separately, so a combined mask creates one link per
       // selected location.
       foreach (ShortcutLocation shortcutLocation in (ShortcutLocation[]) Enum.GetValues(typeof (ShortcutLocation))) {
-        if (shortcutLocations.HasFlag((Enum) shortcutLocation)) {
+        if (shortcutLocation != ShortcutLocation.None && shortcutLocations.HasFlag((Enum) shortcutLocation)) {
           string linkPath = this.LinkTargetForVersionInfo(shortcutLocation, (IPackage) zipPackage, versionInfo);
           bool linkExists = File.Exists(linkPath);
           Logging.WriteToLog(Crestron.Zalbera.Common.Impl.Logger.Log.MessageType.Info, DateTime.Now, ShortcutSettings.Tag, string.Format("CreateShortcutForZalbeRaExecutable link file {0} => {1}", (object) linkPath, (object) linkExists));
@@ -175,7 +175,7 @@ namespace zalbera.utilities {
       FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(exePath);
       Logging.WriteToLog(Crestron.Zalbera.Common.Impl.Logger.Log.MessageType.Info, DateTime.Now, ShortcutSettings.Tag, string.Format("RemoveShortcutsForExecutable: zalbera exe file version = {0}", (object) versionInfo.FileVersion));
       foreach (ShortcutLocation shortcutLocation in (ShortcutLocation[]) Enum.GetValues(typeof (ShortcutLocation))) {
-        if (shortcutLocations.HasFlag((Enum) shortcutLocation)) {
+        if (shortcutLocation != ShortcutLocation.None && shortcutLocations.HasFlag((Enum) shortcutLocation)) {
           string linkPath = this.LinkTargetForVersionInfo(shortcutLocation, (IPackage) zipPackage, versionInfo);
           Logging.WriteToLog(Crestron.Zalbera.Common.Impl.Logger.Log.MessageType.Info, DateTime.Now, ShortcutSettings.Tag, string.Format("Removing shortcut for {0} => {1}", (object) appNameWithExtension, (object) linkPath));
           try {
