@@ -336,7 +336,8 @@ namespace zalbera.utilities.Threading
                     {
                         if ((transactionTimeout.Key - DateTime.Now).TotalMilliseconds <= 0)
                         {
-                            if(!waitingResponses.ContainsKey(transactionTimeout.Value))
+                            ResponseCacheData cachedResponse;
+                            if(!waitingResponses.TryRemove(transactionTimeout.Value, out cachedResponse))
                             {
                                 Log.Error(MODULE_NAME, "timeoutThread -- Transaction Id already unsubscribed.  No timeout event generated : {0} : {1} ", transactionTimeout.Key.ToString(), transactionTimeout.Value.ToString());
                                 timeoutCleanup++;
@@ -344,8 +345,8 @@ namespace zalbera.utilities.Threading
                             }
                             // The values are copied into locals before Task.Run, so the closure
                             // does not read the dictionary after the entry is removed.
-                            TTransaction transactionId = waitingResponses[transactionTimeout.Value].TransactionId;
-                            Action<TTransaction, TaskResult> timeoutAction = waitingResponses[transactionTimeout.Value].TimeoutAction;
+                            TTransaction transactionId = cachedResponse.TransactionId;
+                            Action<TTransaction, TaskResult> timeoutAction = cachedResponse.TimeoutAction;
 
                             // The callback runs on the thread pool so a slow handler cannot hold
                             // lock(timeouts) or delay other expiries. It may therefore run
@@ -356,12 +357,6 @@ namespace zalbera.utilities.Threading
                                 });
 
                             timeoutCleanup++;
-
-                            ResponseCacheData cachedResponse;
-                            if (!waitingResponses.TryRemove(transactionTimeout.Value, out cachedResponse))
-                            {
-                                Log.Error(MODULE_NAME, "timeoutThread -- Error removing Transaction id : {0} ", transactionTimeout.Value.ToString());
-                            }
                         }
                     }
 
