@@ -139,7 +139,7 @@ namespace zalbera.utilities.TreeHelpers
             DependencyObject parentLogicalObject = logicalObject;
             currentChildDepth += 1;
 
-            foreach (DependencyObject dependencyObject in LogicalTreeHelper.GetChildren(parentLogicalObject))
+            foreach (object dependencyObject in LogicalTreeHelper.GetChildren(parentLogicalObject))
             {
                 //Check if this is right type
                 ChildType childType = dependencyObject as ChildType;
@@ -151,7 +151,7 @@ namespace zalbera.utilities.TreeHelpers
                     //Recursively children
                     if (_childDepth == 0 || currentChildDepth < _childDepth)
                     {
-                        RecursivelyFindAllChildren<ChildType>(dependencyObject, list, currentChildDepth);
+                        RecursivelyFindAllChildren<ChildType>(childType, list, currentChildDepth);
                     }
                 }
             }
