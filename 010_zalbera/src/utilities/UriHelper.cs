@@ -36,7 +36,7 @@ namespace zalbera.utilities
                 // the collection.
                 foreach (string allKey in queryCollection.AllKeys)
                 {
-                    string key = allKey.Trim();
+                    string key = allKey == null ? null : allKey.Trim();
                     if (!string.IsNullOrWhiteSpace(key))
                     {
                         string lower = key.ToLower();
