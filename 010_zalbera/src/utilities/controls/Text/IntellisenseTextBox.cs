@@ -259,6 +259,8 @@ namespace zalbera.utilities.controls.Text
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
                 UpdateItems();
+                UpdateTextPathBindings();
+                UpdateViewSource();
                 return;
             }
 
@@ -270,6 +272,8 @@ namespace zalbera.utilities.controls.Text
             if (e.NewItems != null)
             {
                 _items.AddRange(e.NewItems.Cast<object>().Where(x => x != null));
+                UpdateTextPathBindings();
+                RefreshList();
             }
         }
 
@@ -385,7 +389,7 @@ namespace zalbera.utilities.controls.Text
         #region Event Handlers
         private void IntellisenseTextBox_Loaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            // Runs only on the first Loaded.
+            // Runs once per load. Unloaded attaches it again for the next load.
             Loaded -= IntellisenseTextBox_Loaded;
             UpdateViewSource();
 
@@ -399,6 +403,7 @@ namespace zalbera.utilities.controls.Text
             {
                 _rootWindow.PreviewMouseDown -= RootWindowOnPreviewMouseDown;
             }
+            Loaded += IntellisenseTextBox_Loaded;
         }
 
         private void RootWindowOnPreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -643,8 +648,8 @@ namespace zalbera.utilities.controls.Text
 
         private void ProcessTextChange()
         {
-            // Pushes the text to its binding on every keystroke. This needs a binding on Text,
-            // because GetBindingExpression returns null without one.
+            // Pushes the text to its binding on every keystroke. Without a binding on Text,
+            // GetBindingExpression returns null and nothing is pushed.
             UpdateSource();
             // Stop then Start restarts the 200 ms interval, so only the last change in a burst
             // reaches the tick.
@@ -654,7 +659,7 @@ namespace zalbera.utilities.controls.Text
 
         private void UpdateSource()
         {
-            GetBindingExpression(TextProperty).UpdateSource();
+            GetBindingExpression(TextProperty)?.UpdateSource();
         }
 
         private void RefreshDelayTimer_Tick(object sender, EventArgs eventArgs)
