@@ -106,7 +106,6 @@ namespace zalbera.utilities.controls.buttons
 
         public FontWeight FontWeight { 
             set { 
-                _fontWeight = value;
                 UpdateProperty(ref _fontWeight, value, "FontWeight"); } 
             get { return _fontWeight; } }
         #endregion Styling
