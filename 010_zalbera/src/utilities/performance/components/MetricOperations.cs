@@ -174,6 +174,7 @@ namespace zalbera.utilities.performance.components
             {
                 _accumulator = Seed;
                 _average = 0;
+                _initial.Reset();
             }
 
             /// <summary>
