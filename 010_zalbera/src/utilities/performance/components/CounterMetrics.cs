@@ -35,6 +35,6 @@ namespace zalbera.utilities.performance.components
         /// help text.
         /// </summary>
         protected CounterMetrics(PerformanceCounterCategory category, string name) : this(category, name, "System") { }
-        protected CounterMetrics(PerformanceCounterCategory category, string name, string instance) : base(category.CategoryName, name, instance, category.CategoryHelp) { }
+        protected CounterMetrics(PerformanceCounterCategory category, string name, string instance) : base(category?.CategoryName, name, instance, category?.CategoryHelp) { }
     }
 }
