@@ -15,7 +15,7 @@ namespace zalbera.utilities.performance.metrics
 		{
 			// Create counter snapshot metrics
 
-			foreach (var counter in category.GetCounters())
+			foreach (var counter in category == null ? new PerformanceCounter[0] : category.GetCounters())
 			{
 				switch (counter.CounterName)
 				{
