@@ -1458,6 +1458,9 @@ namespace Crestron.Zalbera.Service
 
             // Unlike InitializeTask, this runs regardless of the current ServiceStatus. It goes
             // through Loading to Loaded even when the service is already loaded.
+            SafelyDisconnectTask();
+            MethodTaskTransaction<IZalbeRaSender>.Execute(_senders, (source, complete, error) => source.Close(complete, error), Timeout);
+            _senders.Clear();
             PerformInitialization(path);
 
             Log.Info(Tag, "task.reinitialize  COMPLETE");
@@ -1518,8 +1521,8 @@ namespace Crestron.Zalbera.Service
          if (_factories == null)
             Initialize(Log.MessageType.None, IsDebugMode, path);
 
-         // Every call appends new sender instances. ReInitialize does not clear this list, so
-         // senders created by an earlier initialization stay in it alongside the new ones.
+         // Every call appends new sender instances. ReInitialize closes and clears this list
+         // first, so only the new senders remain in it.
          foreach (IZalbeRaSender sender in _factories.Select(factory => factory.Invoke(path)))
          {
             _senders.Add(sender);
