@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Crestron.Zalbera.Common.Impl;
 using Logger = Crestron.Zalbera.Common.Impl.Logger;
@@ -23,7 +24,14 @@ namespace m360.net.ipc
 
             Server.BeginWaitForConnection(result =>
             {
-                Server.EndWaitForConnection(result);
+                try
+                {
+                    Server.EndWaitForConnection(result);
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
                 OnConnected();
             }, null);
 
