@@ -184,16 +184,26 @@ namespace m360.net.serialization
 		public event Action<JsonSerializer, string> OutboundMessage;
 
 		/// <summary>
-		/// Only transactions already past Timeout are removed and logged. Younger ones stay in the
-		/// table without a timer and without any callback.
+		/// All pending transactions are removed, logged and failed with a TimedOut error.
 		/// </summary>
 		public void Disconnected()
 		{
 			StopTransactionTimer();
 
-			foreach (var transaction in GetTimedOutTransactions())
+			Transaction[] pending;
+			lock (_transactions)
+			{
+				pending = _transactions.Keys.ToArray().Select(GetTransaction).Where(x => x != null).ToArray();
+			}
+
+			foreach (var transaction in pending)
 			{
 				Console.WriteLine("Transaction  DISCARDED  method: {0}  sent: {1}", transaction.Method, M360Tx.Now - transaction.Timestamp);
+				try
+				{
+					transaction.OnError(ErrorCodes.TimedOut, string.Format("Transaction  method: {0}  disconnected: {1}", transaction.Method, M360Tx.Now - transaction.Timestamp), null);
+				}
+				catch (Exception) {}
 			}
 		}
 
@@ -486,7 +496,7 @@ namespace m360.net.serialization
 			if (message.Has("error"))
 			{
 				var error = message["error"];
-				if (error != null)
+				if (error != null && error.Type != JTokenType.Null)
 				{
 					if (error.Type != JTokenType.Object)
 						throw new ArgumentOutOfRangeException("message");
