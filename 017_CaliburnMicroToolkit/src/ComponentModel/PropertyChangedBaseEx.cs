@@ -32,7 +32,10 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     public virtual IEnumerable GetErrors(string name)
     {
       string err;
-      if (!_errors.TryGetValue(name, out err) || string.IsNullOrWhiteSpace(err))
+      bool found;
+      lock (_errors)
+        found = _errors.TryGetValue(name, out err);
+      if (!found || string.IsNullOrWhiteSpace(err))
         return new string[0];
 
       return new[] {err};
@@ -41,9 +44,11 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     public virtual void ClearPropertyError(string name)
     {
       // Clearing an absent error raises no event.
-      if (!_errors.ContainsKey(name))
-        return;
-      _errors.Remove(name);
+      lock (_errors)
+      {
+        if (!_errors.Remove(name))
+          return;
+      }
 
       Execute.OnUIThread(
          () => RaiseErrorsChanged(name));
@@ -54,10 +59,13 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
       string err;
       // Setting the same message again raises nothing; a new message replaces the old one, one
       // error per property.
-      if (_errors.TryGetValue(name, out err) && string.Equals(message, err, StringComparison.CurrentCulture))
-        return;
+      lock (_errors)
+      {
+        if (_errors.TryGetValue(name, out err) && string.Equals(message, err, StringComparison.CurrentCulture))
+          return;
 
-      _errors[name] = message;
+        _errors[name] = message;
+      }
 
       // The dictionary changes on the calling thread, but the event and HasErrors refresh run on
       // the UI thread.
@@ -68,7 +76,10 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     private void RaiseErrorsChanged(string name)
     {
       // HasErrors reflects the dictionary when the event runs, not when it was queued.
-      HasErrors = _errors.Any();
+      bool hasErrors;
+      lock (_errors)
+        hasErrors = _errors.Any();
+      HasErrors = hasErrors;
 
       if (ErrorsChanged != null)
         ErrorsChanged(this, new DataErrorsChangedEventArgs(name));
