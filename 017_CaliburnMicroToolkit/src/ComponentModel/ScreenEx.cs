@@ -30,17 +30,23 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     public virtual IEnumerable GetErrors(string name)
     {
       string err;
-      if (_errors.TryGetValue(name, out err))
-        return new[] {err};
+      lock (_errors)
+      {
+        if (_errors.TryGetValue(name, out err))
+          return new[] {err};
+      }
 
       return Enumerable.Empty<string>();
     }
 
     public virtual void ClearPropertyError(string name)
     {
-      if (!_errors.ContainsKey(name))
-        return;
-      _errors.Remove(name);
+      lock (_errors)
+      {
+        if (!_errors.ContainsKey(name))
+          return;
+        _errors.Remove(name);
+      }
 
       Execute.OnUIThread(
          () => RaiseErrorsChanged(name));
@@ -49,12 +55,15 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
     public virtual void NotifyOfPropertyError(string message, string name)
     {
       string err;
-      // An identical message for the same property raises nothing; any other message replaces the
-      // stored one.
-      if (_errors.TryGetValue(name, out err) && string.Equals(message, err, StringComparison.CurrentCulture))
-        return;
+      lock (_errors)
+      {
+        // An identical message for the same property raises nothing; any other message replaces the
+        // stored one.
+        if (_errors.TryGetValue(name, out err) && string.Equals(message, err, StringComparison.CurrentCulture))
+          return;
 
-      _errors[name] = message;
+        _errors[name] = message;
+      }
 
       // The event is raised on the UI thread; the dictionary is changed on the caller's thread.
       Execute.OnUIThread(
@@ -63,7 +72,10 @@ namespace Caliburn.Micro.Toolkit.ComponentModel
 
     private void RaiseErrorsChanged(string name)
     {
-      HasErrors = _errors.Any();
+      bool any;
+      lock (_errors)
+        any = _errors.Any();
+      HasErrors = any;
 
       if (ErrorsChanged != null)
         ErrorsChanged(this, new DataErrorsChangedEventArgs(name));
