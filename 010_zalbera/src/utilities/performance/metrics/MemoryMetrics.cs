@@ -45,7 +45,7 @@ namespace zalbera.utilities.performance.metrics
         {
             // Counters are matched by exact name, and any others in the category are ignored. A
             // property whose counter is absent stays null.
-            foreach (var counter in category.GetCounters())
+            foreach (var counter in (category != null ? category.GetCounters() : new PerformanceCounter[0]))
             {
                 var counterName = counter.CounterName;
                 switch (counterName)

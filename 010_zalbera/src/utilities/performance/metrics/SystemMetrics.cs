@@ -15,7 +15,7 @@ namespace zalbera.utilities.performance.metrics
 		{
             // Create counter snapshot metrics
 
-            foreach (var counter in category.GetCounters())
+            foreach (var counter in (category != null ? category.GetCounters() : new PerformanceCounter[0]))
             {
                 switch (counter.CounterName)
                 {
