@@ -591,7 +591,7 @@ namespace zalbera.ViewModels
                     {
                         // Keys are trimmed and lower-cased before matching, so "Code" and " code "
                         // both match; a repeated key keeps the last value seen.
-                        var key = allKeys[i].Trim();
+                        var key = allKeys[i]?.Trim();
                         if (!string.IsNullOrWhiteSpace(key))
                         {
                             key = key.ToLower();
