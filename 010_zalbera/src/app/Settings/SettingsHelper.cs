@@ -1040,12 +1040,16 @@ namespace zalbera.app.Settings
                 UserXmlSettings.Mode = _userMode;
                 UserXmlSettings.Logging = _userLogging;
                 // Crash monitor settings are written only when enabled or when args are present. A
-                // disabled monitor with no args leaves the existing section untouched.
+                // disabled monitor with no args removes the section from the user file.
                 if (_userEnableCrashMonitor.HasValue)
                 {
                     if (_userEnableCrashMonitor.Value || !string.IsNullOrWhiteSpace(_userCrashMonitorArgs))
                     {
                         UserXmlSettings.CrashMonitorSettings = new CrashMonitorSettings { Enable = _userEnableCrashMonitor, Args = _userCrashMonitorArgs };
+                    }
+                    else
+                    {
+                        UserXmlSettings.CrashMonitorSettings = null;
                     }
                 }
                 // SessionDelegationOption falls back to 2 and is therefore never null. Because of
@@ -1256,12 +1260,17 @@ namespace zalbera.app.Settings
                     video = UserVideoSettings ?? video ?? new VideoSettings();
                     video.ExtendedDisplayPosition = _userExtendedDisplayPos;
                 }
+                if (_userMaxMonitorsSupported.HasValue)
+                {
+                    video = UserVideoSettings ?? video ?? new VideoSettings();
+                    video.MaxMonitors = _userMaxMonitorsSupported;
+                }
                 // When no user video value is set, this stores null and the video section is
-                // dropped from the user file. That includes MaxMonitors, which is never copied
-                // here.
+                // dropped from the user file.
                 UserXmlSettings.VideoSettings = video;
 
                 // DISCOVER
+                UserXmlSettings.DiscoverSettings = null;
                 if (_userDiscoverScanTime.HasValue && _userDiscoverScanTime.Value != Defaults.DiscoverScanTime)
                 {
                     UserXmlSettings.DiscoverSettings = new DiscoverSettings { ScanTime = _userDiscoverScanTime };
