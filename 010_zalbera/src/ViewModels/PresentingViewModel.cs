@@ -2091,7 +2091,7 @@ namespace zalbera.ViewModels
         private void WCStop()
         {
             AMPerformanceAnalyzerClient.SetPerfEvent("WCStopButtonPressed");
-            Log.Highlight(Tag, "##StartButtonPressedWC##");
+            Log.Highlight(Tag, "##StopButtonPressedWC##");
 
             // buttons are already disabled
             Spinner.Message = Properties.Resources.AM22_JBT_Stop;
