@@ -1169,10 +1169,10 @@ namespace zalbera.ViewModels
             // equals address, or either field equals the other one. A receiver listed by IP on one
             // side and by hostname on the other still matches.
             return
-                string.Equals(model.Hostname, device.Name, StringComparison.InvariantCultureIgnoreCase) ||
-                string.Equals(model.Address, device.Address, StringComparison.InvariantCultureIgnoreCase) ||
-                string.Equals(model.Hostname, device.Address, StringComparison.InvariantCultureIgnoreCase) ||
-                string.Equals(model.Address, device.Name, StringComparison.InvariantCultureIgnoreCase);
+                (!string.IsNullOrWhiteSpace(model.Hostname) && string.Equals(model.Hostname, device.Name, StringComparison.InvariantCultureIgnoreCase)) ||
+                (!string.IsNullOrWhiteSpace(model.Address) && string.Equals(model.Address, device.Address, StringComparison.InvariantCultureIgnoreCase)) ||
+                (!string.IsNullOrWhiteSpace(model.Hostname) && string.Equals(model.Hostname, device.Address, StringComparison.InvariantCultureIgnoreCase)) ||
+                (!string.IsNullOrWhiteSpace(model.Address) && string.Equals(model.Address, device.Name, StringComparison.InvariantCultureIgnoreCase));
         }
 
         /// <summary>
