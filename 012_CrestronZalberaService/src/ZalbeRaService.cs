@@ -1521,8 +1521,9 @@ namespace Crestron.Zalbera.Service
          if (_factories == null)
             Initialize(Log.MessageType.None, IsDebugMode, path);
 
-         // Every call appends new sender instances. ReInitialize closes and clears this list
-         // first, so only the new senders remain in it.
+         // Every call replaces the sender instances, also those of a failed initialization.
+         // ReInitialize closes the old ones first.
+         _senders.Clear();
          foreach (IZalbeRaSender sender in _factories.Select(factory => factory.Invoke(path)))
          {
             _senders.Add(sender);
