@@ -1105,6 +1105,10 @@ namespace Crestron.Zalbera.Selrono
             {
                 Log.Error(Tag, "task.login  address= {0}  EXCEPTION  {2}", address, passcode, exception);
                 this.LoginStatus = LoginStatus.LoggedOff;
+                if (this.ConnectionStatus == ConnectionStatus.Connected)
+                {
+                    SafelyDisconnectTask();
+                }
                 this.ConnectionStatus = ConnectionStatus.Disconnected;
                 throw;
             }
