@@ -56,9 +56,6 @@ namespace zalbera.ViewModels
             catch (Exception ex)
             {
                 Logger.Log.Error("sender", "Stop.STARTED.EXCEPTION  {0}", ex);
-            }
-            finally
-            {
                 _transportsGuard.Complete(handle);
             }
         }
