@@ -7,6 +7,7 @@ namespace Zalbera.Tests.App
 	using Crestron.Zalbera.Presentation.Core.Enums;
 	using Crestron.Zalbera.Presentation.Core.Interfaces;
 	using zalbera.app.index;
+	using zalbera.services.properties;
 	using Xunit;
 
 	public class IndexTests : IDisposable
@@ -32,12 +33,17 @@ namespace Zalbera.Tests.App
 		public void FindsAReceiverByPartOfItsNameAndForgetsItAfterDelete()
 		{
 			var index = OpenIndex();
-			var boardRoom = new Endpoint { Hostname = "Board-Room", Address = "10.0.0.5" };
+			var boardRoom = new Endpoint { Hostname = "Board-Room", Address = "10.0.0.5", IsCanvasSupported = true, IsAutoPresentDisabled = true };
 			index.InMemory.Save(new IZalbeRaReceiverEndpoint_AM22[] { boardRoom, new Endpoint { Hostname = "lobby", Address = "10.0.1.7" } });
 
 			var found = index.InMemory.Endpoints("room").ToList();
 
 			Assert.Equal(new[] { "Board-Room" }, found.Select(e => e.Hostname));
+			Assert.True(found[0].IsCanvasSupported && found[0].IsAutoPresentDisabled);
+			// The connect screen lists it so; a canvas receiver need not offer conferencing.
+			Assert.False(new ReceiverEndpointViewModel(found[0]).IsWirelessConferencingSupported);
+			// A search of punctuation alone leaves no term to look for.
+			Assert.Empty(index.InMemory.Endpoints("-"));
 			// Terms are ORed, and a term matches inside an address too.
 			Assert.Equal(2, index.InMemory.Endpoints("room 10.0.1").Count());
 

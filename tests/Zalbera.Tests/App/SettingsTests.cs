@@ -59,6 +59,17 @@ namespace Zalbera.Tests.App
 			Assert.Equal(TimeSpan.FromSeconds(3.5), loaded.DiscoverScanTime);
 		}
 
+		[Fact]
+		public void AUserFileWithAnUpdateSectionAloneLoads()
+		{
+			File.WriteAllText(Path.Combine(_userFolder, "config.xml"),
+				"<settings><update><Update.virtualDisplaySetting>false</Update.virtualDisplaySetting></update></settings>");
+			var settings = new Settings();
+			settings.Shutdown();
+
+			Assert.False(settings.EnableVirtualDisplay);
+		}
+
 		[Theory]
 		[InlineData("Setup_10.0.0.5.exe", "10.0.0.5")]
 		[InlineData("setup_0010.0000.0000.0005.exe", "8.0.0.5")]

@@ -19,7 +19,7 @@ namespace Zalbera.Tests.Service
 	{
 		public const string Passcode = "1234";
 
-		private static readonly Lazy<string> LibraryPath = new Lazy<string>(() =>
+		internal static readonly Lazy<string> LibraryPath = new Lazy<string>(() =>
 		{
 			// Each sender reads version and PE timestamp of its library file; a managed PE stands in.
 			var path = Path.Combine(TestFolders.UserData, "lib");

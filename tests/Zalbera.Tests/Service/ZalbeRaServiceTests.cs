@@ -27,5 +27,21 @@ namespace Zalbera.Tests.Service
 				Assert.Contains(loopback.Receiver.Received, line => line.StartsWith("START"));
 			}
 		}
+
+		[Fact]
+		public void ReInitializeReplacesTheSendersInsteadOfAddingMore()
+		{
+			using (var loopback = new ZalbeRaLoopback())
+			{
+				var service = ZalbeRaService.Instance;
+				loopback.LogIn();
+
+				// As the shell does when a sender has to restart.
+				ZalbeRaLoopback.Run<ZalbeRaService>((done, error) => service.ReInitialize(ZalbeRaLoopback.LibraryPath.Value, s => done(s, s), error));
+
+				Assert.Equal(ServiceStatus.Loaded, service.ServiceStatus);
+				Assert.Equal(new[] { "selrono", "quasavia" }, service.Senders.Select(s => s.Name));
+			}
+		}
 	}
 }
