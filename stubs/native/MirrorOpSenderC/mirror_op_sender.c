@@ -1,6 +1,6 @@
 /*
  * Stand-in for MirrorOpSenderC, the native screen-mirroring sender library that 004 MirrorOp.Managed
- * wraps (its DllImports are in 004_MirrorOpManaged/src/Native/NativeMethods.cs and NativeModule.cs).
+ * wraps (its DllImports are in MirrorOp.Managed/src/Native/NativeMethods.cs and NativeModule.cs).
  * It captures and encodes nothing: it keeps the sender's state and settings, talks to the receiver
  * over TCP and calls the wrapper's callbacks.
  *
