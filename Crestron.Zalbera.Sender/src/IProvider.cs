@@ -1,7 +1,7 @@
 namespace Crestron.Zalbera.Sender
 {
     /// <summary>
-    /// Added: holds the object that implements a sender's library (the senders' providers derive
+    /// Holds the object that implements a sender's library (the senders' providers derive
     /// from it).
     /// </summary>
     public interface IProvider<T>

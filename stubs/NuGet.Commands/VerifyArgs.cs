@@ -1,5 +1,5 @@
 // Stand-in for NuGet.Commands' VerifyArgs (NuGet.Commands is not served by the registry): what to check
-// in a package and where to report it. Only the members 010's NuGetPkgVerifier sets.
+// in a package and where to report it. Only the members the app's NuGetPkgVerifier sets.
 using System.Collections.Generic;
 using NuGet.Common;
 

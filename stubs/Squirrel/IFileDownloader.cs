@@ -1,5 +1,5 @@
 // Stand-in for Squirrel's IFileDownloader: what fetches the feed's files when the update manager is
-// given one (010's updater hands in an FTP downloader).
+// given one (the app's updater hands in an FTP downloader).
 using System;
 using System.Threading.Tasks;
 

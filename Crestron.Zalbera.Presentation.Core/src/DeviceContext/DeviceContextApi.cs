@@ -6,7 +6,7 @@ using Crestron.Zalbera.Presentation.Core.DeviceContext.Structures;
 namespace Crestron.Zalbera.Presentation.Core.DeviceContext
 {
     /// <summary>
-    /// Added: the gdi32/user32 device context and display settings calls.
+    /// The gdi32/user32 device context and display settings calls.
     /// </summary>
     public static class DeviceContextApi
     {

@@ -1,7 +1,7 @@
 namespace Crestron.Zalbera.Presentation.Core.Enums
 {
     /// <summary>
-    /// Added: the receiver codes that 010's app/ZalbeRaStatus.cs pairs with each ZalbeRaStatusCode.
+    /// The receiver codes that the app's app/ZalbeRaStatus.cs pairs with each ZalbeRaStatusCode.
     /// The values are only carried along with the user message.
     /// </summary>
     public enum AM22ReceiverCode

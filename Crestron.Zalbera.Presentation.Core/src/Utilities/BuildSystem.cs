@@ -104,7 +104,7 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities
         }
 
         /// <summary>
-        ///     Added: a time as the updater shows it (its last check), in the current culture.
+        ///     A time as the updater shows it (its last check), in the current culture.
         /// </summary>
         public static string ToCultureFormat(DateTime timestamp)
         {

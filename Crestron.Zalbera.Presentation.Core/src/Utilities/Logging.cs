@@ -4,7 +4,7 @@ using Crestron.Zalbera.Common.Impl.Logger;
 namespace Crestron.Zalbera.Presentation.Core.Utilities
 {
     /// <summary>
-    /// Added: the app's four-argument log call (010's settings, index, updater, registry and crash
+    /// The app's four-argument log call (its settings, index, updater, registry and crash
     /// monitor), handed on to Log by message type. Log stamps its own time, so the given time is not
     /// written again.
     /// </summary>

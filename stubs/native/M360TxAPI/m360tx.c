@@ -1,5 +1,5 @@
 /*
- * Stand-in for M360TxAPI, the native m360 sender library that 014 m360.net wraps (its DllImports
+ * Stand-in for M360TxAPI, the native m360 sender library that m360.net wraps (its DllImports
  * are in m360.net/src/m360/net/M360Tx.cs, class M360Tx.Native). It captures and encodes nothing:
  * it keeps the sender's state and settings, carries the session's JSON messages over TCP to the
  * address and port the caller gives (47000 by default) and calls the registered status callback.

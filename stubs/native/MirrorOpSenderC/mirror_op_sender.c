@@ -1,5 +1,5 @@
 /*
- * Stand-in for MirrorOpSenderC, the native screen-mirroring sender library that 004 MirrorOp.Managed
+ * Stand-in for MirrorOpSenderC, the native screen-mirroring sender library that MirrorOp.Managed
  * wraps (its DllImports are in MirrorOp.Managed/src/Native/NativeMethods.cs and NativeModule.cs).
  * It captures and encodes nothing: it keeps the sender's state and settings, talks to the receiver
  * over TCP and calls the wrapper's callbacks.

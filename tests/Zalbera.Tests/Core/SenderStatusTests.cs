@@ -16,7 +16,7 @@ namespace Zalbera.Tests.Core
 		private static readonly TimeSpan Bound = TimeSpan.FromSeconds(10);
 
 		/// <summary>
-		/// A sender whose tasks only report statuses, the way 013's sender names them.
+		/// A sender whose tasks only report statuses, the way the Quasavia sender names them.
 		/// </summary>
 		private class StatusSender : ZalbeRaSender
 		{

@@ -13,7 +13,7 @@ namespace Zalbera.Tests.M360
 	using Xunit;
 
 	/// <summary>
-	/// The test presenter (program 008): its client wired as its App wires it, given what the app's
+	/// The test presenter (m360.net.client): its client wired as its App wires it, given what the app's
 	/// presenters tool sends (PresenterToolViewModel), against the m360 receiver stand-in. The login
 	/// names the app's sender libraries, which the fixture puts in place.
 	/// </summary>

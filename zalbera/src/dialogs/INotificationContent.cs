@@ -1,7 +1,7 @@
 namespace zalbera.dialogs
 {
     /// <summary>
-    /// Added: content of a notification dialog that decides whether its dismiss closes the dialog
+    /// Content of a notification dialog that decides whether its dismiss closes the dialog
     /// (and with which result).
     /// </summary>
     public interface INotificationContent

@@ -8,7 +8,7 @@ using Crestron.Zalbera.Peripheral.Public;
 namespace zalbera.utilities
 {
     /// <summary>
-    /// Gives the app its conferencing peripherals manager (016's WCManager) and tells whether the
+    /// Gives the app its conferencing peripherals manager (WCManager) and tells whether the
     /// peripheral host installed beside the AV adapter, which starts it, is recent enough.
     /// </summary>
     public class PeripheralWrapper

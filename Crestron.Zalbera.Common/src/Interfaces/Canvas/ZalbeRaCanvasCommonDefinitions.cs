@@ -183,8 +183,8 @@ namespace Crestron.Zalbera.Common.Interfaces.Canvas
         AUTHORIZATION_REQUIRED = LoginRequired,
         ERROR_INVALID_RESPONSE = ConnectFailed,
 
-        AuthorizationRequired = LoginRejected,      // 008: "Incorrect passcode"
-        AuthorizationNeeded = LoginRequired,        // 008: "Passcode required"
+        AuthorizationRequired = LoginRejected,      // m360.net.client: "Incorrect passcode"
+        AuthorizationNeeded = LoginRequired,        // m360.net.client: "Passcode required"
         ProtocolError = ConnectFailed,
 
         InvalidSecurityCode = LoginRejected,

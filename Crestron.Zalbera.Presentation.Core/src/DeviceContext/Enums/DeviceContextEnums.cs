@@ -3,7 +3,7 @@ using System;
 namespace Crestron.Zalbera.Presentation.Core.DeviceContext.Enums
 {
     /// <summary>
-    /// Added: GetDeviceCaps indexes (wingdi.h values).
+    /// GetDeviceCaps indexes (wingdi.h values).
     /// </summary>
     public enum DeviceCaps
     {

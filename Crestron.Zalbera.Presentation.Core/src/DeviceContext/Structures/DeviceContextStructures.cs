@@ -5,7 +5,7 @@ using Crestron.Zalbera.Presentation.Core.Utilities.CCDApi.Structures;
 namespace Crestron.Zalbera.Presentation.Core.DeviceContext.Structures
 {
     /// <summary>
-    /// Added: DISPLAY_DEVICEW. cb must hold the structure size before the call (Initialize).
+    /// DISPLAY_DEVICEW. cb must hold the structure size before the call (Initialize).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct DISPLAY_DEVICE
@@ -49,7 +49,7 @@ namespace Crestron.Zalbera.Presentation.Core.DeviceContext.Structures
     }
 
     /// <summary>
-    /// Added: MONITORINFOEXW. Size must hold the structure size before the call (Initialize).
+    /// MONITORINFOEXW. Size must hold the structure size before the call (Initialize).
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct MONITORINFOEX
@@ -71,7 +71,7 @@ namespace Crestron.Zalbera.Presentation.Core.DeviceContext.Structures
     }
 
     /// <summary>
-    /// Added: DEVMODEW in its display form (dmPosition, dmDisplayOrientation, dmDisplayFixedOutput in
+    /// DEVMODEW in its display form (dmPosition, dmDisplayOrientation, dmDisplayFixedOutput in
     /// the first union), 220 bytes.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

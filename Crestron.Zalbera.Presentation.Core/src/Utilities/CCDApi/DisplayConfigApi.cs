@@ -6,7 +6,7 @@ using Crestron.Zalbera.Presentation.Core.Utilities.CCDApi.Structures;
 namespace Crestron.Zalbera.Presentation.Core.Utilities.CCDApi
 {
     /// <summary>
-    /// Added: the user32 Connecting and Configuring Displays (CCD) calls over the structures in
+    /// The user32 Connecting and Configuring Displays (CCD) calls over the structures in
     /// this folder.
     /// </summary>
     internal static class DisplayConfigApi

@@ -1,7 +1,7 @@
 namespace Crestron.Zalbera.Presentation.Core.Utilities.CCDApi.Enums
 {
     /// <summary>
-    /// Added: D3DKMDT_VIDEO_SIGNAL_STANDARD (the video standard of a signal, d3dkmdt.h values).
+    /// D3DKMDT_VIDEO_SIGNAL_STANDARD (the video standard of a signal, d3dkmdt.h values).
     /// </summary>
     public enum D3DmdtVideoSignalStandard : uint
     {

@@ -3,7 +3,7 @@ using Crestron.Zalbera.Presentation.Core.Utilities.CCDApi.Enums;
 
 namespace Crestron.Zalbera.Presentation.Core.Utilities.CCDApi.Structures
 {
-    // Added: the DisplayConfigGetDeviceInfo/SetDeviceInfo requests the display managers send. Each
+    // The DisplayConfigGetDeviceInfo/SetDeviceInfo requests the display managers send. Each
     // starts with the header, which names the request by the structure's type and size.
 
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

@@ -9,7 +9,7 @@ using zalbera.utilities.performance.components;
 namespace zalbera.dialogs.diagnostics.pages
 {
 	/// <summary>
-	/// Added: the performance tab of the diagnostics window. Its panels (the first four network
+	/// The performance tab of the diagnostics window. Its panels (the first four network
 	/// adapters, CPU, memory) load on the first activation; while the tab is active, every measure
 	/// interval each loaded metric is measured once and the panels and their charts update.
 	/// </summary>
