@@ -30,7 +30,7 @@ namespace MirrorOp.Managed {
 		unsafe private void _DisposeUnmanaged() {
 			MirrorOpSender.ReceiverEndpoint* p =  this.endpoint_;
 			if (!(p == null)) {
-				NativeModule.@delete((void*)p);
+				NativeModule.@delete(p);
 				this.endpoint_ = null;
 			}
 		}
@@ -65,19 +65,15 @@ namespace MirrorOp.Managed {
         public override unsafe bool IsLoginRequired {
             [return: Marshal.MarshalAs(Marshal.UnmanagedType.U1)]
             get {
-                bool _result;
                 // Bytes 104 and 105 are one-byte flags; any nonzero value counts as true.
-                _result = (* (((byte*)(this.endpoint_))+104)) != 0;
-                return _result;
+                return (* (((byte*)(this.endpoint_))+104)) != 0;
             }
         }
         
         public override unsafe bool IsQuadViewSupported {
             [return: Marshal.MarshalAs(Marshal.UnmanagedType.U1)]
             get {
-                bool _result;
-                _result = (* (((byte*)(this.endpoint_))+105)) != 0;
-                return _result;
+                return (* (((byte*)(this.endpoint_))+105)) != 0;
             }
         }
         

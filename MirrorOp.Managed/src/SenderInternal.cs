@@ -654,9 +654,7 @@ namespace MirrorOp.Managed {
 
         public override int SetExtendedDesktop([MarshalAs(UnmanagedType.U1)] bool extended_desktop) {
             // The result of SetDisplay is ignored. This method always returns 0.
-            Display display = (Display)(extended_desktop ? 255 : 0);
-
-            Display             = display;
+            Display = extended_desktop ? Display.Extended : Display.Primary;
             return 0;
         }
 
