@@ -65,7 +65,7 @@ namespace Crestron.Zalbera.Quasavia
         /// </summary>
         internal static bool IsModeratorMode(this int result)
         {
-            return result == -6528316;
+            return result == (int)ErrorCodes.InModeratorMode;
         }
 
         /// <summary>

@@ -461,7 +461,7 @@ namespace Crestron.Zalbera.Quasavia
                 {
                     // This specific SDK error code is reported as a rejected login rather than a
                     // connection failure.
-                    if (_sender.ErrorCode == -6528301) throw new TaskException<string>(ErrorCode.ZalbeRaSender_LoginFailure, "Login rejected", _sender.Error());
+                    if (_sender.ErrorCode == (int)ErrorCodes.LoginRejected) throw new TaskException<string>(ErrorCode.ZalbeRaSender_LoginFailure, "Login rejected", _sender.Error());
 
                     throw new TaskException<string>(ErrorCode.ZalbeRaSender_ConnectionFailure, "Failed to connect", _sender.Error());
                 }
