@@ -214,9 +214,7 @@ namespace Crestron.Zalbera.Selrono
         {
             // A receiver is kept only when it reports both a product and a version key. Keys are
             // lowercased before this check runs.
-            var flag = properties.ContainsKey("product") && properties.ContainsKey("version");
-
-            return flag;
+            return properties.ContainsKey("product") && properties.ContainsKey("version");
         }
 
         private static string GetIpAddress(this IReadOnlyList<string> addresses)
@@ -380,7 +378,7 @@ namespace Crestron.Zalbera.Selrono
                 _isM360Endpoint = _properties.IsM360Endpoint();
                 // The numeric "product" value is read as the capability flags, with 0 when it is
                 // missing or not numeric.
-                _capabilities = M360Tx.ToReceiverCapabilities(_properties.Value("product", (int)0));
+                _capabilities = M360Tx.ToReceiverCapabilities(_properties.Value("product", 0));
                 _product = _properties.Value("product_name", SelronoDiscovery.Product);
                 _version = _properties.Value("version", "0.0.0.0");
                 _macAddress = _properties.Value("deviceid", "00:10:7F:00:00:00");

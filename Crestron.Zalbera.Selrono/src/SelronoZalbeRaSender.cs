@@ -615,7 +615,7 @@ namespace Crestron.Zalbera.Selrono
         {
             var bitrate = BitrateConverter.ToBitrate(quality);
             // The bitrate is multiplied by 1000 only for the display text shown in the log.
-            Log.Info(Tag, "video.quality  quality= {0}  bitrate= {1} ({2})", quality, bitrate, BitrateConverter.ToStringUnits(bitrate * 1000));
+            Log.Info(Tag, "video.quality  quality= {0}  bitrate= {1} ({2})", quality, bitrate, BitrateConverter.ToStringUnits(bitrate * Bitrate.Kbps));
             return SetVideoMaxBitrate(bitrate);
         }
 
@@ -651,7 +651,7 @@ namespace Crestron.Zalbera.Selrono
 
             // Besides success, a status of 0 and one specific status code are also treated as
             // accepted.
-            return status.IsSuccessful() || status == 65542 || status == 0;
+            return status.IsSuccessful() || status == (int)M360Tx.StatusCodes.NotInSession || status == 0;
         }
 
         /// <summary>
@@ -1134,7 +1134,7 @@ namespace Crestron.Zalbera.Selrono
                     {
                         // This particular last error code is reported as a certificate mismatch.
                         // Any other connect failure is reported as TryingToConnect.
-                        if (M360Tx.LastErrorCode == 65549)
+                        if (M360Tx.LastErrorCode == (int)M360Tx.StatusCodes.EncryptValidate)
                         {
                             throw new TaskException<string>(ErrorCode.CertificateMismatch, "Invalid Certificate", M360Tx.Error);
                         }
