@@ -336,7 +336,7 @@ namespace Crestron.Zalbera.Presentation.Core
                 // Same two-stage apply as in AttachExtendedDisplay: stage the new position with
                 // NoReset, then commit all pending changes with a null-device call.
                 if (lRet == ChangeDisplaySettingsExResults.Successful)
-                    lRet = DeviceContextApi.ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, 0, IntPtr.Zero);
+                    lRet = DeviceContextApi.ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, ChangeDisplaySettingsFlags.None, IntPtr.Zero);
 
                 if (lRet == ChangeDisplaySettingsExResults.Successful)
                 {
@@ -371,7 +371,7 @@ namespace Crestron.Zalbera.Presentation.Core
                 // once. It runs only if the first call succeeded, so a failed stage leaves lRet
                 // holding that failure.
                 if (lRet == ChangeDisplaySettingsExResults.Successful)
-                    lRet = DeviceContextApi.ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, 0, IntPtr.Zero);
+                    lRet = DeviceContextApi.ChangeDisplaySettingsEx(null, IntPtr.Zero, IntPtr.Zero, ChangeDisplaySettingsFlags.None, IntPtr.Zero);
 
                 // Requeries before reading the result so that ActiveDisplayList reflects the new
                 // layout whether the attach worked or not.

@@ -6,7 +6,7 @@ namespace Crestron.Zalbera.Presentation.Core.Transport
     {
         private string          _channelId = string.Empty;
 
-        public AmWebSocketConnectArgs(string sourceAddress, string destAddress, ushort destPort = 58887, bool secure = true)
+        public AmWebSocketConnectArgs(string sourceAddress, string destAddress, ushort destPort = AmWebSocketDefault.Port, bool secure = true)
         : base(AmCommChannelType.AmWebSocket)
         {
             this.SourceAddress  = sourceAddress;

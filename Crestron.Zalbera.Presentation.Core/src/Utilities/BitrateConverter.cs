@@ -9,7 +9,7 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities
         /// Quality 0..100 over the default bitrate range (Bitrate.Min..Bitrate.Max, in kbps).
         /// </summary>
         public BitrateConverter()
-            : this(0, 100, Bitrate.Min, Bitrate.Max)
+            : this(Quality.Min, Quality.Max, Bitrate.Min, Bitrate.Max)
         {
         }
 
@@ -64,21 +64,21 @@ namespace Crestron.Zalbera.Presentation.Core.Utilities
 
         public static string ToStringUnits(double bitrate)
         {
-            if (bitrate >= 1000000000)
+            if (bitrate >= Bitrate.Gbps)
             {
-                bitrate /= 1000000000;
+                bitrate /= Bitrate.Gbps;
                 return String.Format("{0:0.00} Gbps", bitrate);
             }
 
-            if (bitrate >= 1000000)
+            if (bitrate >= Bitrate.Mbps)
             {
-                bitrate /= 1000000;
+                bitrate /= Bitrate.Mbps;
                 return String.Format("{0:0.00} Mbps", bitrate);
             }
 
-            if (bitrate >= 1000)
+            if (bitrate >= Bitrate.Kbps)
             {
-                bitrate /= 1000;
+                bitrate /= Bitrate.Kbps;
                 // No fixed decimals are used here, so 1500 prints as "1.5 Kbps" while Mbps and
                 // Gbps always show two places.
                 return String.Format("{0} Kbps", bitrate);
