@@ -1229,71 +1229,71 @@ namespace Crestron.Zalbera.Canvas
 
             // Error codes 0 and 1 count as success. Every other listed code is reported as FAILED,
             // and the codes with no specific mapping keep BAD_PARAMETER.
-            switch ((int)errorCode)
+            switch (errorCode)
             {
-                case 0x0:
-                case 0x1:
+                case ErrorCode.None:
+                case ErrorCode.Null:
                     status = ZalbeRaCanvasStatusCode.COMPLETE;
                     zalbeRaStatusCode = ZalbeRaStatusCode.SUCCESS;
                     break;
-                case 0x1000:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)8;
+                case ErrorCode.NotSupported:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E1008;
                     break;
-                case 0x3000:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)31;
+                case ErrorCode.MethodInvocationException:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10001;
                     break;
-                case 0x7000:
-                case 0x19000:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)32;
+                case ErrorCode.ConnectFailed:
+                case ErrorCode.CanvasConnectFailed:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10002;
                     break;
-                case 0x7001:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)35;
+                case ErrorCode.InvalidConnectState:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10005;
                     break;
-                case 0x8000:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)37;
+                case ErrorCode.DisconnectFailed:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10007;
                     break;
-                case 0x8001:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)36;
+                case ErrorCode.InvalidDisconnectState:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10006;
                     break;
-                case 0x9001:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)33;
+                case ErrorCode.LoginRequired:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10003;
                     break;
-                case 0x9002:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)34;
+                case ErrorCode.LoginRejected:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10004;
                     break;
-                case 0x16000:
+                case ErrorCode.TimedOut:
                     zalbeRaStatusCode = ZalbeRaStatusCode.OPERATION_TIMEOUT;
                     break;
-                case 0x21000:
-                    zalbeRaStatusCode = (ZalbeRaStatusCode)38;
+                case ErrorCode.CanvasRegisterFailed:
+                    zalbeRaStatusCode = ZalbeRaStatusCode.E10008;
                     break;
-                case 0x1001:
-                case 0x2000:
-                case 0x2001:
-                case 0x2002:
-                case 0x2003:
-                case 0x4000:
-                case 0x4001:
-                case 0x4002:
-                case 0x5000:
-                case 0x6000:
-                case 0x9000:
-                case 0x9003:
-                case 0x10000:
-                case 0x10001:
-                case 0x11000:
-                case 0x11001:
-                case 0x12000:
-                case 0x12001:
-                case 0x14000:
-                case 0x14001:
-                case 0x15000:
-                case 0x17000:
-                case 0x17001:
-                case 0x18000:
-                case 0x18001:
-                case 0x20000:
-                case 0x22000:
+                case ErrorCode.NoActiveSender:
+                case ErrorCode.PropertyUpdateException:
+                case ErrorCode.PropertyNotChanged:
+                case ErrorCode.PropertyOutOfRange:
+                case ErrorCode.PropertyNotSettable:
+                case ErrorCode.InvalidServiceState:
+                case ErrorCode.InitializationError:
+                case ErrorCode.ServiceUnitialized:
+                case ErrorCode.QueryFailed:
+                case ErrorCode.DiscoverFailed:
+                case ErrorCode.LoginFailed:
+                case ErrorCode.InvalidLoginState:
+                case ErrorCode.LoggedOut:
+                case ErrorCode.InvalidLogoutState:
+                case ErrorCode.PlayFailed:
+                case ErrorCode.InvalidPlayState:
+                case ErrorCode.PauseFailed:
+                case ErrorCode.InvalidPauseState:
+                case ErrorCode.StopFailed:
+                case ErrorCode.InvalidStopState:
+                case ErrorCode.ModeratorMode:
+                case ErrorCode.CertificateFailed:
+                case ErrorCode.InvalidCertificate:
+                case ErrorCode.SecureChannelFailed:
+                case ErrorCode.UnSecureChannel:
+                case ErrorCode.CanvasDisconnectFailed:
+                case ErrorCode.CanvasDeregisterFailed:
                     break;
                 default:
                     // Codes that are not listed throw instead of mapping to a generic failure.

@@ -8,6 +8,7 @@ using Crestron.Zalbera.Common.Impl.Canvas.messaging.data;
 using Crestron.Zalbera.Common.Interfaces.Canvas;
 using Crestron.Zalbera.Presentation.Core;
 using Crestron.Zalbera.Presentation.Core.Enums;
+using Crestron.Zalbera.Presentation.Core.Transport;
 using Crestron.Zalbera.Canvas.messaging;
 using Crestron.Zalbera.Canvas.messaging.data;
 using Crestron.Zalbera.Canvas.messaging.error;
@@ -220,7 +221,7 @@ namespace Crestron.Zalbera.Canvas
                 // Port 58887 is fixed here; the address supplies only the host. The encryption and
                 // certificate flags must be set through SetEncryptSetting before this call,
                 // because they are read only at channel creation.
-                String channelId = _canvasSender.CreateChannel(address, 58887, _validateServerCert, _encryptChannel);
+                String channelId = _canvasSender.CreateChannel(address, AmWebSocketDefault.Port, _validateServerCert, _encryptChannel);
                 // An empty channel id is how the sender reports that no channel could be opened;
                 // status is reset so a later Connect starts from Disconnected.
                 if (channelId == String.Empty){

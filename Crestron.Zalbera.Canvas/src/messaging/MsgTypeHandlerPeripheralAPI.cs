@@ -159,16 +159,14 @@ namespace Crestron.Zalbera.Canvas.messaging
                                                 Action<CanvasPeripheralRegister, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralRegister - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralRegister, CanvasPeripheralRegisterInfo>(request, onSuccess, onError);            
-            _serializer.Request("PeripheralControlApi.register", request, request2);
+            _serializer.Request("PeripheralControlApi.register", request, new ResponsePromise<CanvasPeripheralRegister, CanvasPeripheralRegisterInfo>(request, onSuccess, onError));
         }
         public void SendPeripheralUnRegister(CanvasPeripheralTransactionRequest request,
                                                 Action<CanvasPeripheralTransactionRequest, PeripheralTransactionResult> onSuccess,
                                                 Action<CanvasPeripheralTransactionRequest, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralUnRegister - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError);
-            _serializer.Request("PeripheralControlApi.unregister", request, request2);
+            _serializer.Request("PeripheralControlApi.unregister", request, new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError));
         }
 
         public void SendPeripheralStartHID(CanvasPeripheralHIDRequest request,
@@ -176,32 +174,28 @@ namespace Crestron.Zalbera.Canvas.messaging
                                                 Action<CanvasPeripheralHIDRequest, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralStartHID - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralHIDRequest, PeripheralTransactionResult>(request, onSuccess, onError);
-            _serializer.Request("PeripheralControlApi.connectHIDStream", request, request2);
+            _serializer.Request("PeripheralControlApi.connectHIDStream", request, new ResponsePromise<CanvasPeripheralHIDRequest, PeripheralTransactionResult>(request, onSuccess, onError));
         }
         public void SendPeripheralStopHID(CanvasPeripheralTransactionRequest request,
                                                 Action<CanvasPeripheralTransactionRequest, PeripheralTransactionResult> onSuccess,
                                                 Action<CanvasPeripheralTransactionRequest, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralStopHID - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError);
-            _serializer.Request("PeripheralControlApi.disconnectHIDStream", request, request2);
+            _serializer.Request("PeripheralControlApi.disconnectHIDStream", request, new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError));
         }
         public void SendPeripheralAcquire(CanvasPeripheralConferenceOptions request,
                                                 Action<CanvasPeripheralConferenceOptions, CanvasPeripheralConnectResult> onSuccess,
                                                 Action<CanvasPeripheralConferenceOptions, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralAcquire - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralConferenceOptions, CanvasPeripheralConnectResult>(request, onSuccess, onError);
-            _serializer.Request("PeripheralControlApi.connectConferencingPeripherals", request, request2);
+            _serializer.Request("PeripheralControlApi.connectConferencingPeripherals", request, new ResponsePromise<CanvasPeripheralConferenceOptions, CanvasPeripheralConnectResult>(request, onSuccess, onError));
         }
         public void SendPeripheralRelease(CanvasPeripheralTransactionRequest request,
                                                 Action<CanvasPeripheralTransactionRequest, PeripheralTransactionResult> onSuccess,
                                                 Action<CanvasPeripheralTransactionRequest, ErrorCodes, string, object> onError)
         {
             Log.Debug(Tag, "SendPeripheralRelease - start...");
-            var request2 = new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError);
-            _serializer.Request("PeripheralControlApi.disconnectConferencingPeripherals", request, request2);
+            _serializer.Request("PeripheralControlApi.disconnectConferencingPeripherals", request, new ResponsePromise<CanvasPeripheralTransactionRequest, PeripheralTransactionResult>(request, onSuccess, onError));
         }
 
 

@@ -101,7 +101,7 @@ namespace Crestron.Zalbera.Canvas.sender
         /// <summary>
         /// Returns an empty string when channel creation fails, since the exception is only logged.
         /// </summary>
-        public string CreateChannel(string address, ushort port = 58887, bool validateCertificate = true, bool secure = true)
+        public string CreateChannel(string address, ushort port = AmWebSocketDefault.Port, bool validateCertificate = true, bool secure = true)
         {
             string channelId = string.Empty;
 
