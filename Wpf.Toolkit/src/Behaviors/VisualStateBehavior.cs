@@ -71,7 +71,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsPressedChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsPressedChanged((Boolean)newValue);
 		}
@@ -103,7 +103,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsFocusedChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsFocusedChanged((Boolean)newValue);
 		}
@@ -131,7 +131,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsHoveringChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsHoveringChanged((Boolean)newValue);
 		}
@@ -163,7 +163,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsSelectedChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsSelectedChanged((Boolean)newValue);
 		}
@@ -195,7 +195,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsEnabledChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsEnabledChanged((Boolean)newValue);
 		}
@@ -228,7 +228,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsVisibleChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsVisibleChanged((Boolean)newValue);
 		}
@@ -260,7 +260,7 @@ namespace Wpf.Toolkit.Behaviors {
 		private static void OnIsEffectOnPressEnabledChanged ( DependencyObject o , DependencyPropertyChangedEventArgs e ) {
 			var control = o as VisualStateBehavior;
 			if (control == null) return;
-			var newValue = (e.NewValue as Object);
+			var newValue = e.NewValue;
 			if (newValue == null) return;
 			control.OnIsEffectOnPressEnabledChanged((Boolean)newValue);
 		}

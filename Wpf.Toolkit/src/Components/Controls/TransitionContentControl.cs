@@ -111,7 +111,7 @@ namespace Wpf.Toolkit.Components.Controls
             // NOTE:  Content goes from null to non-null or vica versa
             if (@new != null)
             {
-                ((UIElement)_host).AnimateOpacity(0, 1, InDuration);
+                _host.AnimateOpacity(0, 1, InDuration);
                 // The host is made visible after its opacity is reset to 0, so new content does
                 // not flash at full opacity before the fade starts.
                 _host.Visibility = Visibility.Visible;
@@ -121,7 +121,7 @@ namespace Wpf.Toolkit.Components.Controls
                 // Null content hides the host and snaps its opacity to 0 so a later fade-in starts
                 // from a known state.
                 _host.Visibility = Visibility.Hidden;
-                ((UIElement)_host).AnimateOpacity(0, 0, TimeSpan.FromSeconds(0));
+                _host.AnimateOpacity(0, 0, TimeSpan.FromSeconds(0));
             }
 
             // NOTE:  Snapshot DrawingVisual to BitmapSource
