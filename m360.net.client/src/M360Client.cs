@@ -150,7 +150,7 @@ namespace m360.net.client
 
             // ClientColor is read as a packed ARGB value. Only its hue is passed on to the
             // presenter.
-            Color c = Color.FromArgb((int)settings.To.ClientColor);
+            Color c = Color.FromArgb(settings.To.ClientColor);
             // The frame interval is derived from Fps. For example, 30 fps gives about 33.3 ms and
             // 60 fps about 16.7 ms.
             _presenter.Settings(TimeSpan.FromSeconds(1d / settings.To.Fps), (int)settings.To.Width, (int)settings.To.Height,
