@@ -19,7 +19,7 @@ namespace zalbera.Events
 		/// Handle 0, ErrorCode 0 and an empty message are the defaults when the action needs no
 		/// such detail.
 		/// </summary>
-		public SenderEvent(SenderActionType actionType, ZalbeRaService sender = null, long handle = 0, ErrorCode errorCode = 0, string message = "")
+		public SenderEvent(SenderActionType actionType, ZalbeRaService sender = null, long handle = 0, ErrorCode errorCode = ErrorCode.None, string message = "")
 		{
 			ActionType = actionType;
 			Handle = handle;

@@ -61,7 +61,7 @@ namespace zalbera.ViewModels
         private SelectButtonViewModel _upVolumeButton, _downVolumeButton;
         private const double MaxVolumeControlLevel = 100d;
         // ReSharper disable NotAccessedField.Local
-        private double _volumeControlMaxLevel = 100d;
+        private double _volumeControlMaxLevel = MaxVolumeControlLevel;
         private double _volumeControlStep = 5d;
         private double _volumeControlLevel = 100d;
         // ReSharper restore NotAccessedField.Local

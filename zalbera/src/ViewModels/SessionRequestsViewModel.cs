@@ -108,7 +108,7 @@ namespace zalbera.ViewModels
 
             // When nothing has been saved, option 2 is used. A stored value outside 1 to 3 would
             // index outside the array.
-            int option = IoC.Get<Settings>().SessionDelegationOption ?? 2;
+            int option = IoC.Get<Settings>().SessionDelegationOption ?? Settings.Defaults.SessionDelegationOption;
             // Flags already set are not cleared, so loading the view twice after the setting
             // changes can leave two flags true, and then IndexOf picks the lower one.
             _sessionDelegationOption[option - 1] = true;

@@ -247,13 +247,13 @@ namespace zalbera.ViewModels
         {
             Log.Info("view", "ProcessInput message: input = {0}", input);
 
-            if (messageType == 2)
+            if (messageType == InterProcessMessaging.Types.SetForeground)
             {
                 BringAppToForeground();
                 return;
             }
 
-            if (messageType == 1)
+            if (messageType == InterProcessMessaging.Types.InputFile)
             {
                 string scheme, path, code, show, close;
                 var isUri = GetUriPathAndCode(input, out scheme, out path, out code, out show, out close);

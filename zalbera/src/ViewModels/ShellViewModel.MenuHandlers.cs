@@ -463,7 +463,7 @@ namespace zalbera.ViewModels
                         OnAppStatusUpdate(AppPresentationState.Stopped);
                         // Error code 86016 is the one value mapped to moderator mode; any other
                         // failure code clears IsModeratorMode.
-                        IsModeratorMode = (int) message.ErrorCode == 86016;
+                        IsModeratorMode = message.ErrorCode == ErrorCode.ModeratorMode;
                         StatusBar.ErrorMessage = message.Message;
                         StatusBar.ConnectionStatus =
                             message.Sender.IsProjectionLocked

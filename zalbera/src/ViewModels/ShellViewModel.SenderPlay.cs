@@ -491,7 +491,7 @@ namespace zalbera.ViewModels
         private bool CanPlugAvDrivers()
         {
             bool canPlugAvDrivers = WCManager != null && PeripheralWrapper.PHostMinVerMet
-                                    && (WaitForWCClosingState == 0) && !_inRestartSequence && _isLoggedIn && !_disconnecting
+                                    && (WaitForWCClosingState == WaitForClosingState.Idle) && !_inRestartSequence && _isLoggedIn && !_disconnecting
                                     && !_shuttingDown;
 
             if (!canPlugAvDrivers)

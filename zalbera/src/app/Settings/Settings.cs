@@ -92,9 +92,9 @@ namespace zalbera.app.Settings
 
         private double _bitrateMinLevel = 250d;
 
-        private double _fps = 25d;
+        private double _fps = Defaults.Fps;
 
-        private double _fpsMaxLevel = 30d;
+        private double _fpsMaxLevel = Defaults.FpsMax;
 
         private double _fpsMinLevel = 1d;
 
@@ -118,7 +118,7 @@ namespace zalbera.app.Settings
 
         private string _localCulture;
 
-        private int _maxMonitorsSupported = 3;
+        private int _maxMonitorsSupported = Defaults.MaxMonitorsSupported;
 
         private ExtendedDisplayPosition _extendedDisplayPos;
 
@@ -1075,7 +1075,7 @@ namespace zalbera.app.Settings
         }
 
         /// <summary>
-        /// This field comes from Defaults, while the retry, encryption and border fields below use
+        /// This field and the retry field come from Defaults, while the encryption and border fields below use
         /// literal values that match their Defaults entries.
         /// </summary>
         private TimeSpan _discoverScanTime = Defaults.DiscoverScanTime;
@@ -1096,7 +1096,7 @@ namespace zalbera.app.Settings
             NotifyOfPropertyChange(() => DiscoverRetry);
         }
 
-        private int _discoverRetry = 2;
+        private int _discoverRetry = Defaults.DiscoverRetry;
 
         public bool EncryptProbeRequest
         {

@@ -510,7 +510,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userMaxFps ?? _systemWideMaxFps ?? 30;
+                return _userMaxFps ?? _systemWideMaxFps ?? Defaults.FpsMax;
             }
             set
             {
@@ -546,7 +546,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userFps ?? _systemWideFps ?? 25;
+                return _userFps ?? _systemWideFps ?? Defaults.Fps;
             }
             set
             {
@@ -573,7 +573,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userSessionDelegationOption ?? _systemWidesessionDelegationOption ?? 2;
+                return _userSessionDelegationOption ?? _systemWidesessionDelegationOption ?? Defaults.SessionDelegationOption;
             }
             set
             {
@@ -751,7 +751,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userMaxMonitorsSupported ?? _systemWideMaxMonitorsSupported ?? 3;
+                return _userMaxMonitorsSupported ?? _systemWideMaxMonitorsSupported ?? Defaults.MaxMonitorsSupported;
             }
 
             set
@@ -792,7 +792,7 @@ namespace zalbera.app.Settings
             {
                 // The default of 2 must stay in step with the check in SaveSettings that skips
                 // storing 2.
-                return _userDiscoverRetry ?? _systemWideDiscoverRetry ?? 2;
+                return _userDiscoverRetry ?? _systemWideDiscoverRetry ?? Defaults.DiscoverRetry;
             }
             set
             {
@@ -852,7 +852,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userGstFramerateTracerRate ?? _systemWideGstFramerateTracerRate ?? 5;
+                return _userGstFramerateTracerRate ?? _systemWideGstFramerateTracerRate ?? Defaults.GstFramerateTracerRate;
             }
             set
             {
@@ -864,7 +864,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userGstFramerateTracerRateMaxLevel ?? _systemWideGstFramerateTracerRateMaxlevel ?? 20;
+                return _userGstFramerateTracerRateMaxLevel ?? _systemWideGstFramerateTracerRateMaxlevel ?? Defaults.GstFramerateTracerRateMaxLevel;
             }
             set
             {
@@ -912,7 +912,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userGstBitrateTracerRate ?? _systemWideGstBitRateTracerRate ?? 5;
+                return _userGstBitrateTracerRate ?? _systemWideGstBitRateTracerRate ?? Defaults.GstBitrateTracerRate;
             }
             set
             {
@@ -924,7 +924,7 @@ namespace zalbera.app.Settings
         {
             get
             {
-                return _userGstBitrateTracerRateMaxLevel ?? _systemWideGstBitRateTracerRateMaxlevel ?? 20;
+                return _userGstBitrateTracerRateMaxLevel ?? _systemWideGstBitRateTracerRateMaxlevel ?? Defaults.GstBitrateTracerRateMaxLevel;
             }
             set
             {
@@ -1277,7 +1277,7 @@ namespace zalbera.app.Settings
                 }
                 // Retry is stored only when it is not 2, the same fallback the DiscoverRetry
                 // getter uses. It joins the scan time entry if one was created above.
-                if (_userDiscoverRetry.HasValue && _userDiscoverRetry.Value != 2)
+                if (_userDiscoverRetry.HasValue && _userDiscoverRetry.Value != Defaults.DiscoverRetry)
                 {
                     if (UserXmlSettings.DiscoverSettings == null)
                     {
@@ -1397,16 +1397,16 @@ namespace zalbera.app.Settings
                     VideoSettings = new VideoSettings
                     {
                         Codec = VideoCodec.H264,
-                        FrameRateSettings = new FrameRateSettings { Fps = 25, Max = 30, Min = 1, Step = 1 },
+                        FrameRateSettings = new FrameRateSettings { Fps = Defaults.Fps, Max = Defaults.FpsMax, Min = 1, Step = 1 },
                         QualitySettings = new QualitySettings { Quality = 85, Max = 100, Min = 0, Step = 1 },
                         BitrateSettings = new BitrateSettings { Max = 8500, Min = 250 },
-                        MaxMonitors = 3,
+                        MaxMonitors = Defaults.MaxMonitorsSupported,
                         ExtendedDisplayPosition = ExtendedDisplayPosition.Right
                     },
                     DiscoverSettings = new DiscoverSettings
                     {
                         ScanTime = Defaults.DiscoverScanTime,
-                        Retry = 2
+                        Retry = Defaults.DiscoverRetry
                     },
                     GstTracingSettings = new GstTracingSettings
                     {
@@ -1416,14 +1416,14 @@ namespace zalbera.app.Settings
                         GstFramerateTracerSettings = new GstRateTracerSettings
                         {
                             On = true,
-                            Max = 20,
+                            Max = Defaults.GstFramerateTracerRateMaxLevel,
                             Min = 1,
                             Step = 1,
                         },
                         GstBitrateTracerSettings = new GstRateTracerSettings
                         {
                             On = false,
-                            Max = 20,
+                            Max = Defaults.GstBitrateTracerRateMaxLevel,
                             Min = 1,
                             Step = 5,
                         },
@@ -1914,7 +1914,7 @@ namespace zalbera.app.Settings
             // After loading, these user fields always hold resolved values (user, then machine,
             // then default). A later save therefore writes them even when the user never changed
             // them, for example 30/1/1 for the frame rate range.
-            _userMaxFps = _userMaxFps ?? _systemWideMaxFps ?? 30;
+            _userMaxFps = _userMaxFps ?? _systemWideMaxFps ?? Defaults.FpsMax;
             _userMinFps = _userMinFps ?? _systemWideMinFps ?? 1;
             _userFpsStep = _userFpsStep ?? _systemWideFpsStep ?? 1;
             _userMaxQuality = _userMaxQuality ?? _systemWideMaxQuality ?? 100;
@@ -1922,7 +1922,7 @@ namespace zalbera.app.Settings
             _userQualityStep = _userQualityStep ?? _systemWideQualityStep ?? 1;
             // MaxMonitorsSupported and ExtendedDisplayPos are resolved into the user fields in the
             // same way. A later save writes the display position because it is now set.
-            _userMaxMonitorsSupported = _userMaxMonitorsSupported ?? _systemWideMaxMonitorsSupported ?? 3;
+            _userMaxMonitorsSupported = _userMaxMonitorsSupported ?? _systemWideMaxMonitorsSupported ?? Defaults.MaxMonitorsSupported;
             _userExtendedDisplayPos = _userExtendedDisplayPos ?? _systemWideExtendedDisplayPos ?? ExtendedDisplayPosition.Right;
 
             UserVideoSettings = userVideoSettings; // store for later use
@@ -2034,11 +2034,11 @@ namespace zalbera.app.Settings
             // The frame rate tracer falls back to the machine GstTracing flag and then to true.
             // The machine frame rate tracer field is never used for this.
             _userGstFramerateTracer = _userGstFramerateTracer ?? _systemWideGstTracing ?? true;
-            _userGstFramerateTracerRateMaxLevel = _userGstFramerateTracerRateMaxLevel ?? _systemWideGstFramerateTracerRateMaxlevel ?? 20;
+            _userGstFramerateTracerRateMaxLevel = _userGstFramerateTracerRateMaxLevel ?? _systemWideGstFramerateTracerRateMaxlevel ?? Defaults.GstFramerateTracerRateMaxLevel;
             _userGstFramerateTracerRateMinLevel = _userGstFramerateTracerRateMinLevel ?? _systemWideGstFramerateTracerRateMinLevel ?? 1;
             _userGstFramerateTracerRateStep = _userGstFramerateTracerRateStep ?? _systemWideGstFramerateTracerRateStep ?? 1;
             _userGstBitrateTracer = _userGstBitrateTracer ?? _systemWideGstBitrateTracer ?? false;
-            _userGstBitrateTracerRateMaxLevel = _userGstBitrateTracerRateMaxLevel ?? _systemWideGstBitRateTracerRateMaxlevel ?? 20;
+            _userGstBitrateTracerRateMaxLevel = _userGstBitrateTracerRateMaxLevel ?? _systemWideGstBitRateTracerRateMaxlevel ?? Defaults.GstBitrateTracerRateMaxLevel;
             _userGstBitrateTracerRateMinLevel = _userGstBitrateTracerRateMinLevel ?? _systemWideGstBitRateTracerRateMinLevel ?? 1;
             _userGstBitrateTracerRateStep = _userGstBitrateTracerRateStep ?? _systemWideGstBitRateTracerRateStep ?? 1;
             _userGstInterlatencyTracer = _userGstInterlatencyTracer ?? _systemWideGstInterlatencyTracer ?? false;
