@@ -229,11 +229,11 @@ namespace zalbera.utilities
                             if (_isActive)
                             {
                                 Log.Info(Tag, "ipc.service[" + _instance + "]  CONNECTED");
-                                var versionMajor = (int)reader.ReadInt32();
-                                var versionMinor = (int)reader.ReadInt32();
-                                var transaction = (int)reader.ReadInt32();
-                                var type = (int)reader.ReadInt32();
-                                var length = (int)reader.ReadInt32();
+                                var versionMajor = reader.ReadInt32();
+                                var versionMinor = reader.ReadInt32();
+                                var transaction = reader.ReadInt32();
+                                var type = reader.ReadInt32();
+                                var length = reader.ReadInt32();
                                 var buffer = ReadPayload(reader, length);
                                 if (buffer == null)
                                 {

@@ -42,7 +42,7 @@ namespace zalbera.utilities {
         bool flag = ResourcesManager.Native.EnumResourceNames(hModule, new IntPtr((int) resType), new ResourcesManager.Native.EnumResNameProc(ResourcesManager.EnumResNameCallback), IntPtr.Zero);
         // Read right after the call, since EnumResourceNames is declared with SetLastError; a
         // false result here usually means the file has no resources of that type.
-        Console.WriteLine("ResourcesManager.EnumerateResources.EnumResourceNames  filename= {0}  type= {1}  result= {2}  last error= {3}", (object) filename, (object) resType, (object) flag, (object) Marshal.GetLastWin32Error());
+        Console.WriteLine("ResourcesManager.EnumerateResources.EnumResourceNames  filename= {0}  type= {1}  result= {2}  last error= {3}", filename, resType, flag, Marshal.GetLastWin32Error());
       }
       // Reached only after every type is tried; an exception in the loop would leave the module
       // loaded.
@@ -54,14 +54,13 @@ namespace zalbera.utilities {
       // Integer resource ids have a zero high word, so any value below 0x10000 is printed as "#id"
       // and anything else is read as a pointer to an ANSI name. For example, id 101 becomes
       // "#101".
-      string str = (id >> 16) == 0L ? string.Format("#{0}", (object) id) : Marshal.PtrToStringAnsi(name);
-      Console.WriteLine("ResourcesManager.EnumResNameCallback  type= {0}  name= {1}", (object) type, (object) str);
+      Console.WriteLine("ResourcesManager.EnumResNameCallback  type= {0}  name= {1}", type, (id >> 16) == 0L ? string.Format("#{0}", id) : Marshal.PtrToStringAnsi(name));
       // Returning true keeps the enumeration going over all names of the type.
       return true;
     }
 
     private static bool EnumResTypeCallback(IntPtr module, string type, IntPtr param) {
-      Console.WriteLine("ResourcesManager.EnumResTypeCallback  type= {0}", (object) type);
+      Console.WriteLine("ResourcesManager.EnumResTypeCallback  type= {0}", type);
       return true;
     }
 

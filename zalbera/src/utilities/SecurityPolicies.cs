@@ -22,9 +22,9 @@ namespace zalbera.utilities {
           return;
         try {
           ServicePointManager.SecurityProtocol = value;
-          Log.Info("SecurityPolicies", string.Format("protocols= {0}", (object) value));
+          Log.Info("SecurityPolicies", string.Format("protocols= {0}", value));
         } catch (Exception ex) {
-          Log.Error("SecurityPolicies", string.Format("SecurityProtocols  protocols= {0}  EXCEPTION  {1}", (object) value, (object) ex));
+          Log.Error("SecurityPolicies", string.Format("SecurityProtocols  protocols= {0}  EXCEPTION  {1}", value, ex));
           return;
         }
         // Not installed if setting the protocols threw, because of the return in the catch.
@@ -34,7 +34,7 @@ namespace zalbera.utilities {
     }
 
     private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) {
-      Log.Debug("SecurityPolicies", string.Format("SetSecurityProtocols  certificate= {0}  chain= {1}  errors= {2}", (object) certificate, (object) chain, (object) errors));
+      Log.Debug("SecurityPolicies", string.Format("SetSecurityProtocols  certificate= {0}  chain= {1}  errors= {2}", certificate, chain, errors));
       // Any chain, name or availability error rejects the connection.
       return errors == SslPolicyErrors.None;
     }
@@ -52,7 +52,7 @@ namespace zalbera.utilities {
         using (FileStream probe = File.Create(Path.Combine(directoryInfo.FullName, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose)) { }
         return true;
       } catch (Exception ex) {
-        Log.Error("SecurityPolicies", string.Format("IsDirectoryWriteable  path= {0}  EXCEPTION  {1}", (object) path, (object) ex));
+        Log.Error("SecurityPolicies", string.Format("IsDirectoryWriteable  path= {0}  EXCEPTION  {1}", path, ex));
         return false;
       }
     }

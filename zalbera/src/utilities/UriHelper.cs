@@ -17,9 +17,8 @@ namespace zalbera.utilities
         /// </summary>
         public static bool GetUriPathAndCode(string input, out string scheme, out string path, out string code, out string show, out string close)
         {
-            string empty = (string)null;
-            close = (string)null;
-            path = code = scheme = show = empty;
+            close = null;
+            path = code = scheme = show = null;
             try
             {
                 string uriScheme;
@@ -60,7 +59,7 @@ namespace zalbera.utilities
             }
             catch (Exception ex)
             {
-                Log.Info("view", "GetSchemeUriPathAndCode timestamp = {0}  exception= {1}", (object)Time.ToUsEnglish(DateTime.Now), (object)ex);
+                Log.Info("view", "GetSchemeUriPathAndCode timestamp = {0}  exception= {1}", Time.ToUsEnglish(DateTime.Now), ex);
                 return false;
             }
             return true;
@@ -76,12 +75,12 @@ namespace zalbera.utilities
           out string uriPath,
           out NameValueCollection queryCollection)
         {
-            Log.Info("view", "ParseUriScheme  input = {0}", (object)input);
+            Log.Info("view", "ParseUriScheme  input = {0}", input);
             uriScheme = uriPath = string.Empty;
-            queryCollection = (NameValueCollection)null;
+            queryCollection = null;
             try
             {
-                if (string.IsNullOrWhiteSpace(input) || !Uri.IsWellFormedUriString(input, UriKind.RelativeOrAbsolute) || !((IEnumerable<string>)UpdaterViewModel.UriSchemes).Any<string>(new Func<string, bool>(input.Trim().ToLower().StartsWith)))
+                if (string.IsNullOrWhiteSpace(input) || !Uri.IsWellFormedUriString(input, UriKind.RelativeOrAbsolute) || !UpdaterViewModel.UriSchemes.Any<string>(new Func<string, bool>(input.Trim().ToLower().StartsWith)))
                     return false;
                 Uri result;
                 if (!Uri.TryCreate(input, UriKind.RelativeOrAbsolute, out result))
@@ -90,14 +89,14 @@ namespace zalbera.utilities
                 uriPath = result.Host;
                 if (string.IsNullOrEmpty(uriPath))
                     uriPath = result.AbsolutePath;
-                Log.Info("view", "ParseUriScheme  uri scheme = {0}, uriPath = {1}", (object)uriScheme, (object)uriPath);
+                Log.Info("view", "ParseUriScheme  uri scheme = {0}, uriPath = {1}", uriScheme, uriPath);
                 string query = result.Query;
                 if (!string.IsNullOrEmpty(query))
                     queryCollection = HttpUtility.ParseQueryString(query);
             }
             catch (Exception ex)
             {
-                Log.Info("view", "ParseUriScheme timestamp= {0}, input= {1}, exception= {2}", (object)Time.ToUsEnglish(DateTime.Now), (object)input, (object)ex);
+                Log.Info("view", "ParseUriScheme timestamp= {0}, input= {1}, exception= {2}", Time.ToUsEnglish(DateTime.Now), input, ex);
                 return false;
             }
             return true;

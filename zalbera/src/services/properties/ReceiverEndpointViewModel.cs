@@ -98,8 +98,7 @@ namespace zalbera.services.properties
             // same source.
             if (firstByFileOverDiscovered)
             {
-                int num = (!x.IsFromFile && y.IsFromFile) ? -1 : ((x.IsFromFile && !y.IsFromFile) ? 1 : 0);
-                int sort = num;
+                int sort = (!x.IsFromFile && y.IsFromFile) ? -1 : ((x.IsFromFile && !y.IsFromFile) ? 1 : 0);
                 sort = AdjustSort(sort, SortDirection.Descending);
                 return sort != 0 ? sort : SortByHostname(x, y, direction);
             }

@@ -49,7 +49,7 @@ namespace zalbera.utilities.controls
 
         public QualityType Quality
         {
-            get { return (QualityType)GetQuality(this); }
+            get { return GetQuality(this); }
             set { SetQuality(this, value); }
         }
 
