@@ -146,7 +146,7 @@ namespace zalbera.utilities
                 TimeSpan timeout)
         {
             // Close messages are sent with that type, so shutdown traffic is left out of the log.
-            if (type != DefaultTransaction)
+            if (type != Types.Close)
             {
                 Log.Info(Tag, "ipc.send[" + instance + "]  message= " + message);
             }
@@ -159,7 +159,7 @@ namespace zalbera.utilities
                     pipe.Connect((int)timeout.TotalMilliseconds);
                     if (pipe.IsConnected)
                     {
-                        if (type != DefaultTransaction)
+                        if (type != Types.Close)
                         {
                             Log.Info(Tag, "ipc.send[" + instance + "]  CONNECTED");
                         }
@@ -178,12 +178,12 @@ namespace zalbera.utilities
                             writer.Write(buffer);
                             writer.Flush();
                         }                        
-                        if (type != DefaultTransaction)
+                        if (type != Types.Close)
                         {
                             Log.Info(Tag, "ipc.send[" + instance + "]  SENT  message= " + message);
                         }
                     }
-                    else if (type != DefaultTransaction)
+                    else if (type != Types.Close)
                     {
                         Log.Info(Tag, "ipc.send[" + instance + "]  FAILED TO CONNECT");
                     }
@@ -191,14 +191,14 @@ namespace zalbera.utilities
             }
             catch (Exception e)
             {
-                if (type != DefaultTransaction)
+                if (type != Types.Close)
                 {
                     Log.Error(Tag, string.Format("ipc.send[{0}]  EXCEPTION  {1}", instance, e));
                 }
             }
             finally
             {
-                if (type != DefaultTransaction)
+                if (type != Types.Close)
                 {
                     Log.Info(Tag, "ipc.send[" + instance + "]  COMPLETED  message= " + message);
                 }
@@ -239,7 +239,7 @@ namespace zalbera.utilities
                                 {
                                     Log.Info(Tag, "ipc.service[" + _instance + "]  INVALID LENGTH  length= " + length);
                                 }
-                                else if (type != DefaultTransaction)
+                                else if (type != Types.Close)
                                 {
                                     var message = Encoding.Unicode.GetString(buffer);
                                     Log.Info(Tag, "ipc.service[" + _instance + "]  message= " + message);

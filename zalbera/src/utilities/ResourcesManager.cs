@@ -39,10 +39,10 @@ namespace zalbera.utilities {
       foreach (ResourcesManager.Native.ResType resType in resTypeArray) {
         // The type id is passed as an integer packed into a pointer, not as a string; the callback
         // delegate only has to live for the duration of this synchronous call.
-        bool flag = ResourcesManager.Native.EnumResourceNames(hModule, new IntPtr((int) resType), new ResourcesManager.Native.EnumResNameProc(ResourcesManager.EnumResNameCallback), IntPtr.Zero);
+        bool enumerated = ResourcesManager.Native.EnumResourceNames(hModule, new IntPtr((int) resType), new ResourcesManager.Native.EnumResNameProc(ResourcesManager.EnumResNameCallback), IntPtr.Zero);
         // Read right after the call, since EnumResourceNames is declared with SetLastError; a
         // false result here usually means the file has no resources of that type.
-        Console.WriteLine("ResourcesManager.EnumerateResources.EnumResourceNames  filename= {0}  type= {1}  result= {2}  last error= {3}", filename, resType, flag, Marshal.GetLastWin32Error());
+        Console.WriteLine("ResourcesManager.EnumerateResources.EnumResourceNames  filename= {0}  type= {1}  result= {2}  last error= {3}", filename, resType, enumerated, Marshal.GetLastWin32Error());
       }
       // Reached only after every type is tried; an exception in the loop would leave the module
       // loaded.
