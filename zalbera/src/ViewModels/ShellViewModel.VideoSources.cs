@@ -197,11 +197,11 @@ namespace zalbera.ViewModels {
                 else
                 {
                     // Extended mode was requested, but there is no extended source; fall back to the primary display.
-                    var source2 = VideoSources.FirstOrDefault(v => v.IsPrimary); 
+                    var primarySource = VideoSources.FirstOrDefault(v => v.IsPrimary); 
 
-                    if (source2 != null)
+                    if (primarySource != null)
                     {
-                        SelectedVideoSource = source2;
+                        SelectedVideoSource = primarySource;
                     }
                 }
             }
