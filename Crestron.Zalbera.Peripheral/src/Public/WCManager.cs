@@ -520,7 +520,7 @@ namespace Crestron.Zalbera.Peripheral.Public
         {
             Logger2.Conferencing.Info(WCManager.Tag + "::StartDeviceAsync", null, "msgID", msgID);
             // Uses the bitmap stored by the last acquire. After a release it is -1.
-            if (!this._avAdapter.StartStream(this._startInfo.PeripheralsOnDevice))
+            if (this._avAdapter == null || !this._avAdapter.StartStream(this._startInfo.PeripheralsOnDevice))
                 this.SendErrorEvt(PeripheralOp.STARTDEVICE, msgID, "failed to start stream");
             else this.SendSuccessEvt(PeripheralOp.STARTDEVICE, msgID);
         }
@@ -528,7 +528,7 @@ namespace Crestron.Zalbera.Peripheral.Public
         private void StopDeviceAsync(List<PeripheralConferenceDevice> peripherals, int msgID)
         {
             Logger2.Conferencing.Info(WCManager.Tag + "::StopDeviceAsync", null, "msgID", msgID);
-            if (!this._avAdapter.StopStream(this._startInfo.PeripheralsOnDevice))
+            if (this._avAdapter == null || !this._avAdapter.StopStream(this._startInfo.PeripheralsOnDevice))
                 this.SendErrorEvt(PeripheralOp.STOPDEVICE, msgID, "failed to stop stream");
             else this.SendSuccessEvt(PeripheralOp.STOPDEVICE, msgID);
         }
@@ -676,8 +676,8 @@ namespace Crestron.Zalbera.Peripheral.Public
                     this._recoveryState = PeripheralOp.ACQUIRE;
                     // The recovery release gets its own message id. The caller's id stays tied to
                     // the ACQUIRE error that the release callbacks send later.
-                    msgID = GenerateMsgID();
-                    this._canvasService.Peripheral_ReleaseDevices(msgID,
+                    int releaseMsgID = GenerateMsgID();
+                    this._canvasService.Peripheral_ReleaseDevices(releaseMsgID,
                         (s, r) => this.OnReleaseCompleted(msgID, r),
                         (s, c, m) => this.OnReleaseErrored(msgID, c, m));
                     return;
@@ -781,126 +781,130 @@ namespace Crestron.Zalbera.Peripheral.Public
             if (status == null || status.conferencingStatus.StateEnum == PeripheralConferenceStatus.PeripheralDeviceState.invalid)
                 return;
 
-            // Each status event replaces the whole snapshot. Lists and flags describe only the
-            // latest report and are never merged with earlier ones.
-            _lastStatus.ClearAll();
-
-            if (status.audioFormats?.Count > 0)
+            // Rebuilt under the start-info lock, so PlugAvDrivers never reads a half-filled snapshot.
+            lock (this._startInfoLock)
             {
-                foreach (var audioFormat in status.audioFormats)
+                // Each status event replaces the whole snapshot. Lists and flags describe only the
+                // latest report and are never merged with earlier ones.
+                _lastStatus.ClearAll();
+
+                if (status.audioFormats?.Count > 0)
                 {
-                    if (this._lastStatus.AudioInfoIsOK(audioFormat))
+                    foreach (var audioFormat in status.audioFormats)
                     {
-                        AVAdapter.CrestronStreamer.AudioInfo ai = new AVAdapter.CrestronStreamer.AudioInfo();
-                        ai.ChannelCount = audioFormat.Channels;
-                        ai.SampleFormat = audioFormat.Format;
-                        ai.SampleRate = audioFormat.SampleRate;
-                        _lastStatus.LastAudioList.Add(ai);
+                        if (this._lastStatus.AudioInfoIsOK(audioFormat))
+                        {
+                            AVAdapter.CrestronStreamer.AudioInfo ai = new AVAdapter.CrestronStreamer.AudioInfo();
+                            ai.ChannelCount = audioFormat.Channels;
+                            ai.SampleFormat = audioFormat.Format;
+                            ai.SampleRate = audioFormat.SampleRate;
+                            _lastStatus.LastAudioList.Add(ai);
+                        }
                     }
                 }
-            }
 
-            if (status.videoFormats?.Count > 0)
-            {
-                foreach (var videoFormat in status.videoFormats)
+                if (status.videoFormats?.Count > 0)
                 {
-                    if (this._lastStatus.VideoInfoIsOK(videoFormat))
+                    foreach (var videoFormat in status.videoFormats)
                     {
-                        AVAdapter.CrestronStreamer.VideoInfo vi = new AVAdapter.CrestronStreamer.VideoInfo();
-                        vi.FramesPerSecond = videoFormat.Fps;
-                        vi.VHeight = videoFormat.Height;
-                        vi.VWidth = videoFormat.Width;
-                        _lastStatus.LastVideoList.Add(vi);
+                        if (this._lastStatus.VideoInfoIsOK(videoFormat))
+                        {
+                            AVAdapter.CrestronStreamer.VideoInfo vi = new AVAdapter.CrestronStreamer.VideoInfo();
+                            vi.FramesPerSecond = videoFormat.Fps;
+                            vi.VHeight = videoFormat.Height;
+                            vi.VWidth = videoFormat.Width;
+                            _lastStatus.LastVideoList.Add(vi);
+                        }
                     }
                 }
-            }
 
-            Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "counts", "Audio", _lastStatus.LastAudioList.Count, "Video", _lastStatus.LastVideoList.Count, "Devices", status.devices.Count);
+                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "counts", "Audio", _lastStatus.LastAudioList.Count, "Video", _lastStatus.LastVideoList.Count, "Devices", status.devices.Count);
 
 
-            foreach (var dev in status.devices)
-            {
-                switch (dev.DTypeEnum)
+                foreach (var dev in status.devices)
                 {
-                    case PeripheralConferenceDevice.PeripheralDeviceType.audio:
-                        if (!_lastStatus.InDeviceList(true, dev))
-                        {
-                            Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added audio device", "device", dev.ToString());
-                            _lastStatus.LastAVDevices.Add(dev);
-                            _lastStatus.LastState.HasAudio = true;
-                        }
-                        else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate audio device", "device", dev.ToString());
-                        break;
-                    case PeripheralConferenceDevice.PeripheralDeviceType.video:
-                        if (!_lastStatus.InDeviceList(true, dev))
-                        {
-                            Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added video device", "device", dev.ToString());
-                            _lastStatus.LastAVDevices.Add(dev);
-                            _lastStatus.LastState.HasVideo = true;
-                        }
-                        else 
-                            Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate video device", "device", dev.ToString());
-                        break;
-                    case PeripheralConferenceDevice.PeripheralDeviceType.audiovideo:
-                        if (!_lastStatus.InDeviceList(true, dev))
-                        {
-                            Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added audiovideo device", "device", dev.ToString());
-                            _lastStatus.LastAVDevices.Add(dev);
-                            _lastStatus.LastState.HasAudio = true;
-                            _lastStatus.LastState.HasVideo = true;
-                        }
-                        else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate audiovideo device", "device", dev.ToString());
-                        break;
-                    case PeripheralConferenceDevice.PeripheralDeviceType.hid:
-                        if (!_lastStatus.InDeviceList(false, dev))
-                        {
-                            Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added hid device", "device", dev.ToString());
-                            _lastStatus.LastHIDDevices.Add(dev);
-                            _lastStatus.LastState.HasHID = true;
-                        }
-                        else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate HID device", "device", dev.ToString());
-                        break;
-                    default:
-                        Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "ignoring unknown device", "device", dev.ToString());
-                        break;
+                    switch (dev.DTypeEnum)
+                    {
+                        case PeripheralConferenceDevice.PeripheralDeviceType.audio:
+                            if (!_lastStatus.InDeviceList(true, dev))
+                            {
+                                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added audio device", "device", dev.ToString());
+                                _lastStatus.LastAVDevices.Add(dev);
+                                _lastStatus.LastState.HasAudio = true;
+                            }
+                            else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate audio device", "device", dev.ToString());
+                            break;
+                        case PeripheralConferenceDevice.PeripheralDeviceType.video:
+                            if (!_lastStatus.InDeviceList(true, dev))
+                            {
+                                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added video device", "device", dev.ToString());
+                                _lastStatus.LastAVDevices.Add(dev);
+                                _lastStatus.LastState.HasVideo = true;
+                            }
+                            else 
+                                Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate video device", "device", dev.ToString());
+                            break;
+                        case PeripheralConferenceDevice.PeripheralDeviceType.audiovideo:
+                            if (!_lastStatus.InDeviceList(true, dev))
+                            {
+                                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added audiovideo device", "device", dev.ToString());
+                                _lastStatus.LastAVDevices.Add(dev);
+                                _lastStatus.LastState.HasAudio = true;
+                                _lastStatus.LastState.HasVideo = true;
+                            }
+                            else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate audiovideo device", "device", dev.ToString());
+                            break;
+                        case PeripheralConferenceDevice.PeripheralDeviceType.hid:
+                            if (!_lastStatus.InDeviceList(false, dev))
+                            {
+                                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "added hid device", "device", dev.ToString());
+                                _lastStatus.LastHIDDevices.Add(dev);
+                                _lastStatus.LastState.HasHID = true;
+                            }
+                            else Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "duplicate HID device", "device", dev.ToString());
+                            break;
+                        default:
+                            Logger2.Conferencing.Warn(WCManager.Tag + "::OnPeripheralStatusChanged", "ignoring unknown device", "device", dev.ToString());
+                            break;
+                    }
                 }
-            }
 
-            // Every device is added to the lists, but media flags survive only if at least one
-            // usable format was reported. A device with no valid formats therefore cannot make
-            // acquire or plugging proceed.
-            if (_lastStatus.LastAudioList.Count == 0)
-            {
-                Logger2.Conferencing.Error(WCManager.Tag + "::OnPeripheralStatusChanged", "No audio formats detected, setting HasAudio false");
-                _lastStatus.LastState.HasAudio = false;
-            }
-            if (_lastStatus.LastVideoList.Count == 0)
-            {
-                Logger2.Conferencing.Error(WCManager.Tag + "::OnPeripheralStatusChanged", "No video formats detected, setting HasVideo false");
-                _lastStatus.LastState.HasVideo = false;
-            }
-            // A block from the receiver wins over a client disconnect. In any other state,
-            // WCIsAvailable keeps its previous value.
-            if (status.conferencingStatus.PeripheralBlocked)
-            {
-                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "setting peripheral blocked",
-                    "WCUnavailableReason", status.conferencingStatus.BlockEnum);
-                this._lastStatus.LastState.WCIsAvailable = false;
-                this._lastStatus.LastState.WCUnavailableReason = status.conferencingStatus.BlockEnum;
-            }
-            else if (!status.conferencingStatus.ClientConnected)
-            {
-                Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "WC streaming needs restart if already running",
-                    "WCUnavailableReason", PeripheralConferenceStatus.PeripheralBlockEnum.RESTART);
-                this._lastStatus.LastState.WCIsAvailable = false;
-                this._lastStatus.LastState.WCUnavailableReason = PeripheralConferenceStatus.PeripheralBlockEnum.RESTART;
-            }
-            else if (status.conferencingStatus.StateEnum == PeripheralConferenceStatus.PeripheralDeviceState.available)
-            {
-                _lastStatus.LastState.WCIsAvailable = true;
-            }
+                // Every device is added to the lists, but media flags survive only if at least one
+                // usable format was reported. A device with no valid formats therefore cannot make
+                // acquire or plugging proceed.
+                if (_lastStatus.LastAudioList.Count == 0)
+                {
+                    Logger2.Conferencing.Error(WCManager.Tag + "::OnPeripheralStatusChanged", "No audio formats detected, setting HasAudio false");
+                    _lastStatus.LastState.HasAudio = false;
+                }
+                if (_lastStatus.LastVideoList.Count == 0)
+                {
+                    Logger2.Conferencing.Error(WCManager.Tag + "::OnPeripheralStatusChanged", "No video formats detected, setting HasVideo false");
+                    _lastStatus.LastState.HasVideo = false;
+                }
+                // A block from the receiver wins over a client disconnect. In any other state,
+                // WCIsAvailable keeps its previous value.
+                if (status.conferencingStatus.PeripheralBlocked)
+                {
+                    Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "setting peripheral blocked",
+                        "WCUnavailableReason", status.conferencingStatus.BlockEnum);
+                    this._lastStatus.LastState.WCIsAvailable = false;
+                    this._lastStatus.LastState.WCUnavailableReason = status.conferencingStatus.BlockEnum;
+                }
+                else if (!status.conferencingStatus.ClientConnected)
+                {
+                    Logger2.Conferencing.Info(WCManager.Tag + "::OnPeripheralStatusChanged", "WC streaming needs restart if already running",
+                        "WCUnavailableReason", PeripheralConferenceStatus.PeripheralBlockEnum.RESTART);
+                    this._lastStatus.LastState.WCIsAvailable = false;
+                    this._lastStatus.LastState.WCUnavailableReason = PeripheralConferenceStatus.PeripheralBlockEnum.RESTART;
+                }
+                else if (status.conferencingStatus.StateEnum == PeripheralConferenceStatus.PeripheralDeviceState.available)
+                {
+                    _lastStatus.LastState.WCIsAvailable = true;
+                }
 
-            this._lastStatus.LastState.UUID = status.conferencingStatus.User.UUID;
+                this._lastStatus.LastState.UUID = status.conferencingStatus.User.UUID;
+            }
             
             lock (this._startInfoLock)
             {

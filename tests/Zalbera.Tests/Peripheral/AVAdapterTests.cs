@@ -114,6 +114,11 @@ namespace Zalbera.Tests.Peripheral
 				});
 				manager.PlugAvDrivers();
 				Expect(events, PeripheralOp.PlugAvDrivers, AnyId);
+				// A stream address the host can't connect to: the acquire is refused under its own id.
+				receiver.Url = "http://127.0.0.1:8554/wc";
+				int refused = manager.PeripheralOperation(null, PeripheralOp.Start);
+				Step("acquire refused", events.TryTake(out KeyValuePair<int, string> refusal, TimeSpan.FromSeconds(40)) && refusal.Key == refused && refusal.Value == "stream connect failed");
+				receiver.Url = "rtsp://127.0.0.1:8554/wc";
 				Expect(events, PeripheralOp.Acquire, manager.PeripheralOperation(null, PeripheralOp.Start));
 				Expect(events, PeripheralOp.StartDev, manager.PeripheralOperation(null, PeripheralOp.Start2));
 				Expect(events, PeripheralOp.StopDev, manager.PeripheralOperation(null, PeripheralOp.Stop));

@@ -53,6 +53,19 @@ namespace Zalbera.Tests.Peripheral
 			Assert.Equal(new[] { "1", "3" }, devices.Select(d => d.ProductID));
 		}
 
+		[Fact]
+		public void DeviceStartBeforeTheHostStartsIsRefusedUnderItsId()
+		{
+			var manager = new WCManager();
+			var refused = new TaskCompletionSource<int>();
+			manager.Event_Peripherals += (op, msgId, peripherals, errors) => refused.TrySetResult(errors == null ? -1 : msgId);
+
+			int start = manager.PeripheralOperation(null, PeripheralOp.Start2);
+
+			Assert.True(refused.Task.Wait(TimeSpan.FromSeconds(10)));
+			Assert.Equal(start, refused.Task.Result);
+		}
+
 		private static PeripheralConferenceDevice Device(string type, string productName, string productId)
 		{
 			return new PeripheralConferenceDevice { DType = type, ProductName = productName, ProductID = productId, VendorID = "v1", UUID = "d1" };
@@ -91,11 +104,13 @@ namespace Zalbera.Tests.Peripheral
 
 	/// <summary>
 	/// A receiver that grants every peripheral request, with the stream at an rtsp address on
-	/// 127.0.0.1, and passes on the status reports it is given.
+	/// 127.0.0.1 unless told another, and passes on the status reports it is given.
 	/// </summary>
 	internal class GrantingReceiver : ICanvasServicePeripheralExt
 	{
 		public event Action<PeripheralStatusChangedEventArgs> PeripheralStatusChanged;
+
+		public string Url { get; set; } = "rtsp://127.0.0.1:8554/wc";
 
 		public void Report(PeripheralStatusChangedEventArgs status) => PeripheralStatusChanged?.Invoke(status);
 
@@ -103,7 +118,7 @@ namespace Zalbera.Tests.Peripheral
 		public void Peripheral_UnRegister(int msgID, TaskCompleted<object, PeripheralTransactionResult> onComplete, TaskErrored<object> onError) => onComplete(this, new PeripheralTransactionResult());
 		public void Peripheral_HIDConnect(int msgID, TaskCompleted<object, PeripheralTransactionResult> onComplete, TaskErrored<object> onError) => onComplete(this, new PeripheralTransactionResult());
 		public void Peripheral_HIDDisconnect(int msgID, TaskCompleted<object, PeripheralTransactionResult> onComplete, TaskErrored<object> onError) => onComplete(this, new PeripheralTransactionResult());
-		public void Peripheral_AcquireDevices(int msgID, TaskCompleted<object, CanvasPeripheralConnectResult> onComplete, TaskErrored<object> onError) => onComplete(this, new CanvasPeripheralConnectResult { URL = "rtsp://127.0.0.1:8554/wc" });
+		public void Peripheral_AcquireDevices(int msgID, TaskCompleted<object, CanvasPeripheralConnectResult> onComplete, TaskErrored<object> onError) => onComplete(this, new CanvasPeripheralConnectResult { URL = Url });
 		public void Peripheral_ReleaseDevices(int msgID, TaskCompleted<object, PeripheralTransactionResult> onComplete, TaskErrored<object> onError) => onComplete(this, new PeripheralTransactionResult());
 	}
 }
