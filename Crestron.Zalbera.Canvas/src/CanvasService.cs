@@ -239,6 +239,7 @@ namespace Crestron.Zalbera.Canvas
             catch (Exception e)
             {
                 Log.Error(Tag, "OnConnectCanvasTask.EXCEPTION  {0}", e);
+                onErrored?.Invoke(this, ErrorCode.CONNECT_ERROR, e.Message);
             }
         }
 

@@ -157,6 +157,22 @@ namespace Zalbera.Tests.Canvas
 		}
 
 		[Fact]
+		public void ConnectForASenderThatHasLoggedOutIsRefused()
+		{
+			ZalbeRaLoopback.Run<ZalbeRaService>((done, error) => ZalbeRaService.Instance.Disconnect(s => done(s, s), error));
+			var refused = new TaskCompletionSource<ErrorCode>();
+
+			CanvasService.Instance.ConnectCanvas(ZalbeRaService.Instance, false, false, "tester", "en-US", SessionDelegationOption.AskMe,
+				(s, code, message) => refused.TrySetResult(code),
+				s => refused.TrySetException(new Exception("connected")));
+
+			Assert.True(refused.Task.Wait(Wait));
+			Assert.Equal(ErrorCode.CONNECT_ERROR, refused.Task.Result);
+			// No channel was opened, so Dispose has none to wait for.
+			_receiver.Closed.Set();
+		}
+
+		[Fact]
 		public void DisconnectClosesTheChannel()
 		{
 			Connect();
