@@ -99,6 +99,7 @@ namespace Zalbera.Tests.App
 			Assert.Equal(DeviceConfigs.Result.InvalidFile, DeviceConfigs.Open(other, (p, l) => devices = l, (p, d) => device = d, onFailed));
 
 			Assert.Equal("room-12 10.0.0.12 1234", string.Join(" ", device.Name, device.Address, device.Code));
+			Assert.Equal("room-12", Device.Open(present, null, null).Name);
 			Assert.Equal(new[] { "lobby 10.0.1.7 rooms.roomlist", "board 10.0.0.2 rooms.roomlist" }, devices.Select(d => string.Join(" ", d.Name, d.Address, d.Source)));
 			Assert.Equal(new[] { "InvalidFile other.roomlist" }, failures);
 		}

@@ -160,10 +160,11 @@ namespace zalbera.app.configs {
 
     public static Device Open(string path, Action<string, Device> onSuccess, Action<string, string> onError)
     {
+      Device device = null;
       try
       {
         if (!Devices.ValidatePath(path)) throw new ArgumentException("invalid path", nameof(path));
-        var device = new Uri(path, UriKind.Absolute).Deserialize<Device>(DeviceConfigs.Device).SingleOrDefault();
+        device = new Uri(path, UriKind.Absolute).Deserialize<Device>(DeviceConfigs.Device).SingleOrDefault();
         if (device != null) device.Source = Path.GetFileName(path);
         onSuccess?.Invoke(path, device);
       }
@@ -172,8 +173,8 @@ namespace zalbera.app.configs {
         Log.Error(DeviceConfigs.Device, "Device.Open  path= {0}  EXCEPTION  {1}", path, ex);
         onError?.Invoke(path, string.Format(Resources.failed_to_open, Path.GetFileName(path)));
       }
-      // Always returns null; the loaded device is given only through onSuccess.
-      return null;
+      // The loaded device is also given to onSuccess; a file that fails to open returns null.
+      return device;
     }
 
     #region XML de/serialization
