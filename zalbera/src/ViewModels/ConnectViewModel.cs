@@ -1126,10 +1126,10 @@ namespace zalbera.ViewModels
         }
 
         /// <summary>
-        /// This is the grouping key for duplicate removal and list lookup. Only the hostname
-        /// counts, and the address is ignored. Every blank hostname maps to 0, so two unnamed
-        /// receivers fall into one group. String hash codes can also collide, so two different
-        /// hostnames may end up in the same group.
+        /// This is the grouping key for duplicate removal and list lookup. The hostname counts,
+        /// and the address stands in for a blank hostname. Only a receiver with neither maps to 0.
+        /// String hash codes can also collide, so two different hostnames may end up in the same
+        /// group.
         /// </summary>
         private static int UniqueDeviceId(ReceiverEndpointViewModel endpoint)
         {
@@ -1137,7 +1137,7 @@ namespace zalbera.ViewModels
             string hostname = endpoint.Hostname;
             if (string.IsNullOrWhiteSpace(endpoint.Hostname))
             {
-                return 0;
+                return string.IsNullOrWhiteSpace(address) ? 0 : address.GetHashCode();
             }
 
             return endpoint.Hostname.GetHashCode();
@@ -1842,7 +1842,7 @@ namespace zalbera.ViewModels
         }
 
         /// <summary>
-        /// Looks for a receiver in the list by the hash of its hostname. This method has a side
+        /// Looks for a receiver in the list by its UniqueDeviceId. This method has a side
         /// effect: when the first entry with the same hash has a different Address, that entry is
         /// removed from the list and -1 is returned. That makes a call such as AmIOnRecentList drop
         /// a stale copy of a receiver whose address has changed. Callers must not rely on the list
@@ -1851,8 +1851,7 @@ namespace zalbera.ViewModels
         private int FindIndex(BindableUiCollectionEx<ScreenEx> list, ReceiverEndpointViewModel viewModel)
         {
             int index = -1;
-            // Any receiver whose hostname is null or whitespace gets id 0. So all such receivers
-            // count as the same receiver here.
+            // A receiver whose hostname is null or whitespace is identified by its address.
             int id = UniqueDeviceId(viewModel);
             for (int i = 0; i < list.Count; i++)
             {
