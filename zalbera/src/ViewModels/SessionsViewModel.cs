@@ -724,11 +724,14 @@ namespace zalbera.ViewModels
 
         /// <summary>
         /// Swap requires at least one session: the transaction id comes from the first entry in
-        /// dictionary enumeration order, and an empty map throws. This method has no try/catch.
+        /// dictionary enumeration order, so with an empty map the click does nothing. This method
+        /// has no try/catch.
         /// </summary>
         public void OnSwapClicked()
         {
             var vmArray = _sessionUsersViewModels.ToArray();
+            if (vmArray.Length == 0)
+                return;
 
             var sourceSessionId = _sessionUsersViewModels[vmArray[0].Key].SourceSource.SourceUserCanvasPosition.SessionPosition.SourceSessionId;
             var newTransactionId = CanvasService.Instance.GetNewTransactionId(sourceSessionId);
