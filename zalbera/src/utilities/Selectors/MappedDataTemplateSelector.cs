@@ -87,12 +87,12 @@ namespace zalbera.utilities.Selectors
                 // Is there a mapping for this type?
                 var mapping = default(DataTemplateMapping);
                 // Lookup order: value first, then exact type, then base classes nearest first,
-                // then any assignable type. Value matching compares references, not Equals, so a
-                // separately boxed value does not match.
+                // then any assignable type. Value matching uses Equals, so an equal value boxed or
+                // created apart from the mapping's still matches.
                 if (Mappings != null && item != null)
                 {
                     // Match against value
-                    mapping = Mappings.FirstOrDefault(m => item == m.Value);
+                    mapping = Mappings.FirstOrDefault(m => Equals(item, m.Value));
 
                     // Exact match very derived type
                     if (mapping == null)
