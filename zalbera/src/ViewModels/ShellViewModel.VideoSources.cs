@@ -391,9 +391,8 @@ namespace zalbera.ViewModels {
                     foreach (var s in videoSourceList.Each())
                     {
                         var source = s.Value;
-                        // These are the live view models, so logging renumbers their Id from this
-                        // comparer's order, on a pool thread.
-                        source.Id = s.Index + 1;
+                        // These are the live view models, so their Id stays the one that
+                        // RefreshVideoSources gave them from the view order.
                         Logger.Log.Info("video", "video.source  {0}", source.ToString());
                     }
             }
