@@ -18,9 +18,10 @@ namespace Zalbera.Tests.Common
 			Assert.StartsWith(TestFolders.UserData, file);
 			string[] lines = null;
 			// Logger2 hands out its instance before Initialize has finished and drops what it gets
-			// meanwhile (its comments say so); while another test's first log call is starting it,
-			// this set comes out short, and is written again a moment later under a new tag.
-			for (int write = 0; write < 5 && (lines == null || lines.Length != 5); write++)
+			// meanwhile (its comments say so), and each first log call of a test waiting at its lock
+			// starts it anew; while that goes on, this set comes out short, and is written again a
+			// moment later under a new tag.
+			for (int write = 0; write < 20 && (lines == null || lines.Length != 5); write++)
 			{
 				if (write > 0)
 					System.Threading.Thread.Sleep(500);
