@@ -90,7 +90,7 @@ namespace Zalbera.Tests.Peripheral
 
 		/// <summary>
 		/// The application's sequence (its own names of the operations): start the host, register,
-		/// plug, acquire, start, stop, release, stop the host.
+		/// plug, an acquire whose stream fails to connect, acquire, start, stop, release, stop the host.
 		/// </summary>
 		public void ConferenceThroughTheManager()
 		{
